@@ -1,0 +1,58 @@
+using CommunicationMgr;
+using GameFramework;
+using GameMain;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+namespace Modules.RealMachine.Game
+{
+    public class AdjustFreeTeamRequest : LANRequestPacketBase
+    {
+        public static readonly int EventId = 20013;
+        public string roomId;
+        public int freeTeam;
+        public override int Id
+        {
+            get
+            {
+                return EventId;
+            }
+        }
+
+        public override WebPacketType PacketType
+        {
+            get
+            {
+                return WebPacketType.Request;
+            }
+        }
+
+        public override WebRequestType RequestType
+        {
+            get
+            {
+                return WebRequestType.Post;
+            }
+        }
+
+        public override string DataFormat()
+        {
+            return HTTP.GetRoomAdjust();
+        }
+        
+        public override byte[] PostData()
+        {
+            JObject datajson = new JObject();
+            datajson.Add("roomId", roomId);
+            datajson.Add("freeTeam", freeTeam);
+            Json = datajson.ToString();
+            return base.PostData();
+        }
+
+        public override void Clear()
+        {
+            base.Clear();
+            roomId = "";
+            freeTeam = 0;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace LevelProgramming
+{
+	public class RiverOutsideBlock : RiverBlock
+	{
+    }
+}

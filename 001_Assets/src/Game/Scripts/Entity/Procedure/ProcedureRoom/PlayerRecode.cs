@@ -1,0 +1,8 @@
+namespace GameMain
+{
+    public class PlayerRecode
+    {
+        public int attckNumber;
+        public int hitNumber;
+    }
+}

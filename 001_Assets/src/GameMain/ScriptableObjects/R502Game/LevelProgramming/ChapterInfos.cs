@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace LevelProgramming
+{
+    [Serializable]
+    public struct ChapterInfos
+    {
+        public List<ChapterInfo> ChapterInfoList;
+    }
+}

@@ -1,0 +1,25 @@
+namespace LevelProgramming
+{
+    /// <summary>
+    /// 互动积木交互种类
+    /// </summary>
+    public enum InteractionType
+    {
+        /// <summary>
+        /// 无
+        /// </summary>
+        None = 0,
+        /// <summary>
+        /// 起点
+        /// </summary>
+        StartPoint = 1,
+        /// <summary>
+        /// 中转点
+        /// </summary>
+        CenterPoint = 2,
+        /// <summary>
+        /// 终点
+        /// </summary>
+        EndPoint = 3
+    }
+}

@@ -1,0 +1,8 @@
+namespace GameMain
+{
+    public enum WebRequestType : byte
+    {
+        Get = 0,
+        Post = 1,
+    }
+}

@@ -1,0 +1,6 @@
+namespace LevelProgramming
+{
+    public class GrassTransitionBlock : GrassBlock
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace LevelProgramming
+{
+    public class GrassTurfBlock : GrassBlock
+    {
+       
+    }
+}

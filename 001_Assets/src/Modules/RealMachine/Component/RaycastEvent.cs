@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Modules.RealMachine
+{
+    [Serializable]
+    public class RaycastEvent : UnityEvent<RaycastHit>
+    {
+    }
+}

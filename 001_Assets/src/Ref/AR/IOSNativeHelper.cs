@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace com.zalbevia.f09.webview
+{
+    public class IOSNativeHelper
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace com.zalbevia.f09.ai
+{
+    public struct DetectTrackData
+    {
+        public Rect rect;
+    }
+}

@@ -1,0 +1,17 @@
+using DroneProgramming;
+using UnityEngine;
+
+namespace LevelProgramming
+{
+    public class StoneBlock : Block
+    {
+        public override void UpdateInteractionPerformance(Direction direction, ref bool keepMoving){
+            if (direction == Direction.Down)
+            {
+                return;
+            }
+            base.UpdateInteractionPerformance(direction, ref keepMoving);
+            keepMoving = Flyable;
+        }
+    }
+}

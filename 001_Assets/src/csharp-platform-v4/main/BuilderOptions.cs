@@ -1,0 +1,5 @@
+public class BuilderOptions {
+    public int PacketSizeBuffer;
+    public int TcpPort;
+    public int UdpPort;
+}
