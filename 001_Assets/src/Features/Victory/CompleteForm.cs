@@ -120,7 +120,7 @@ namespace GameMain
             var openRoomInfoForm = GameEntry.Room.WebSocketClientIsAlive;
             while (GameEntry.Procedure.CurrentProcedure != null)
             {
-                ProcedureBase procedureBase = GameEntry.Procedure.CurrentProcedure;
+                GameFramework.Procedure.ProcedureBase procedureBase = GameEntry.Procedure.CurrentProcedure;
                 if (procedureBase is not ProcedureBattle procedureBattle)
                 {
                     yield break;

@@ -92,7 +92,7 @@ namespace LevelProgramming
         /// <returns></returns>
         private Vector3 GetWorldPoint(Vector3 point, float distance)
         {
-            var worldPoint = RectTransformUtility.WorldToScreenPoint(
+            Vector3 worldPoint = RectTransformUtility.WorldToScreenPoint(
                 GameMain.GameEntry.CameraManager.UICamera, point);
             worldPoint.z = distance;
             return Camera.main.ScreenToWorldPoint(worldPoint);

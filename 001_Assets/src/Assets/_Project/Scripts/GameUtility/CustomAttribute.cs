@@ -5,7 +5,7 @@ namespace GameMain
     /// <summary>
     /// 定义CustomAttribute
     /// </summary>
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = true)]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public class CustomAttribute : Attribute
     {
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using MG.GIF;
+using Image = MG.GIF.Image;
 using System.IO;
 
 namespace GameMain

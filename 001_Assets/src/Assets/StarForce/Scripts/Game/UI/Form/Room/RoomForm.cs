@@ -22,6 +22,7 @@ using Modules.Customize;
 using DG.Tweening;
 using UnityEngine.SceneManagement;
 using Modules.Debugger;
+using GameEntry = GameMain.GameEntry;
 public class RoomForm:CCommon.CUGuiForm
 {
 	private ProcedureRoom m_ProcedureRoom;

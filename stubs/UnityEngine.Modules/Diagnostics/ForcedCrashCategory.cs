@@ -1,0 +1,5 @@
+// Stand-in for Unity's UnityEngine.Diagnostics namespace: the first commit only imports it.
+namespace UnityEngine.Diagnostics
+{
+    public enum ForcedCrashCategory { AccessViolation, FatalError, Abort, PureVirtualFunction }
+}

@@ -1,0 +1,5 @@
+// Stand-in for Unity's UnityEngine.LowLevel namespace: the first commit only imports it; the player loop itself is EngineLoop.
+namespace UnityEngine.LowLevel
+{
+    public static class PlayerLoop { }
+}
