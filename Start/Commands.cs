@@ -99,6 +99,7 @@ namespace Start
         {
             var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
             data.pointerPressRaycast = data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
+            data.position = RectTransformUtility.WorldToScreenPoint(null, target.transform.position);
             return data;
         }
 
@@ -145,8 +146,9 @@ namespace Start
         private void Type(GameObject target, string text)
         {
             InputField field = target.GetComponent<InputField>() ?? throw new ArgumentException(target.name + " has no InputField");
+            field.ActivateInputField();
             field.text = text;
-            field.onEndEdit.Invoke(field.text);
+            field.DeactivateInputField();
         }
 
         private void Set(GameObject target, string value)
@@ -192,6 +194,7 @@ namespace Start
             if (root.GetComponent<InputField>() is InputField field)
             {
                 m_Out.WriteLine("  " + path + " = \"" + field.text + "\"");
+                return;
             }
             else if (root.GetComponent<Text>() is Text text && !string.IsNullOrEmpty(text.text))
             {

@@ -17,7 +17,7 @@ namespace Start
         /// <summary>The app's custom components, in the order the launch scene holds them.</summary>
         private static readonly string[] CustomComponentTypeNames =
         {
-            "GameMain.DroneManager", "GameMain.ShowMessageMgr", "GameMain.HttpComponent", "GameMain.ExternalDataComponent",
+            "GameMain.MavlinkMessageMgr", "GameMain.DroneManager", "GameMain.LinkedManager", "GameMain.ShowMessageMgr", "GameMain.HttpComponent", "GameMain.ExternalDataComponent",
             "GameMain.RoomManager", "GameMain.StationModule", "GameMain.ChapterInfoComponent", "GameMain.WebViewHelper",
         };
 
@@ -69,6 +69,7 @@ namespace Start
                 }
             }
 
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             framework.AddComponent<GameMain.GameEntry>();
             return framework;
         }

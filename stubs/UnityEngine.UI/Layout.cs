@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.UI layout and canvas helpers: LayoutGroup, VerticalLayoutGroup, GridLayoutGroup (settings held,
-// no layout pass runs), AspectRatioFitter (one side follows the other) and CanvasScaler (keeps its root canvas sized to the screen).
+// no layout pass runs), AspectRatioFitter (one side follows the other) and CanvasScaler (keeps its root canvas sized to the screen;
+// the reference resolution is held).
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -53,6 +54,8 @@ namespace UnityEngine.UI
     public class CanvasScaler : UIBehaviour
     {
         [SerializeField] protected float m_ScaleFactor = 1f;
+        [SerializeField] protected Vector2 m_ReferenceResolution = new Vector2(800, 600);
+        public Vector2 referenceResolution { get => m_ReferenceResolution; set => m_ReferenceResolution = value; }
 
         protected virtual void Update()
         {

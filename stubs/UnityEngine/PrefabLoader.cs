@@ -201,6 +201,8 @@ namespace UnityEngine
                 if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
                 var ct = ft.IsAbstract ? ConcreteSubtype(ft) : ft;
                 if (ct == null) return null;
+                // a control made from Unity's UI menu carries the Image that is its target graphic
+                if (typeof(UI.Selectable).IsAssignableFrom(ct) && child.GetComponent<UI.Image>() == null) child.AddComponent<UI.Image>();
                 return child.GetComponent(ft) ?? child.AddComponent(ct);
             }
             if (!ft.IsValueType && !ft.IsAbstract && !ft.IsInterface && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(ft))

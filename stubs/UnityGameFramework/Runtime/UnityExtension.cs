@@ -1,7 +1,6 @@
-// Stand-in for UnityGameFramework.Runtime.UnityExtension: extension helpers on Unity objects (only SetLayerRecursively is used).
-using UnityEngine;
-
-namespace UnityGameFramework.Runtime
+// Stand-in for UnityGameFramework's UnityExtension: extension helpers on Unity objects (only SetLayerRecursively is used).
+// The framework declares it in namespace UnityEngine.
+namespace UnityEngine
 {
     public static class UnityExtension
     {

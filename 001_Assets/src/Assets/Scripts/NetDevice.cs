@@ -99,6 +99,11 @@ public class NetDevice
     public int ConncetState;
 
     /// <summary>
+    ///     心跳UDP通信状态值 0未连接 1连接中 2连接成功
+    /// </summary>
+    public static class ConnectState { public const int Connected = 2; }
+
+    /// <summary>
     ///     TCP对象
     /// </summary>
     public TcpClient tcpClient;

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using GameFramework;
 using GameFramework.Event;
-using GameMain.RealMachine.Game;
+using GameFramework.Localization;
 using Modules.RealMachine.Game;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -29,7 +29,7 @@ namespace GameMain
             HK
         }
 
-        private readonly string m_BetaUrl = "http://testdeploy-api.dronelab.example";
+        private readonly string m_BetaUrl = Environment.GetEnvironmentVariable("DRONE_WEB_API_URL") ?? "http://testdeploy-api.dronelab.example";
         private readonly string m_OfficialCNHKUrl = "https://ds-api.dronelab.example";
         private readonly string m_OfficialCNSZUrl = "https://dssz-api.dronelab.example";
         [SerializeField] private UrlVersion m_UrlVersion = UrlVersion.Beta;
@@ -121,7 +121,7 @@ namespace GameMain
         
         private async void UsingDnsGetNetworkReachable()
         {
-            string hostName = "baidu.com";
+            string hostName = Environment.GetEnvironmentVariable("DRONE_NETWORK_HOST") ?? "baidu.com";
             while (m_TokenSource != null && !m_TokenSource.IsCancellationRequested)
             {
                 try
@@ -178,7 +178,7 @@ namespace GameMain
             m_GetNetworkDateTimeStatus = 1; 
             m_RealtimeSinceStartup = 0;
             m_NetworkDateTime = new DateTime();
-            using (UnityWebRequest webRequest = UnityWebRequest.Get(@"https://www.baidu.com/"))
+            using (UnityWebRequest webRequest = UnityWebRequest.Get(Environment.GetEnvironmentVariable("DRONE_NETWORK_TIME_URL") ?? @"https://www.baidu.com/"))
             {
                 yield return webRequest.SendWebRequest();
                 if (webRequest.result == UnityWebRequest.Result.ConnectionError ||

@@ -48,7 +48,7 @@ public class VideoDecodeSample : MonoBehaviour
 			LinkedPlane?.TCP_SendML(CommunicationMgr.MavLink.Plane_Cmd_Swith_RTP(true,id));
 			// 端口 = 9000 + 2 × 编号
 			var port = 9000 + 2 * id;
-			this.m_VideoPlayer.Play(CommunicationMgr.GetLocalIP_Str(), port,
+			this.m_VideoPlayer.Play(CommunicationMgr.NetCommunication.GetLocalIP_Str(), port,
 				// Start
 				() => 
 				{

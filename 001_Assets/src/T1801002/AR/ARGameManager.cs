@@ -32,7 +32,7 @@ namespace com.zalbevia.f09.arModule
                     ar_is_running = true;
                     planeid = GameEntry.DroneMgr.LinkedPlane.PlaneID;
                     GameEntry.DroneMgr.TCP_GroupCastML(CommunicationMgr.MavLink.Plane_Cmd_Swith_RTP(true, planeid), true);
-                    mVideoPlayer.Play(CommunicationMgr.GetLocalIP_Str(),
+                    mVideoPlayer.Play(CommunicationMgr.NetCommunication.GetLocalIP_Str(),
                                       9000 + 2 * planeid, () => {
 
                                       },

@@ -4,7 +4,7 @@ using DG.Tweening;
 using MAVLink;
 using UnityEngine;
 using UnityEngine.UI;
-using static CommunicationMgr;
+using CommunicationMgr;
 using static DroneManager;
 
 namespace GameMain

@@ -133,6 +133,24 @@ namespace GameMain
             updateTimes++;
         }
 
+        /// <summary>
+        /// 界面打开后的前几帧按视口大小刷新循环列表的单元格数量。
+        /// </summary>
+        protected void RefreshCircularScrollViewCellCount<TCell, TData>(CircularScrollView<TCell, TData> scrollView, ref int updateTimes) where TCell : MonoBehaviour
+        {
+            if (updateTimes > RefreshLayoutTimes)
+            {
+                return;
+            }
+
+            if (scrollView != null && scrollView.gameObject.activeInHierarchy)
+            {
+                scrollView.RefreshCellCount();
+            }
+
+            updateTimes++;
+        }
+
         protected override void OnInit(object userData)
         {
             base.OnInit(userData);

@@ -741,11 +741,11 @@ namespace GameMain
         /// <summary> 启动UDP接收,本机IP地址变化时重新启动 </summary>
         private async void UdpStartReceveMavlinkMsg()
         {
-            IPAddress previousIPAddress = CommunicationMgr.GetLocalIPAddress();
+            IPAddress previousIPAddress = CommunicationMgr.NetCommunication.GetLocalIPAddress();
             CommunicationMgr.UDP.UDPStartReceveMavlinkMsg("0.0.0.0", 8668);
             while (m_TokenSource != null && !m_TokenSource.IsCancellationRequested)
             {
-                IPAddress localIPAddress = CommunicationMgr.GetLocalIPAddress();
+                IPAddress localIPAddress = CommunicationMgr.NetCommunication.GetLocalIPAddress();
                 NetworkAlive = localIPAddress != null
                     && !localIPAddress.Equals(IPAddress.Any)
                     && !localIPAddress.Equals(IPAddress.Broadcast)

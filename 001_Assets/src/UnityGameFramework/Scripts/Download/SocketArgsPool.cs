@@ -4,7 +4,7 @@ using System.Net.Sockets;
 
 using UnityEngine;
 
-using Log = GameFramework.Log;
+using Log = UnityGameFramework.Runtime.Log;
 
 namespace GameMain
 {

@@ -14,7 +14,7 @@ using UnityGameFramework.Runtime;
 using System.Resources;
 using UnityEngine.EventSystems;
 using Vuplex.WebView.Internal;
-using static CommunicationMgr;
+using CommunicationMgr;
 using static UnityEngine.UI.Image;
 using Newtonsoft.Json;
 using com.zalbevia.f09.ar;

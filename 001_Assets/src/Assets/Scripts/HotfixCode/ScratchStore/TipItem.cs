@@ -64,7 +64,11 @@ namespace GameMain
             /// <summary>
             /// 红色底框
             /// </summary>
-            Red = 3
+            Red = 3,
+
+            Normal = Black, NORMAL = Black, Info = Black, Low = Black, Prompt = Black, Floor = Black, Success = Black, success = Black,
+            Warning = Yellow, Warn = Yellow, Medium = Yellow, Level2 = Yellow, Second = Yellow, ScreenCenter = Yellow,
+            Error = Red, Emergency = Red, Immediately = Red
         }
 
         /// <summary>

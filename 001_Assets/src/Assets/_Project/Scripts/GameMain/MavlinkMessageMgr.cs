@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Modules.Communication;
 using UnityEngine;
 using UnityEngine.Events;
-using MAVLink = global::MAVLink;
 
 namespace GameMain
 {

@@ -85,7 +85,7 @@ namespace GameMain
             return raycastResults != null && raycastResults.Count > 0;
         }
 
-        public void DefaultView(bool menual)
+        public void DefaultView(bool menual = true)
         {
             m_Manual = menual;
             m_Offset = m_DefaultOffset;

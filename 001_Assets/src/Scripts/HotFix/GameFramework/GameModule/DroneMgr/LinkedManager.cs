@@ -327,7 +327,7 @@ namespace GameMain
         /// <summary>
         /// 巡线
         /// </summary>
-        public void LineWalking(uint fun_id, uint dist, uint tv, uint way_color, byte line_width, MavLinkKeyListener<uint, mavlink_line_walking_t> lineWalkingAckListener, Action<mavlink_line_walking_t> lineWalkingAckCallback = null)
+        public void LineWalking(uint fun_id, uint dist, uint tv, uint way_color, byte line_width, MavLinkKeyListener<uint, mavlink_line_walking_t> lineWalkingAckListener = null, Action<mavlink_line_walking_t> lineWalkingAckCallback = null)
         {
             TCPSendLineWalking(MavLink.LineWalking(fun_id, dist, tv, way_color, line_width), lineWalkingAckListener, lineWalkingAckCallback);
         }
@@ -343,7 +343,7 @@ namespace GameMain
         /// <param name="mode">  0不自动降落  1自动降落</param>
         /// <param name="yaw_r">偏航角</param>
         /// <param name="backgroundGrayscale">背景灰度（-127~127）</param>
-        public void QRRecogniteDeal(double duration, float radius, float qrSize, int runRate, int qrId, byte mode, float yaw_r, sbyte backgroundGrayscale, MavLinkKeyListener<int, mavlink_qrrecognite_deal_t> qrRecogniteAckListener, Action<mavlink_qrrecognite_deal_t> qrRecogniteAckCallback = null)
+        public void QRRecogniteDeal(double duration, float radius, float qrSize, int runRate, int qrId, byte mode, float yaw_r, sbyte backgroundGrayscale = 0, MavLinkKeyListener<int, mavlink_qrrecognite_deal_t> qrRecogniteAckListener = null, Action<mavlink_qrrecognite_deal_t> qrRecogniteAckCallback = null)
         {
             TCPSendQRRecogniteDeal(MavLink.QRRecogniteDeal(duration, radius, qrSize, runRate, qrId, mode, yaw_r, backgroundGrayscale), qrRecogniteAckListener, qrRecogniteAckCallback);
         }
@@ -352,7 +352,7 @@ namespace GameMain
         /// 颜色识别
         /// </summary>
         /// <param name="mode">模式 0：颜色代码识别，1:启动颜色识别  2:停止颜色识别</param>
-        public void ColorRecognite(byte mode, MavLinkKeyListener<byte, mavlink_colorrecog_t> colorRecogniteAckListener, Action<mavlink_colorrecog_t> colorRecogniteAckCallback = null)
+        public void ColorRecognite(byte mode, MavLinkKeyListener<byte, mavlink_colorrecog_t> colorRecogniteAckListener = null, Action<mavlink_colorrecog_t> colorRecogniteAckCallback = null)
         {
             TCPSendColorRecognite(MavLink.ColorRecognite(mode), colorRecogniteAckListener, colorRecogniteAckCallback);
         }
@@ -361,7 +361,7 @@ namespace GameMain
         /// 开启或停止检测二维码
         /// </summary>
         /// <param name="mode">0：开启检测 1：停止检测</param>
-        public void MarkRecognise(byte mode, MavLinkKeyListener<byte, mavlink_camera_t> markRecogniteAckListener, Action<mavlink_camera_t> markRecogniteAckCallback = null)
+        public void MarkRecognise(byte mode, MavLinkKeyListener<byte, mavlink_camera_t> markRecogniteAckListener = null, Action<mavlink_camera_t> markRecogniteAckCallback = null)
         {
             TCPSendQROrMarkRecognite(MavLink.MarkRecognite(mode), markRecogniteAckListener, markRecogniteAckCallback);
         }
@@ -372,7 +372,7 @@ namespace GameMain
         /// <param name="mode">模式， 0：开启 1：停止</param>
         /// <param name="type">0:开绿灯 闪烁  1:停 2:开 不闪烁 </param>
         /// <param name="duration">持续时间</param>
-        public void TrackingQR(byte mode, byte type, ushort duration, MavLinkKeyListener<byte, mavlink_camera_t> trackingAckListener, Action<mavlink_camera_t> trackingAckCallback = null)
+        public void TrackingQR(byte mode, byte type, ushort duration, MavLinkKeyListener<byte, mavlink_camera_t> trackingAckListener = null, Action<mavlink_camera_t> trackingAckCallback = null)
         {
             TCPSendQROrMarkRecognite(MavLink.TrackingQR(mode, type, duration), trackingAckListener, trackingAckCallback);
         }

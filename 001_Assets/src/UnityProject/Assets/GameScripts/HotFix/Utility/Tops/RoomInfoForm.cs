@@ -1040,7 +1040,7 @@ namespace GameMain
                 mavlink_plane_ack_extend_t =>
                 {
                     var dateTime = DateTime.Now;
-                    if (mavlink_plane_ack_extend_t.result != CMD_ACK_RESULT.RESULT_ACCEPTED)
+                    if (mavlink_plane_ack_extend_t.result != (byte)CMD_ACK_RESULT.RESULT_ACCEPTED)
                     {
                         GameEntry.ShowMessageMgr.ShowTip(GameEntry.Localization.GetString("21119"), 
                             () => { return (DateTime.Now - dateTime).TotalSeconds >= 2.5; },

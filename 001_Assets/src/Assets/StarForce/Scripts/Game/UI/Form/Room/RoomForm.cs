@@ -458,7 +458,7 @@ public class RoomForm:CCommon.CUGuiForm
         {
             return;
         }
-        if (response.playerInfos != null && response.playerInfos.Count > 0)
+        if (response.playerInfos != null && response.playerInfos.Length > 0)
         {
             foreach (var item in response.playerInfos)
             {

@@ -1,0 +1,91 @@
+using GameFramework.Fsm;
+using GameFramework.Procedure;
+
+namespace GameMain
+{
+    /// <summary>
+    /// 编队流程：保存编队界面之间共用的舞步、定位模式和航向，返回时回到菜单流程。
+    /// </summary>
+    public class ProcedureMain : ProcedureBase
+    {
+        private bool m_GotoMenu = false;
+
+        public override bool UseNativeDialog
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 当前编队使用的定位模式。
+        /// </summary>
+        public LocationMode LocationMode
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// 选中的舞步（商店或编程中选择）。
+        /// </summary>
+        public DanceStepInfo DanceStepInfo
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// 选中舞步的文件夹路径。
+        /// </summary>
+        public string DanceStepFolderPath
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// 选中舞步的来源。
+        /// </summary>
+        public StoreMode StoreMode
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// 编队航向。
+        /// </summary>
+        public short Yaw
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// 返回菜单。
+        /// </summary>
+        public void GotoMenu()
+        {
+            m_GotoMenu = true;
+        }
+
+        protected override void OnEnter(IFsm<IProcedureManager> procedureOwner)
+        {
+            base.OnEnter(procedureOwner);
+
+            m_GotoMenu = false;
+        }
+
+        protected override void OnUpdate(IFsm<IProcedureManager> procedureOwner, float elapseSeconds, float realElapseSeconds)
+        {
+            base.OnUpdate(procedureOwner, elapseSeconds, realElapseSeconds);
+
+            if (m_GotoMenu)
+            {
+                ChangeState<ProcedureMenu>(procedureOwner);
+            }
+        }
+    }
+}

@@ -1,0 +1,137 @@
+using System;
+using GameFramework.Event;
+using GameFramework.Fsm;
+using GameFramework.Procedure;
+using UnityGameFramework.Runtime;
+
+namespace GameMain
+{
+    /// <summary>
+    /// 菜单流程：打开菜单界面，按菜单的选择进入各玩法流程，登出时回到登录流程。
+    /// </summary>
+    public class ProcedureMenu : ProcedureBase
+    {
+        private MenuForm m_MenuForm = null;
+        private string m_NextProcedureName = null;
+        private bool m_Logout = false;
+
+        public override bool UseNativeDialog
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 菜单场景中的表演（开门、转向实验台），场景中没有时为空。
+        /// </summary>
+        public MenuPerformance MenuPerformance
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// 编队飞行。
+        /// </summary>
+        public void OnFormationGameButtonClickEvent()
+        {
+            m_NextProcedureName = "ProcedureMain";
+        }
+
+        /// <summary>
+        /// 驾驶。
+        /// </summary>
+        /// <param name="aerial">是否单机驾驶</param>
+        public void OnDrivingButtonClickEvent(bool aerial)
+        {
+            m_NextProcedureName = "ProcedureDriving";
+        }
+
+        /// <summary>
+        /// 故事闯关。
+        /// </summary>
+        public void OnLevelButtonClickEvent()
+        {
+            m_NextProcedureName = "ProcedureSelection";
+        }
+
+        /// <summary>
+        /// 登出，回到登录流程。
+        /// </summary>
+        public void OnLogoutButtonClickEvent()
+        {
+            m_Logout = true;
+        }
+
+        protected override void OnEnter(IFsm<IProcedureManager> procedureOwner)
+        {
+            base.OnEnter(procedureOwner);
+
+            GameEntry.Event.Subscribe(OpenUIFormSuccessEventArgs.EventId, OnOpenUIFormSuccess);
+
+            m_NextProcedureName = null;
+            m_Logout = false;
+            MenuPerformance = UnityEngine.Object.FindObjectOfType<MenuPerformance>();
+
+            GameEntry.UI.OpenUIForm(UIFormId.MenuForm, this);
+        }
+
+        protected override void OnLeave(IFsm<IProcedureManager> procedureOwner, bool isShutdown)
+        {
+            GameEntry.Event.Unsubscribe(OpenUIFormSuccessEventArgs.EventId, OnOpenUIFormSuccess);
+
+            if (m_MenuForm != null && m_MenuForm.Available)
+            {
+                m_MenuForm.Close(!isShutdown);
+            }
+
+            m_MenuForm = null;
+            MenuPerformance = null;
+
+            base.OnLeave(procedureOwner, isShutdown);
+        }
+
+        protected override void OnUpdate(IFsm<IProcedureManager> procedureOwner, float elapseSeconds, float realElapseSeconds)
+        {
+            base.OnUpdate(procedureOwner, elapseSeconds, realElapseSeconds);
+
+            if (m_Logout)
+            {
+                ChangeState<ProcedureLogin>(procedureOwner);
+                return;
+            }
+
+            if (m_NextProcedureName == null)
+            {
+                return;
+            }
+
+            Type nextProcedureType = GetType().Assembly.GetType(string.Format("GameMain.{0}", m_NextProcedureName));
+            if (nextProcedureType == null)
+            {
+                Log.Warning("Can not find procedure '{0}'.", m_NextProcedureName);
+                m_NextProcedureName = null;
+                return;
+            }
+
+            ChangeState(procedureOwner, nextProcedureType);
+        }
+
+        private void OnOpenUIFormSuccess(object sender, GameEventArgs e)
+        {
+            OpenUIFormSuccessEventArgs ne = (OpenUIFormSuccessEventArgs)e;
+            if (ne.UserData != this)
+            {
+                return;
+            }
+
+            MenuForm menuForm = ne.UIForm.Logic as MenuForm;
+            if (menuForm != null)
+            {
+                m_MenuForm = menuForm;
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace GameMain
+{
+    [Serializable]
+    public struct DanceStepInfos
+    {
+        public DanceStepInfo[] dancestep;
+    }
+}
