@@ -496,21 +496,21 @@ namespace GameMain
             }
 
             //切换设备状态
-            byte[] upgradeStateCommand = StationMessage.GeneratorStationUpgradeState(0);
+            byte[] upgradeStateCommand = StationMessage.StationCommand.GeneratorStationUpgradeState(0);
             SendBytes(upgradeStateCommand);
 
             Debug.Log($"升级基站固件第{upgradeStep++}步: 切换基站状态! {DateTime.Now:HH:mm:ss:fff}");
             await UniTask.Delay(1000);
 
             Debug.Log($"升级基站固件第{upgradeStep++}步: 切换至数传模式! {DateTime.Now:HH:mm:ss:fff}");
-            byte[] switchStationMode = StationMessage.GeneratorSwitchStationMode(0x01);
+            byte[] switchStationMode = StationMessage.StationCommand.GeneratorSwitchStationMode(0x01);
             SendBytes(switchStationMode);
             await UniTask.Delay(1000);
 
             var tool = new UWBFirmwareUpdate.ElrilorMiniUWBFirmwareUpdateTool(filePath, downgrade, data => m_UWBServer.SendBytes(data, false));
 
             Debug.Log($"升级基站固件第{upgradeStep++}步: 更新其他基站固件，发启动升级的指令，然后等待1秒! {DateTime.Now:HH:mm:ss:fff}");
-            tool.UpdateAllNew();
+            tool.UpdateAllNew(true, false, false, false, false, false);
             tool.SendUpdateCmdAsync();
             await UniTask.Delay(1000);
 
@@ -521,7 +521,7 @@ namespace GameMain
 
 
             Debug.Log($"升级基站固件第{upgradeStep++}步: 更新自己基站固件，发启动升级的指令，然后等待1秒! {DateTime.Now:HH:mm:ss:fff}");
-            tool.UpdateAllNew(updateMe: true);
+            tool.UpdateAllNew(false, false, true, false, false, false);
             tool.SendUpdateCmdAsync();
             await UniTask.Delay(1000);
 
@@ -531,7 +531,7 @@ namespace GameMain
                 await UniTask.Delay(100);
 
             Debug.Log($"升级基站固件第{upgradeStep++}步: 切换回定位模式! {DateTime.Now:HH:mm:ss:fff}");
-            switchStationMode = StationMessage.GeneratorSwitchStationMode(0x00);
+            switchStationMode = StationMessage.StationCommand.GeneratorSwitchStationMode(0x00);
             SendBytes(switchStationMode);
 
             Debug.Log($"升级基站固件完成! {DateTime.Now:HH:mm:ss:fff}");

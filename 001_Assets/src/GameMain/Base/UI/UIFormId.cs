@@ -81,5 +81,10 @@ namespace GameMain
         UserInfoForm = 164,
         VideoForm = 165,
         WorksForm = 166,
+
+        /// <summary>
+        /// 章节界面（故事闯关）。
+        /// </summary>
+        ChapterForm = 167,
     }
 }

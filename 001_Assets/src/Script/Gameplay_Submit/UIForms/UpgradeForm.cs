@@ -479,8 +479,8 @@ namespace GameMain
                 DateTime startDateTime = DateTime.Now;
                 string tips = GameEntry.Localization.GetString("62502");
                 GameEntry.ShowMessageMgr.ShowTip(
-                    tips: tips,
-                    isComplete: () =>
+                    content: tips,
+                    func: () =>
                     {
                         TimeSpan times = DateTime.Now - startDateTime;
                         return times.TotalSeconds >= 2.5d;
@@ -989,7 +989,7 @@ namespace GameMain
                 case 1:
                     {
                         Debug.Log(string.Format("设备升级飞控固件时,PlaneID:{0},IP:{1}的飞机固件升级成功,即将重启飞机!", planeID, ipEndPoint));
-                        LinkedManager.SystemShutdownOrReboot(shutdown: 0);
+                        LinkedManager.SystemShutdownOrReboot(type: 0);
                         dialogInfo = new UpgradeDialogInfo() { Active = true, UpgradeStatus = UpgradeStatus.UpgradeSuccess, Tips = null };
                         m_UpgradeDialogQueue.Enqueue(dialogInfo);
                         break;
@@ -1026,8 +1026,8 @@ namespace GameMain
                 DateTime startDateTime = DateTime.Now;
                 string tips = GameEntry.Localization.GetString("12332");
                 GameEntry.ShowMessageMgr.ShowTip(
-                    tips: tips,
-                    isComplete: () =>
+                    content: tips,
+                    func: () =>
                     {
                         TimeSpan times = DateTime.Now - startDateTime;
                         return times.TotalSeconds >= 2.5d;
@@ -1097,7 +1097,7 @@ namespace GameMain
             string fileName = "Firmware.img";
             byte[] md5Bytes = Modules.Communication.MavlinkCUtil.ToMD5Bytes(m_FirmwareInfo.md5);
             byte[] fileNames = Encoding.UTF8.GetBytes(fileName);
-            LinkedManager.FirmwareFileHeads(m_FirmwareInfo.fullsize, flag: 0, md5: md5Bytes, filenames: fileNames);
+            LinkedManager.FirmwareFileHeads(m_FirmwareInfo.fullsize, fileType: 0, md5Bytes: md5Bytes, fileNameBytes: fileNames);
             Debug.Log(string.Format("升级飞控固件前发送文件头信息: version={0},fileName={1},md5={2},fullSize={3}!", m_FirmwareInfo.version, fileName, m_FirmwareInfo.md5, m_FirmwareInfo.fullsize));
         }
 
@@ -1359,7 +1359,7 @@ namespace GameMain
             RefreshUpgradeUWBFirmwareGroup(active: true, upgradeStatus: UpgradeStatus.Uploading, tips: null);
 
             // 发送上传文件头信息
-            GameEntry.StationModule.SendUpgradeStation(filePath: m_LocalPackagePath, open: true);
+            GameEntry.StationModule.SendUpgradeStation(filePath: m_LocalPackagePath, downgrade: true);
         }
 
         private void UpdateUpgradeUWBFirmwareProgress()
@@ -1968,7 +1968,7 @@ namespace GameMain
             }
             m_LocalPackagePath = folder + "/" + m_SoftwareInfo.filename;
 
-            DownloadUtility.GetHttpClientResponse(uri: m_SoftwareInfo.storeurl, filePath: m_LocalPackagePath, targetSize: m_SoftwareInfo.fullsize);
+            DownloadUtility.GetHttpClientResponse(url: m_SoftwareInfo.storeurl, filePath: m_LocalPackagePath, fullSize: m_SoftwareInfo.fullsize);
             m_CloseButton.gameObject.SetActive(false);
             m_VersionInfoGroup.gameObject.SetActive(false);
             m_DownloadingGroup.gameObject.SetActive(true);
@@ -1996,7 +1996,7 @@ namespace GameMain
                 }
                 m_LocalPackagePath = null;
                 string text = GameEntry.Localization.GetString("12222");
-                GameEntry.ShowMessageMgr.ShowBlackTip(msg: text, countDown: 2.5f);
+                GameEntry.ShowMessageMgr.ShowBlackTip(content: text, duration: 2.5f);
                 m_DownloadedPackage = false;
                 m_DownloadProgressImage.fillAmount = 0f;
                 m_DownloadProgressText.text = null;
@@ -2043,14 +2043,14 @@ namespace GameMain
             {
                 case RuntimePlatform.WindowsPlayer:
                     {
-                        UpdateModule.OpenWindowsInstallPackage(packageName: m_LocalPackagePath);
+                        UpdateModule.OpenWindowsInstallPackage(exe_path: m_LocalPackagePath);
                         Debug.Log(message: "下载完成后调用Windows自动安装的功能!");
                         Close(true, 0.3f);
                         break;
                     }
                 case RuntimePlatform.Android:
                     {
-                        UpdateModule.OpenAndroidInstallPackage(packageName: m_LocalPackagePath);
+                        UpdateModule.OpenAndroidInstallPackage(apk_path: m_LocalPackagePath);
                         Debug.Log(message: "下载完成后调用Android自动安装的功能!");
                         Close(true, 0.3f);
                         break;
@@ -2098,7 +2098,7 @@ namespace GameMain
             }
 
             //覆写飞控固件
-            GameEntry.ExternalData.OverWriteLocalPilotFirmwareInfo(newPilotFirmwareInfo: m_FirmwareInfo);
+            GameEntry.ExternalData.OverWriteLocalPilotFirmwareInfo(firmwareInfo: m_FirmwareInfo);
 
             string directory = string.Format("{0}/Firmware/", Application.persistentDataPath);
             if (!Directory.Exists(directory))
@@ -2113,7 +2113,7 @@ namespace GameMain
                 File.Delete(m_LocalPackagePath);
             }
 
-            DownloadUtility.GetHttpClientResponse(uri: m_FirmwareInfo.storeurl, filePath: m_LocalPackagePath, targetSize: m_FirmwareInfo.fullsize);
+            DownloadUtility.GetHttpClientResponse(url: m_FirmwareInfo.storeurl, filePath: m_LocalPackagePath, fullSize: m_FirmwareInfo.fullsize);
             m_CloseButton.gameObject.SetActive(false);
             m_VersionInfoGroup.gameObject.SetActive(false);
             m_DownloadingGroup.gameObject.SetActive(true);
@@ -2168,7 +2168,7 @@ namespace GameMain
                 File.Delete(m_LocalPackagePath);
             }
 
-            DownloadUtility.GetHttpClientResponse(uri: m_UWBFirmwareInfo.storeurl, filePath: m_LocalPackagePath, targetSize: m_UWBFirmwareInfo.fullsize);
+            DownloadUtility.GetHttpClientResponse(url: m_UWBFirmwareInfo.storeurl, filePath: m_LocalPackagePath, fullSize: m_UWBFirmwareInfo.fullsize);
             m_CloseButton.gameObject.SetActive(false);
             m_VersionInfoGroup.gameObject.SetActive(false);
             m_DownloadingGroup.gameObject.SetActive(true);

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
-using ccom.zalbevia.f09.videocode;
+using com.zalbevia.f09.videocode;
 using UnityEngine;
 using UnityEngine.UI;
 

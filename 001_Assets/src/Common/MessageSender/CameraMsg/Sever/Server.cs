@@ -22,7 +22,7 @@ namespace NetMsgg.Sever
         public TimeSpan TimeOut { get; internal set; }
 
         CancellationTokenSource lifeTIme = new CancellationTokenSource();
-        int SeverTimeoutSeconds = 10;
+        public int SeverTimeoutSeconds = 10;
 
         private BuilderOptions options;
         private PacketHandlerModule module;

@@ -20,6 +20,10 @@ namespace LevelProgramming
         /// <summary>
         /// 终点
         /// </summary>
-        EndPoint = 3
+        EndPoint = 3,
+        /// <summary>
+        /// 默认(非交互点)
+        /// </summary>
+        Default = 4
     }
 }

@@ -41,6 +41,15 @@ namespace LevelProgramming
         /// </summary>
         ActivateGuidepost = 5030010,
         TagCard = 5030011,
-        OpticalFlowLandingPoint = 5030012
+        OpticalFlowLandingPoint = 5030012,
+        CountLandingPoint = 5030013,
+        HideGround = 5030014,
+        PickElement = 5030015,
+        ThrowElement = 5030016,
+        HitTarget = 5030017,
+        CircleTarget = 5030018,
+        OpenWing = 5030019,
+        QRCode = 5030020,
+        SetLaserRay = 5030021
     }
 }

@@ -48,8 +48,8 @@ namespace LevelProgramming
         /// <param name="maxDistance">最大距离</param>
         /// <param name="layerMask">想要碰撞的那一层</param>
         /// <returns>击中返回true，否则返回false</returns>
-        public static bool GetRaycastHit(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance,
-            int layerMask, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.Ignore)
+        public static bool GetRaycastHit(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity,
+            int layerMask = Physics.DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.Ignore)
         {
             Ray ray = new Ray(origin, direction);
             return Physics.Raycast(ray, out hit, maxDistance, layerMask, queryTriggerInteraction);

@@ -1914,7 +1914,7 @@ namespace GameMain
                 fileId = string.Format("{0}", timestamp % 1000000000UL),
                 fileFullPath = string.Format("{0}", timestamp),
                 fileUrl = null,
-                bookType = (ushort)ProgramType.UserProgram,
+                bookType = (byte)ProgramType.UserProgram,
                 dronenum = droneNumber,
                 duration = duration,
                 name = name,
@@ -1942,7 +1942,7 @@ namespace GameMain
             {
                 var existDanceStepInfoLength = fullDanceStepInfos.Length;
                 var localDanceStepInfo = Array.Find(fullDanceStepInfos, info => info.fileId == danceStepInfo.fileId);
-                if (localDanceStepInfo == null)
+                if (localDanceStepInfo.fileId == null)
                 {
                     var newFullDanceStepInfos = new DanceStepInfo[existDanceStepInfoLength + 1];
                     newFullDanceStepInfos[0] = danceStepInfo;

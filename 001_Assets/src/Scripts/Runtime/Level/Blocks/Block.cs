@@ -219,7 +219,7 @@ namespace LevelProgramming
         /// <summary>
         /// 发布更新无人机收集物体数量[进入完成状态]消息
         /// </summary>
-        protected void FireUpdateCollectItemsEventArgs(int diamondNumber, int backpackNumber, int saplingNumber, int treeletNumber, int bigTreeNumber, int florescenceNumber, int fruiterNumber, int fruitBasketNumber, int photoNumber, int electromagneticNumber)
+        protected void FireUpdateCollectItemsEventArgs(int diamondNumber, int backpackNumber, int saplingNumber = 0, int treeletNumber = 0, int bigTreeNumber = 0, int florescenceNumber = 0, int fruiterNumber = 0, int fruitBasketNumber = 0, int photoNumber = 0, int electromagneticNumber = 0)
         {
             var args = UpdateCollectItemsEventArgs.Create(diamondNumber, backpackNumber,saplingNumber, treeletNumber, bigTreeNumber, florescenceNumber, fruiterNumber, fruitBasketNumber,photoNumber,electromagneticNumber);
 
@@ -266,8 +266,8 @@ namespace LevelProgramming
         protected bool Facing(Transform blockTransform,Direction direction)
         {
             var forward = LevelGameUtility.GetDirection(Drone,direction);
-            if (LevelGameUtility.GetRaycastHit(Drone.position, forward, out var hitInfoSide, 0.5f, ~(1 << Constant.Layer.UILayerId | 1 << Constant.Layer.TargetableObjectLayerId),QueryTriggerInteraction.Ignore)
-                | LevelGameUtility.GetRaycastHit((LevelGameUtility.GrabbingFruitBasket ? Drone.position + (Vector3.down*.15f) : Drone.position + (Vector3.up*.05f)) + (forward*.5f), Vector3.down,out var hitInfo, 500f, ~(1 << Constant.Layer.UILayerId | 1 << Constant.Layer.TargetableObjectLayerId),QueryTriggerInteraction.Ignore))
+            if (LevelGameUtility.GetRaycastHit(Drone.position, forward, out var hitInfoSide, 0.5f, ~(1 << GameMain.Constant.Layer.UILayerId | 1 << GameMain.Constant.Layer.TargetableObjectLayerId),QueryTriggerInteraction.Ignore)
+                | LevelGameUtility.GetRaycastHit((LevelGameUtility.GrabbingFruitBasket ? Drone.position + (Vector3.down*.15f) : Drone.position + (Vector3.up*.05f)) + (forward*.5f), Vector3.down,out var hitInfo, 500f, ~(1 << GameMain.Constant.Layer.UILayerId | 1 << GameMain.Constant.Layer.TargetableObjectLayerId),QueryTriggerInteraction.Ignore))
             {
                 var hashCode = blockTransform.GetHashCode();
                 var hitCode = hitInfoSide.transform ? hitInfoSide.transform.GetHashCode() : 0;

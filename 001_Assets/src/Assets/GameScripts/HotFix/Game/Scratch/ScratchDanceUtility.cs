@@ -1328,13 +1328,13 @@ namespace GameMain
                 case "droneNormal_takeOff":
                 case "flightOperation_takeOff":
                     positionOpcode.Add(2);
-                    m_TotalFrame += ScratchDanceInfo.TakeOffFrameRate;
+                    m_TotalFrame += (long)ScratchDanceInfo.TakeOffFrameRate;
                     m_DroneZ = 1;
                     break;
                 case "droneNormal_landing":
                 case "flightOperation_landing":
                     positionOpcode.Add(4);
-                    m_TotalFrame += ((long)m_DroneZ - 1) * 30 + ScratchDanceInfo.LandingFrameRate;
+                    m_TotalFrame += (long)(((long)m_DroneZ - 1) * 30 + ScratchDanceInfo.LandingFrameRate);
                     break;
                 case "droneNormal_hovering":
                 case "flightOperation_hovering":

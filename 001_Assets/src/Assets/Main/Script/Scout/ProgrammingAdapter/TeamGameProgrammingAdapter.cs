@@ -2,7 +2,6 @@ using System;
 using DroneProgramming;
 using GameFramework.Event;
 using GameMain;
-using GameMain.Skill;
 using LitJson;
 using UnityEngine;
 using UnityGameFramework.Runtime;

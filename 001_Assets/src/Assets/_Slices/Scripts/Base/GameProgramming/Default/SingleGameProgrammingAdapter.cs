@@ -15,7 +15,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityGameFramework.Runtime;
-using DroneProgramming=GameMain.DroneProgramming.DroneProgramming;
 using Space=UnityEngine.Space;
 
 namespace GameMain
@@ -1232,7 +1231,7 @@ namespace GameMain
                         m_TrackingQR = true;
                         m_QRFunctionReturnData.ClassType = functionData.ClassType;
                         m_QRFunctionReturnData.FuncType = functionData.FuncType;
-                        LinkedManager.TrackingQR((byte)functionData.TrackingTargetType, 2);
+                        LinkedManager.TrackingQR((byte)functionData.TrackingTargetType, 2, 0);
                     }
                     break;
                 case AIFunctionName.GetIdentifyResult:
@@ -1293,7 +1292,7 @@ namespace GameMain
                             rect_name = functionData.Data,
                         };
 
-                        videoPlayer.UpdateRectTarget(param);
+                        videoPlayer.UpdateRectTarget(new[] { param });
                     }
                     SendWebMessage(new FunctionReturnData { ClassType = functionData.ClassType, FuncType = functionData.FuncType });
                     break;

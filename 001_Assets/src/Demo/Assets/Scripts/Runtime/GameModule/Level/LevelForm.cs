@@ -13,7 +13,7 @@ namespace GameMain
     {
         private const int MaxBlocksNumber = 100;
         private const int MaxCollectNumber = 100;
-        private LevelProgramming m_LevelGame = null;
+        private ProcedureLevel m_LevelGame = null;
         private LevelTipsForm m_LevelTipsForm = null;
         private Tween m_OpenLevelTipsFormTween = null;
 
@@ -33,7 +33,7 @@ namespace GameMain
 
         private int m_ChapterId = 0;
         private int m_LevelId = 0;
-        private LevelInfo m_LevelStar = null;
+        private LevelInfo m_LevelStar = default;
         [Space(5f)]
         [SerializeField] private Text m_LevelNameText = null;
 
@@ -88,7 +88,7 @@ namespace GameMain
         {
             base.OnOpen(userData);
 
-            m_LevelGame = userData as LevelProgramming;
+            m_LevelGame = userData as ProcedureLevel;
 
             GameEntry.Event.Subscribe(OpenUIFormSuccessEventArgs.EventId, OnOpenUIFormSuccess);
             GameEntry.Event.Subscribe(ModifiedBlocksEventArgs.EventId, OnUpdateBlocksNumber);
@@ -484,7 +484,7 @@ namespace GameMain
 
         private void FireResetLevelGameEventArgs(bool loadNextLevel = false)
         {
-            ResetLevelGameEventArgs args = ResetLevelGameEventArgs.Create(loadNextLevel);
+            ResetLevelGameEventArgs args = ResetLevelGameEventArgs.Create(loadNextLevel, m_ChapterId, m_LevelId);
             GameEntry.Event.Fire(this, args);
         }
 
@@ -542,7 +542,7 @@ namespace GameMain
             {
                 return;
             }
-            m_LevelGame.WebForm.DisableOrEnableWebForm(hideWebForm);
+            m_LevelGame.WebForm.DisableOrEnableWebForm(hideWebForm, false);
         }
 
         private void OpenLevelTipsForm(

@@ -1,0 +1,9 @@
+namespace LevelProgramming
+{
+    /// <summary>
+    /// 出生方块（无人机起飞点）
+    /// </summary>
+    public class BornBlock : Block
+    {
+    }
+}
