@@ -18,7 +18,7 @@ namespace Start
         private static readonly string[] CustomComponentTypeNames =
         {
             "GameMain.MavlinkMessageMgr", "GameMain.DroneManager", "GameMain.LinkedManager", "GameMain.ShowMessageMgr", "GameMain.HttpComponent", "GameMain.ExternalDataComponent",
-            "GameMain.RoomManager", "GameMain.StationModule", "GameMain.ChapterInfoComponent", "GameMain.WebViewHelper",
+            "GameMain.RoomManager", "GameMain.StationModule", "GameMain.ChapterInfoComponent", "GameMain.WebViewHelper", "GameMain.CameraManager",
         };
 
         public static GameObject Build()

@@ -16,13 +16,14 @@ namespace DroneStandIn
 
         public readonly DroneState State;
         public readonly object Lock = new object();
-        private readonly IPAddress m_Ip, m_Announce;
+        private readonly IPAddress m_Ip, m_Broadcast;
         private readonly MavlinkParse m_Parse = new MavlinkParse();
         private Socket m_Udp, m_UdpBroadcast;
         private TcpListener m_Listener;
         private TcpClient m_Client;
         private readonly object m_SendLock = new object();
         private volatile bool m_Running;
+        private MAV_RGB_STATUS m_Rgb = MAV_RGB_STATUS.ON;
         private DateTime m_Resume; // announcing and linking resume at this time after a reboot
         public DateTime LastAppHeartbeat { get; private set; }
         public byte AppMode { get; private set; }
@@ -30,10 +31,10 @@ namespace DroneStandIn
         public int DrainSeconds; // battery loses 1% every DrainSeconds while linked (0: off)
         public string AppTime { get; private set; } // the time the app last synced (time sync command)
 
-        public Drone(IPAddress ip, IPAddress announce, DroneState state)
+        public Drone(IPAddress ip, IPAddress broadcast, DroneState state)
         {
             m_Ip = ip;
-            m_Announce = announce;
+            m_Broadcast = broadcast;
             State = state;
         }
 
@@ -47,10 +48,10 @@ namespace DroneStandIn
             {
                 var s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                s.Bind(new IPEndPoint(m_Announce, UdpPort));
+                s.Bind(new IPEndPoint(m_Broadcast, UdpPort));
                 m_UdpBroadcast = s;
             }
-            catch (SocketException e) { Log($"no broadcast listener on {m_Announce}:{UdpPort}: {e.Message}"); }
+            catch (SocketException e) { Log($"no broadcast listener on {m_Broadcast}:{UdpPort}: {e.Message}"); }
             m_Listener = new TcpListener(m_Ip, TcpPort);
             m_Listener.Start();
             new Thread(() => UdpLoop(m_Udp)) { IsBackground = true }.Start();
@@ -211,7 +212,7 @@ namespace DroneStandIn
                     ip = Encoding.UTF8.GetBytes(m_Ip.ToString()),
                 };
             }
-            Send(t, new IPEndPoint(m_Announce, AppPort));
+            Send(t, new IPEndPoint(m_Broadcast, AppPort));
         }
 
         // flight data 5 times a second; link status and stats once a second (full)
@@ -233,7 +234,7 @@ namespace DroneStandIn
                     drone_status = 0,
                     battery_volumn = State.Battery,
                     temperature = State.Temperature,
-                    rgb_status = (byte)MAV_RGB_STATUS.ON,
+                    rgb_status = (byte)m_Rgb,
                     dance_name = new byte[4],
                 };
             }
@@ -267,7 +268,7 @@ namespace DroneStandIn
                     OnAckExtend(t, replyTo);
                     break;
                 case mavlink_formation_cmd_t t:
-                    OnFormationCommand(t, replyTo, from, udp);
+                    OnFormationCommand(t, replyTo, udp);
                     break;
                 case mavlink_wifi_sets_t t:
                     OnWiFiSets(t, replyTo);
@@ -381,11 +382,10 @@ namespace DroneStandIn
             Log($"plane ack extend cmd {t.cmd} type {t.type} \"{extend}\" (not handled by this drone)");
         }
 
-        private void OnFormationCommand(mavlink_formation_cmd_t t, EndPoint replyTo, EndPoint from, bool udp)
+        private void OnFormationCommand(mavlink_formation_cmd_t t, EndPoint replyTo, bool udp)
         {
             // a command for a range of drones (sent to the broadcast address too): only those in the range answer
             if (udp && (State.Id < t.start_id || State.Id > t.end_id)) return;
-            byte result = 0;
             string what = ((MAV_FORM_CMD)t.cmd).ToString();
             lock (Lock)
             {
@@ -397,11 +397,27 @@ namespace DroneStandIn
                         what += $" speed {t.param1 & 0xff} sensitivity {(t.param1 >> 8) & 0xff} light {(t.param1 >> 16) & 0xff}" +
                             $" avoidance {t.param2 & 0xff} autoland {(t.param2 >> 8) & 0xff} landing {(t.param2 >> 16) & 0xff}";
                         break;
+                    case MAV_FORM_CMD.CMD_CHANGE_ID:
+                        State.Id = (ushort)t.param1;
+                        what += $" -> id {State.Id}";
+                        break;
+                    case MAV_FORM_CMD.CMD_ENABLE_LED:
+                    case MAV_FORM_CMD.CMD_CANCEL_RGB:
+                        m_Rgb = MAV_RGB_STATUS.ON;
+                        break;
+                    case MAV_FORM_CMD.CMD_DISABLE_LED:
+                        m_Rgb = MAV_RGB_STATUS.OFF;
+                        break;
+                    case MAV_FORM_CMD.CMD_SET_RGB:
+                        m_Rgb = (MAV_RGB_STATUS)t.param2;
+                        what += $" {m_Rgb} rgb {t.x},{t.y},{t.z} for {t.param1} s";
+                        break;
                 }
                 State.Save();
             }
-            Log($"{what} (token {t.token}, ids {t.start_id}-{t.end_id}) -> ack result {result}");
-            Send(new mavlink_formation_cmd_ack_t(t.token, State.Id, t.cmd, result, t.mode), replyTo);
+            // 0: done, as the app reads formation_cmd_ack_t.result
+            Log($"{what} (token {t.token}, ids {t.start_id}-{t.end_id}) -> ack result 0");
+            Send(new mavlink_formation_cmd_ack_t(t.token, State.Id, t.cmd, 0, t.mode), replyTo);
         }
 
         private void OnWiFiSets(mavlink_wifi_sets_t t, EndPoint replyTo)

@@ -11,6 +11,7 @@ namespace UnityEngine
         public void Call(string methodName, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) => default;
         public T GetStatic<T>(string fieldName) => default;
+        public void CallStatic(string methodName, params object[] args) { }
         public void Dispose() { }
     }
 

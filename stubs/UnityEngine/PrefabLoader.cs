@@ -97,6 +97,7 @@ namespace UnityEngine
         static void ApplyNode(GameObject root, GameObject go, JObject node, bool rect, Component main)
         {
             if (node["active"] != null && !node["active"].Value<bool>()) go.m_ActiveSelf = false;
+            var set = new List<(Component, JObject)>();
             if (node["components"] is JArray comps)
                 foreach (var c in comps)
                 {
@@ -104,7 +105,7 @@ namespace UnityEngine
                     var t = FindType(tn, x => typeof(Component).IsAssignableFrom(x) && !x.IsAbstract);
                     if (t == null) { Debug.LogError($"PrefabLoader: unknown component type '{tn}'"); continue; }
                     var comp = typeof(Transform).IsAssignableFrom(t) ? go.AddComponent(t) : (go.GetComponent(t) ?? go.AddComponent(t));
-                    if (c is JObject co && co["fields"] is JObject cf) SetMembers(root, comp, cf);
+                    if (c is JObject co && co["fields"] is JObject cf) set.Add((comp, cf));
                 }
             if (node["children"] is JArray children)
                 foreach (JObject ch in children)
@@ -114,6 +115,8 @@ namespace UnityEngine
                     go.transform.m_Children.Add(cg.transform);
                     ApplyNode(root, cg, ch, rect, null);
                 }
+            // references are resolved once the node's children exist ("@path" may name them)
+            foreach (var (comp, cf) in set) SetMembers(root, comp, cf);
             if (main != null && node["fields"] is JObject f) SetMembers(root, main, f);
         }
 

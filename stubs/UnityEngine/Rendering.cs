@@ -1,11 +1,17 @@
 // Stand-in for Unity's scene rendering components: Camera (with its projection maths), Renderer and its kinds,
-// Light, ReflectionProbe, Animator, ParticleSystem. They hold their values; nothing is drawn.
+// Light, ReflectionProbe, Animator, ParticleSystem, and the scene's RenderSettings. They hold their values; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
+    public static class RenderSettings
+    {
+        public static Material skybox { get; set; }
+        public static bool fog { get; set; }
+    }
+
     public class Camera : Behaviour
     {
         public static Camera main =>
@@ -129,6 +135,7 @@ namespace UnityEngine
         public void Play(string stateName, int layer) => Play(stateName, layer, 0f);
         public void Play(string stateName, int layer, float normalizedTime) { currentStateName = stateName; }
         public void Play(int stateNameHash) { currentStateName = stateNameHash.ToString(); }
+        public void Play(int stateNameHash, int layer, float normalizedTime) => Play(stateNameHash);
         public void CrossFade(string stateName, float duration) { currentStateName = stateName; }
         public void SetBool(string n, bool v) => m_Params[StringToHash(n)] = v;
         public void SetBool(int id, bool v) => m_Params[id] = v;

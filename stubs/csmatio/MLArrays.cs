@@ -1,24 +1,32 @@
-// Stand-in for csmatio's csmatio.types numeric MAT-file arrays (MLSingle, MLUInt8): an M x N matrix of real
+// Stand-in for csmatio's csmatio.types MAT-file arrays (MLArray, MLSingle, MLUInt8): an M x N matrix of real
 // values stored column-major, as MATLAB stores it.
 using System;
 
 namespace csmatio.types
 {
-    public abstract class MLNumericArray<T>
+    public abstract class MLArray
+    {
+        protected MLArray(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+
+    public abstract class MLNumericArray<T> : MLArray
     {
         private readonly T[] m_Real;
 
-        protected MLNumericArray(string name, T[] vals, int m)
+        protected MLNumericArray(string name, T[] vals, int m) : base(name)
         {
             if (vals == null) throw new ArgumentNullException(nameof(vals));
             if (m <= 0 || vals.Length % m != 0) throw new ArgumentException("Number of elements must be a multiple of m");
-            Name = name;
             M = m;
             N = vals.Length / m;
             m_Real = (T[])vals.Clone();
         }
 
-        public string Name { get; }
         public int M { get; }
         public int N { get; }
 

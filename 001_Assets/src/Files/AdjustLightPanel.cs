@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using static DroneManager;
+using static GameMain.DroneManager;
 using MAVLink;
 
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityGameFramework's UnityExtension: extension helpers on Unity objects (only SetLayerRecursively is used).
+// Stand-in for UnityGameFramework's UnityExtension: extension helpers on Unity objects (SetLayerRecursively, SetLocalPositionX).
 // The framework declares it in namespace UnityEngine.
 namespace UnityEngine
 {
@@ -9,6 +9,13 @@ namespace UnityEngine
             gameObject.layer = layer;
             Transform transform = gameObject.transform;
             for (int i = 0; i < transform.childCount; i++) transform.GetChild(i).gameObject.SetLayerRecursively(layer);
+        }
+
+        public static void SetLocalPositionX(this Transform transform, float newValue)
+        {
+            Vector3 v = transform.localPosition;
+            v.x = newValue;
+            transform.localPosition = v;
         }
     }
 }

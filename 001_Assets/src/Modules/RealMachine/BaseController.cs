@@ -533,7 +533,7 @@ namespace Modules.RealMachine
         {
             DateTime n = DateTime.Now;
             GameMain.GameEntry.ShowMessageMgr.ShowTip(log, () => (DateTime.Now - n).TotalSeconds >= 2.5
-                , level: GameMain.TipItem.TipsLevel.Warning);
+                , tipsLevel: GameMain.TipItem.TipsLevel.Warning);
         }
 
         #endregion

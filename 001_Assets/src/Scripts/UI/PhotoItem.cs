@@ -284,7 +284,7 @@ namespace GameMain
 
                 if (m_PhotographsForm.ContainsThumbPath(tempPath, out int serialId))
                 {
-                    DR_Download downloadInfo = GameEntry.Download.GetDownloadInfo(serialId);
+                    GameFramework.DownloadInfo downloadInfo = GameEntry.Download.GetDownloadInfo(serialId);
                     if (!downloadInfo.IsValid)
                     {
                         serialId = GameEntry.Download.AddDownload(tempPath, m_SnapInfo.ThumbPathUrl);
@@ -386,7 +386,7 @@ namespace GameMain
             {
                 if (m_PhotographsForm.ContainsPath(tempDownloadedPath, out int serialId))
                 {
-                    DR_Download downloadInfo = GameEntry.Download.GetDownloadInfo(serialId);
+                    GameFramework.DownloadInfo downloadInfo = GameEntry.Download.GetDownloadInfo(serialId);
                     if (!downloadInfo.IsValid)
                     {
                         UpdateDownloadButtonSprite(0);

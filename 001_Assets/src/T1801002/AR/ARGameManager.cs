@@ -1,4 +1,5 @@
 using com.zalbevia.f09.videocode;
+using com.zalbevia.f09.ar;
 using GameMain;
 using GameFramework.Event;
 using MAVLink;

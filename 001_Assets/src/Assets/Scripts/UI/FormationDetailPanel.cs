@@ -5,7 +5,7 @@ using MAVLink;
 using UnityEngine;
 using UnityEngine.UI;
 using CommunicationMgr;
-using static DroneManager;
+using static GameMain.DroneManager;
 
 namespace GameMain
 {

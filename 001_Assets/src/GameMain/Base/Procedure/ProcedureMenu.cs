@@ -14,6 +14,7 @@ namespace GameMain
         private MenuForm m_MenuForm = null;
         private string m_NextProcedureName = null;
         private bool m_Logout = false;
+        private bool m_SyncUserDetailInfo = false;
 
         public override bool UseNativeDialog
         {
@@ -74,6 +75,7 @@ namespace GameMain
             m_NextProcedureName = null;
             m_Logout = false;
             MenuPerformance = UnityEngine.Object.FindObjectOfType<MenuPerformance>();
+            m_SyncUserDetailInfo = true;
 
             GameEntry.UI.OpenUIForm(UIFormId.MenuForm, this);
         }
@@ -96,6 +98,13 @@ namespace GameMain
         protected override void OnUpdate(IFsm<IProcedureManager> procedureOwner, float elapseSeconds, float realElapseSeconds)
         {
             base.OnUpdate(procedureOwner, elapseSeconds, realElapseSeconds);
+
+            // 登录界面关闭时会清掉请求头 sendsessid，关闭后用保存的登录 sessid 同步用户信息
+            if (m_SyncUserDetailInfo && !GameEntry.UI.HasUIForm(UIFormId.LoginForm))
+            {
+                m_SyncUserDetailInfo = false;
+                GameEntry.ExternalData.SyncUserDetailInfo();
+            }
 
             if (m_Logout)
             {
@@ -132,6 +141,23 @@ namespace GameMain
             {
                 m_MenuForm = menuForm;
             }
+        }
+
+        /// <summary>
+        /// 房主确定开始多人对战。
+        /// </summary>
+        public void OnRoomConfirmButtonClickEvent()
+        {
+            m_NextProcedureName = "ProcedureBattle";
+        }
+
+        /// <summary>
+        /// 选择AR游戏模式的难度后进入AR驾驶。
+        /// </summary>
+        /// <param name="arGameMode">AR游戏模式</param>
+        public void OnARModeDifficultyButtonClickEvent(ARGameMode arGameMode)
+        {
+            m_NextProcedureName = "ProcedureDrivingAR";
         }
     }
 }

@@ -93,7 +93,7 @@ namespace Modules.RealMachine
             m_ProcedureRoom = userData as ProcedureRoom;
             if (m_ProcedureRoom == null)
             {
-                Log.Warning("ProcedureRoom is invalid when open BattleControlForm.");
+                UnityGameFramework.Runtime.Log.Warning("ProcedureRoom is invalid when open BattleControlForm.");
                 return;
             }
             VDrone = GameObject.Find("VirtualDrone").transform;

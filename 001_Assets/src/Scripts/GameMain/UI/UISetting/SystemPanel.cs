@@ -1,4 +1,4 @@
-using DroneManager;
+using static GameMain.DroneManager;
 using GameFramework.Event;
 using MAVLink;
 using System;

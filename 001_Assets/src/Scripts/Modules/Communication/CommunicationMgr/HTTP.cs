@@ -56,5 +56,9 @@ namespace CommunicationMgr
                 callback?.Invoke(request.downloadHandler.text);
             }
         }
+
+        public static string GetCreateRoom() => $"{LANServerAddress}/room/create";
+
+        public static string GetStartGame() => $"{LANServerAddress}/game/start";
     }
 }

@@ -55,7 +55,7 @@ namespace GameMain
         /// <param name="campSprite">阵营图片</param>
         /// <param name="hpSprite">血量条图片</param>
         /// <param name="respawnCallback">重生回调</param>
-        public void Initialize(Sprite campSprite, Sprite hpSprite, System.Action respawnCallback)
+        public void Initialize(Sprite campSprite, Sprite hpSprite, System.Action respawnCallback = null)
         {
             m_RespawnTween?.Kill();
             m_RespawnTween = null;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CommunicationMgr;
-using DownloadModule;
 using DG.Tweening;
 using GameFramework;
 using MAVLink;

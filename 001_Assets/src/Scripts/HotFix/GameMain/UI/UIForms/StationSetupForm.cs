@@ -166,7 +166,7 @@ namespace GameMain
             var count = m_StationItems.Length;
             var stationIDs = new int[count];
             for (var i = 0; i < count; i++) stationIDs[i] = m_StationItems[i].StationID;
-            m_ModifyStationPanel.Initialize(true, stationIDs, StationNumber);
+            m_ModifyStationPanel.Initialize(true, stationIDs, StationNumber, 0);
         }
 
         /// <summary>

@@ -551,12 +551,12 @@ namespace GameMain
                 if (i < length)
                 {
                     m_FormationItems[i].gameObject.SetActive(true);
-                    m_FormationItems[i].Initialize(planeDevice);
+                    m_FormationItems[i].Initialize(planeDevice, false);
                 }
                 else
                 {
                     FormationItem formationItem = Instantiate(m_FormationItemPrefab, m_FormationItemsParent);
-                    formationItem.Initialize(planeDevice);
+                    formationItem.Initialize(planeDevice, false);
                 }
             }
 
@@ -586,7 +586,7 @@ namespace GameMain
                 {
                     NetDevice planeDevice = i >= planesLength ? null : linkedPlanes[i].NetDevice;
                     m_FormationItems[i].gameObject.SetActive(true);
-                    m_FormationItems[i].Initialize(planeDevice);
+                    m_FormationItems[i].Initialize(planeDevice, false);
                 }
             }
         }

@@ -1332,7 +1332,7 @@ namespace GameMain
         {
             Vector3 anchoredPosition3D = PlacementImageRectTransform.anchoredPosition3D;
 
-            Vector2 position = InputUtility.GetHorizontalAndVerticalValue(HorizontalAndVerticalComponentType.JoyStick);
+            Vector2 position = InputUtility.GetHorizontalAndVerticalValue(1);
             anchoredPosition3D.x += position.x * Time.deltaTime * m_HorizontalAndVerticalRatio;
             anchoredPosition3D.y += position.y * Time.deltaTime * m_HorizontalAndVerticalRatio;
 

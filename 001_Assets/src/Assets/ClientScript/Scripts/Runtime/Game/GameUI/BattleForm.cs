@@ -286,7 +286,7 @@ namespace GameMain
                 if (GameEntry.Procedure.CurrentProcedure is ProcedureBattle procedureBattle)
                 {
                     procedureBattle.GotoMenu(true, false);
-                    GameEntry.Room.Shutdown(RoomManager.RoomStatus.Menu);
+                    GameEntry.Room.Shutdown(0);
                     Close(true, 0.3f);
                     return;
                 }

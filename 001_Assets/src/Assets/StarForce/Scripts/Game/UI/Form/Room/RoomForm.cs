@@ -16,12 +16,9 @@ using Modules.RealMachine;
 using Modules.Communication;
 using Modules.RealMachine.Game;
 using Newtonsoft.Json;
-using Modules.UI;
 using UnityGameFramework.Runtime;
-using Modules.Customize;
 using DG.Tweening;
 using UnityEngine.SceneManagement;
-using Modules.Debugger;
 using GameEntry = GameMain.GameEntry;
 public class RoomForm:CCommon.CUGuiForm
 {

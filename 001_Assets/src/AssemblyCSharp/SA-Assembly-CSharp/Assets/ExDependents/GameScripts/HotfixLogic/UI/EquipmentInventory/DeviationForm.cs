@@ -3,8 +3,6 @@ using MAVLink;
 using System;
 using System.Net;
 using System.Net.Sockets;
-using UI;
-using UI.DialogObject;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

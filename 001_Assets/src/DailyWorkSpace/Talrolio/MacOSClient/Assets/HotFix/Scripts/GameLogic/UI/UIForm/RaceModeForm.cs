@@ -185,7 +185,7 @@ public class RaceModeForm : CUGuiForm
     #region OnEvents
     private void OnJoinRoomMenuButtonClick()
     {
-        GameMain.GameEntry.UI.OpenUIForm(GameMain.UIFormId.SelectRoomForm, m_ProcedureRoom);
+        GameMain.UIExtension.OpenUIForm(GameMain.GameEntry.UI, GameMain.UIFormId.SelectRoomForm, m_ProcedureRoom);
         Close(true);
     }
     private void OnCreateRoomMenuButtonClick()

@@ -1,0 +1,10 @@
+namespace GameMain
+{
+    /// <summary>
+    /// 飞机相册列表(一页)
+    /// </summary>
+    public class SnapInfoList
+    {
+        public SnapInfo[] snaplist;
+    }
+}
