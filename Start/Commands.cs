@@ -23,6 +23,13 @@ namespace Start
         public double Run(string line)
         {
             string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length > 1 && words[1].StartsWith("\""))
+            {
+                // a PATH holding spaces is written in quotes: click "List/NoticeItem 1"
+                string rest = line.Trim().Substring(words[0].Length).TrimStart();
+                int close = rest.IndexOf('"', 1);
+                words = close < 0 ? words : new[] { words[0], rest.Substring(1, close - 1), rest.Substring(close + 1).Trim() }.Where(w => w.Length > 0).ToArray();
+            }
             if (words.Length == 0 || words[0].StartsWith("#"))
             {
                 return 0;
@@ -59,21 +66,30 @@ namespace Start
             return 0;
         }
 
-        /// <summary>Finds a GameObject by names joined with '/'; the first name may stand at any depth.</summary>
+        /// <summary>Finds a GameObject by names joined with '/'; the first name may stand at any depth.
+        /// A name may end with [N] to take the N-th object of that name (from 0), where several share it.</summary>
         public static GameObject Find(string path)
         {
             string[] names = path.Split('/');
             var found = new List<GameObject>();
+            string first = NameAndIndex(names[0], out int firstIndex);
             foreach (GameObject root in EngineLoop.Roots)
             {
-                Collect(root.transform, names[0], found);
+                Collect(root.transform, first, found);
             }
-            foreach (GameObject start in found.OrderBy(go => go.activeInHierarchy ? 0 : 1))
+            IEnumerable<GameObject> starts = found.OrderBy(go => go.activeInHierarchy ? 0 : 1);
+            if (firstIndex >= 0)
+            {
+                starts = found.Where(go => go.activeInHierarchy).Skip(firstIndex).Take(1);
+            }
+            foreach (GameObject start in starts)
             {
                 Transform current = start.transform;
                 for (int i = 1; i < names.Length && current != null; i++)
                 {
-                    current = current.Find(names[i]);
+                    string name = NameAndIndex(names[i], out int index);
+                    current = Enumerable.Range(0, current.childCount).Select(current.GetChild)
+                        .Where(child => child.name == name).Skip(Math.Max(index, 0)).FirstOrDefault();
                 }
                 if (current != null)
                 {
@@ -81,6 +97,17 @@ namespace Start
                 }
             }
             throw new ArgumentException("no object at " + path);
+        }
+
+        private static string NameAndIndex(string name, out int index)
+        {
+            index = -1;
+            int open = name.LastIndexOf('[');
+            if (open > 0 && name.EndsWith("]") && int.TryParse(name.Substring(open + 1, name.Length - open - 2), out index))
+            {
+                return name.Substring(0, open);
+            }
+            return name;
         }
 
         private static void Collect(Transform transform, string name, List<GameObject> found)

@@ -38,7 +38,11 @@ namespace Start
             builtin.AddComponent<DebuggerComponent>();
             builtin.AddComponent<DownloadComponent>();
             builtin.AddComponent<SceneComponent>();
-            builtin.AddComponent<EntityComponent>();
+            EntityComponent entity = builtin.AddComponent<EntityComponent>();
+            foreach (string group in new[] { "Drone", "Effect", "Bullet", "Balloon", "ARAvoiding" })
+            {
+                entity.AddEntityGroup(group);
+            }
 
             SoundComponent sound = builtin.AddComponent<SoundComponent>();
             foreach (string group in new[] { "Music", "Sound", "UISound" })

@@ -15,53 +15,89 @@ using Xunit;
 
 namespace Tests
 {
+    public static class DroneSettings
+    {
+        // the app reads these at its start (before the shared app is built): the drones' broadcast address on loopback,
+        // and a host name that resolves here for the network check (the network time URL is read at each try)
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        public static void Apply()
+        {
+            if (Environment.GetEnvironmentVariable("DRONE_BROADCAST_ADDRESS") == null) Environment.SetEnvironmentVariable("DRONE_BROADCAST_ADDRESS", "127.255.255.255");
+            if (Environment.GetEnvironmentVariable("DRONE_NETWORK_HOST") == null) Environment.SetEnvironmentVariable("DRONE_NETWORK_HOST", Dns.GetHostName());
+        }
+    }
+
     /// <summary>A drone stand-in (stubs/Drone) run as a child process on its own loopback address.</summary>
     public sealed class DroneProcess : IDisposable
     {
-        public readonly string Ip;
-        public readonly string StatePath;
-        private readonly Process m_Process;
-        private readonly StringBuilder m_Output = new StringBuilder();
+        private readonly Child m_Child;
 
         public DroneProcess(int last, string stateDir)
         {
-            Ip = $"127.0.0.{last}";
-            StatePath = Path.Combine(stateDir, $"drone{last}.json");
-            m_Process = Process.Start(new ProcessStartInfo("dotnet", $"\"{DronePath()}\" --ip {Ip} --state \"{StatePath}\"")
-            {
-                RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
-            });
-            m_Process.OutputDataReceived += (s, e) => { lock (m_Output) m_Output.AppendLine(e.Data); };
-            m_Process.BeginOutputReadLine();
+            m_Child = new Child(Built("Drone"), $"--ip 127.0.0.{last} --state \"{Path.Combine(stateDir, $"drone{last}.json")}\"");
         }
 
-        public string Output { get { lock (m_Output) return m_Output.ToString(); } }
+        public string Output => m_Child.Output;
 
         /// <summary>A typed line on the drone's console (battery N, temp N, sensor X ok|fail, kick, ...).</summary>
-        public void Type(string line) => m_Process.StandardInput.WriteLine(line);
+        public void Type(string line) => m_Child.Process.StandardInput.WriteLine(line);
 
-        public void Dispose()
+        public void Dispose() => m_Child.Dispose();
+
+        /// <summary>A stand-in program of stubs/, its output kept.</summary>
+        public sealed class Child : IDisposable
         {
-            if (m_Process.HasExited) return;
-            m_Process.Kill();
-            m_Process.WaitForExit(5000);
+            public readonly Process Process;
+            private readonly StringBuilder m_Output = new StringBuilder();
+
+            public Child(string dll, string arguments)
+            {
+                Process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" {arguments}")
+                {
+                    RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+                });
+                Process.OutputDataReceived += (s, e) => { lock (m_Output) m_Output.AppendLine(e.Data); };
+                Process.BeginOutputReadLine();
+            }
+
+            public string Output { get { lock (m_Output) return m_Output.ToString(); } }
+
+            public void Dispose()
+            {
+                if (Process.HasExited) return;
+                Process.Kill();
+                Process.WaitForExit(5000);
+            }
         }
 
-        // the stand-in's build output; built once into the test output folder when missing
-        private static string DronePath()
+        // a stand-in's build output; built once into the test output folder when missing
+        public static string Built(string project)
         {
             string root = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "stubs", "Drone"))) root = Path.GetDirectoryName(root.TrimEnd('/', '\\'));
-            string output = Path.Combine(AppContext.BaseDirectory, "drone");
-            string dll = Path.Combine(output, "Drone.dll");
+            while (!Directory.Exists(Path.Combine(root, "stubs", project))) root = Path.GetDirectoryName(root.TrimEnd('/', '\\'));
+            string output = Path.Combine(AppContext.BaseDirectory, project.ToLowerInvariant());
+            string dll = Path.Combine(output, project + ".dll");
             lock (typeof(DroneProcess))
             {
                 if (File.Exists(dll)) return dll;
-                using var build = Process.Start(new ProcessStartInfo("dotnet", $"build \"{Path.Combine(root, "stubs", "Drone")}\" -o \"{output}\"") { RedirectStandardOutput = true });
+                using var build = Process.Start(new ProcessStartInfo("dotnet", $"build \"{Path.Combine(root, "stubs", project)}\" -o \"{output}\"") { RedirectStandardOutput = true });
                 build.StandardOutput.ReadToEnd();
                 build.WaitForExit();
             }
             return dll;
+        }
+    }
+
+    /// <summary>The web API stand-in (stubs/WebApi) as a child process on a free port (the network time).</summary>
+    public static class WebApiProcess
+    {
+        public static DroneProcess.Child Start(out int port)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return new DroneProcess.Child(DroneProcess.Built("WebApi"), $"--port {port}");
         }
     }
 
@@ -82,7 +118,7 @@ namespace Tests
         {
             foreach (DroneProcess drone in m_Drones) drone.Dispose();
             // the app forgets the stopped drones (no more announcements)
-            RunningApp.RunUntil(() => GameMain.GameEntry.DroneMgr.NetDeviceDict.IsEmpty, 60 * 8);
+            if (m_Drones.Count > 0) RunSeconds(8, () => Drones.NetDeviceDict.IsEmpty);
         }
 
         private DroneProcess StartDrone(int last)
@@ -168,11 +204,85 @@ namespace Tests
             Assert.Null(Drones.LinkedPlane);
             Assert.True(RunSeconds(3, () => Drones.NetDeviceDict.Count == 1));
             drone.Dispose();
-            Assert.True(RunSeconds(8, () => offline.Count > 0));
+            Assert.True(RunSeconds(8, () => offline.Contains("250805000002")));
             RunSeconds(0.3f);
             CloseForms();
-            Assert.Equal("250805000002", offline[0]);
             Assert.Empty(Drones.NetDeviceDict);
+        }
+
+        // connects the drone at that address by hand, as in DeviceForm (select it, then the connect button)
+        private void ConnectByHand(string ip)
+        {
+            Assert.True(RunSeconds(10, () => Drones.NetDeviceDict.ContainsKey(ip)));
+            if (GameMain.GameEntry.UI.GetUIForm(UIFormId.DeviceForm) == null) OpenDeviceForm();
+            RunSeconds(0.3f);
+            Do("click m_DeviceItemPrefab(Clone)");
+            Do("click DeviceForm/m_FightOrUnfightButton");
+            Assert.True(RunSeconds(5, () => Drones.LinkedPlane?.IPAddressString == ip));
+        }
+
+        [Fact]
+        public void RenamedDroneKeepsItsNameWhenTheListIsLoadedAgain()
+        {
+            StartDrone(4);
+            Assert.True(RunSeconds(10, () => Drones.NetDeviceDict.Count == 1));
+            OpenDeviceForm();
+            RunSeconds(0.3f);
+            Do("click m_DeviceItemPrefab(Clone)");
+            Do("type DeviceForm/m_DroneNameInputField Falcon");
+            CloseForms();
+            OpenDeviceForm();
+            RunSeconds(0.3f);
+            string shown = Show("DeviceForm/m_DeviceItemParent");
+            CloseForms();
+            Assert.Contains("m_DroneNameText: Falcon", shown);
+        }
+
+        [Fact]
+        public void LinkedDroneIsActivatedThroughActivateForm()
+        {
+            // the network time comes from the web API stand-in (the shared app's, else one of its own)
+            int port = 0;
+            using DroneProcess.Child web = Environment.GetEnvironmentVariable("DRONE_NETWORK_TIME_URL") != null ? null : WebApiProcess.Start(out port);
+            if (web != null) Environment.SetEnvironmentVariable("DRONE_NETWORK_TIME_URL", $"http://127.0.0.1:{port}/");
+            StartDrone(5);
+            ConnectByHand("127.0.0.5");
+            Assert.True(RunSeconds(8, () => !Drones.GetActivateStatus() && GameMain.GameEntry.Http.NetworkDateTime != default));
+            CloseForms();
+            GameMain.GameEntry.UI.OpenUIForm(UIFormId.ActivateForm, new ActivateForm.ActivatePilot(true));
+            RunSeconds(0.5f);
+            Do("click ActivateForm/m_OperateButton");
+            RunSeconds(3.5f);
+            string shown = Show("ActivateForm");
+            CloseForms();
+            Assert.Contains("Activation succeeded.", shown);
+            Assert.True(Drones.GetActivateStatus());
+            Assert.Contains("activated at", m_Drones[0].Output);
+        }
+
+        [Fact]
+        public void StatusFollowsTheDroneAndLowBatteryShowsAsWarning()
+        {
+            DroneProcess drone = StartDrone(6);
+            ConnectByHand("127.0.0.6");
+            CloseForms();
+            drone.Type("battery 10");
+            drone.Type("temp 61");
+            drone.Type("sensor baro fail");
+            Assert.True(RunSeconds(3, () => Drones.LinkedPlane.BatteryVolume == 10 && Drones.LinkedPlane.Temperature == 61));
+            GameMain.GameEntry.UI.OpenUIForm(UIFormId.SelfStatusForm, Drones.LinkedPlane.NetDevice);
+            RunSeconds(0.5f);
+            var form = (StatusForm)GameMain.GameEntry.UI.GetUIForm(UIFormId.SelfStatusForm);
+            string shown = Show("StatusForm");
+            Sprite power = form.transform.Find("m_PowerBackground").GetComponent<Image>().overrideSprite;
+            Sprite barometer = form.transform.Find("m_BarometerBackground").GetComponent<Image>().overrideSprite;
+            Sprite imu = form.transform.Find("m_IMUBackground").GetComponent<Image>().overrideSprite;
+            CloseForms();
+            Assert.Contains("m_PowerText: 10", shown);
+            Assert.Contains("m_TemperatureText: 61", shown);
+            Assert.Equal("m_WarningBgSprite", power.name);
+            Assert.Equal("m_WarningBgSprite", barometer.name);
+            Assert.Equal("m_NormalBgSprite", imu.name);
         }
 
         // the rules the jobs rest on: MAVLink frames as the app reads them (UDP bytes and TCP stream), and the offline timeout

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using MAVLink;
-using static DroneManager;
+using static GameMain.DroneManager;
 using Cysharp.Threading.Tasks;
 
 namespace GameMain

@@ -39,6 +39,33 @@ namespace Modules.RealMachine
         }
 
         /// <summary>
+        /// 连发激光
+        /// </summary>
+        /// <param name="frequency">频率</param>
+        public void MultiLaser(byte frequency)
+        {
+            TCPSendPlaneCommand(this.LinkedPlane, CommunicationMgr.MavLink.Plane_Cmd_MultiLaser(MyPlaneid, frequency));
+        }
+
+        /// <summary>
+        /// 循环连发激光
+        /// </summary>
+        /// <param name="frequency">频率</param>
+        /// <param name="loops">循环次数</param>
+        public void Plane_Cmd_MultiLoopLaser(byte frequency, byte loops)
+        {
+            TCPSendPlaneCommand(this.LinkedPlane, CommunicationMgr.MavLink.Plane_Cmd_MultiLoopLaser(MyPlaneid, frequency, loops));
+        }
+
+        /// <summary>
+        /// 停止激光
+        /// </summary>
+        public void StopLaser()
+        {
+            TCPSendPlaneCommand(this.LinkedPlane, CommunicationMgr.MavLink.Plane_Cmd_StopLaser(MyPlaneid));
+        }
+
+        /// <summary>
         /// 被击中
         /// </summary>
         /// <param name="ep">被击中飞机的地址</param>

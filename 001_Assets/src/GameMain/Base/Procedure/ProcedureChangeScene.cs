@@ -14,6 +14,7 @@ namespace GameMain
     {
         private bool m_IsChangeSceneComplete = false;
         private Type m_NextProcedureType = null;
+        private string m_SceneAssetName = null;
 
         public override bool UseNativeDialog
         {
@@ -29,6 +30,7 @@ namespace GameMain
 
             m_IsChangeSceneComplete = false;
             m_NextProcedureType = null;
+            m_SceneAssetName = null;
 
             GameEntry.Event.Subscribe(LoadSceneSuccessEventArgs.EventId, OnLoadSceneSuccess);
             GameEntry.Event.Subscribe(LoadSceneFailureEventArgs.EventId, OnLoadSceneFailure);
@@ -56,7 +58,20 @@ namespace GameMain
                 return;
             }
 
-            GameEntry.Scene.LoadScene(AssetUtility.GetSceneAsset(drScene.AssetName), this);
+            // 目标场景正在卸载时（例如重新进入同一场景），等卸载完成后再加载
+            m_SceneAssetName = AssetUtility.GetSceneAsset(drScene.AssetName);
+            LoadSceneWhenUnloaded();
+        }
+
+        private void LoadSceneWhenUnloaded()
+        {
+            if (m_SceneAssetName == null || GameEntry.Scene.SceneIsUnloading(m_SceneAssetName))
+            {
+                return;
+            }
+
+            GameEntry.Scene.LoadScene(m_SceneAssetName, this);
+            m_SceneAssetName = null;
         }
 
         protected override void OnLeave(IFsm<IProcedureManager> procedureOwner, bool isShutdown)
@@ -71,6 +86,7 @@ namespace GameMain
         {
             base.OnUpdate(procedureOwner, elapseSeconds, realElapseSeconds);
 
+            LoadSceneWhenUnloaded();
             if (!m_IsChangeSceneComplete)
             {
                 return;

@@ -9,6 +9,7 @@ namespace GameMain
     public class ProcedureMain : ProcedureBase
     {
         private bool m_GotoMenu = false;
+        private GameBase m_NextGame = null;
 
         public override bool UseNativeDialog
         {
@@ -64,6 +65,23 @@ namespace GameMain
         }
 
         /// <summary>
+        /// 当前玩法（编队飞行、单机编程、多机编程）。
+        /// </summary>
+        public GameBase CurrentGame
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// 菜单选择下一次进入时的玩法，未选择时为编队飞行。
+        /// </summary>
+        public void SetNextGame(GameBase game)
+        {
+            m_NextGame = game;
+        }
+
+        /// <summary>
         /// 返回菜单。
         /// </summary>
         public void GotoMenu()
@@ -76,11 +94,24 @@ namespace GameMain
             base.OnEnter(procedureOwner);
 
             m_GotoMenu = false;
+            CurrentGame = m_NextGame ?? new FormationGame();
+            m_NextGame = null;
+            CurrentGame.Initialize();
+        }
+
+        protected override void OnLeave(IFsm<IProcedureManager> procedureOwner, bool isShutdown)
+        {
+            CurrentGame.Shutdown();
+            CurrentGame = null;
+
+            base.OnLeave(procedureOwner, isShutdown);
         }
 
         protected override void OnUpdate(IFsm<IProcedureManager> procedureOwner, float elapseSeconds, float realElapseSeconds)
         {
             base.OnUpdate(procedureOwner, elapseSeconds, realElapseSeconds);
+
+            CurrentGame.Update(elapseSeconds, realElapseSeconds);
 
             if (m_GotoMenu)
             {

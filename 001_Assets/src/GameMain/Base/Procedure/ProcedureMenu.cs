@@ -159,5 +159,35 @@ namespace GameMain
         {
             m_NextProcedureName = "ProcedureDrivingAR";
         }
+
+        /// <summary>
+        /// 单机指令编程。
+        /// </summary>
+        /// <param name="fromLab">是否从实验室新建程序进入</param>
+        /// <param name="openSkill">是否打开已保存的作品</param>
+        public void OnSingleProgramButtonClickEvent(bool fromLab, bool openSkill)
+        {
+            OpenProgramming(new SingleProgramming(), openSkill);
+        }
+
+        /// <summary>
+        /// 多机指令编程。
+        /// </summary>
+        /// <param name="fromLab">是否从实验室新建程序进入</param>
+        /// <param name="openSkill">是否打开已保存的作品</param>
+        public void OnTeamProgramButtonClickEvent(bool fromLab, bool openSkill)
+        {
+            OpenProgramming(new TeamProgramming(), openSkill);
+        }
+
+        private void OpenProgramming(GameBase programming, bool openSkill)
+        {
+            GameEntry.Setting.SetBool("OpenSkillForm", openSkill);
+            GameEntry.Setting.Save();
+
+            ProcedureMain procedureMain = (ProcedureMain)GameEntry.Procedure.GetProcedure<ProcedureMain>();
+            procedureMain.SetNextGame(programming);
+            m_NextProcedureName = "ProcedureMain";
+        }
     }
 }

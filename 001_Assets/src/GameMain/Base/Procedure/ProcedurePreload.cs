@@ -64,6 +64,8 @@ namespace GameMain
                 }
             }
 
+            // 提示界面常驻，供 ShowMessageMgr 显示提示
+            GameEntry.UI.OpenUIForm(UIFormId.TipsForm);
             ChangeState<ProcedureLogin>(procedureOwner);
         }
 

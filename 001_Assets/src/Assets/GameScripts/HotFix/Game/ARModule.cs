@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using FrostweepGames.VoicePro;
 using GameMain;
 using GameMain.Constant;
-using GameMain.Module;
 using OpenCVForUnity.Calib3dModule;
 using OpenCVForUnity.CoreModule;
 using OpenCVForUnity.ImgprocModule;

@@ -245,6 +245,14 @@ namespace GameMain
             }
         }
 
+        // 上传舞步的状态(FormationLargeDialogInfo.Status)
+        public enum UploadStatus : byte
+        {
+            Uploading = 0,
+            Success = 1,
+            Failure = 2
+        }
+
         // 大对话框显示信息
         public struct FormationLargeDialogInfo
         {

@@ -1,4 +1,5 @@
 using com.zalbevia.f09.ar;
+using com.zalbevia.f09.arModule;
 using DG.Tweening;
 using Modules.RealMachine;
 using GameFramework;
@@ -585,8 +586,8 @@ namespace GameMain
             m_SettingButton.onClick.RemoveAllListeners();
             m_SettingButton.onClick.AddListener(OnSettingButtonClickEvent);
 
-            m_CameraScrollRect.AddEventTriggerEvent(EventTriggerType.BeginDrag, OnCameraScrollRectBeginDrag);
-            m_CameraScrollRect.AddEventTriggerEvent(EventTriggerType.EndDrag, OnCameraScrollRectEndDrag);
+            m_CameraScrollRect.AddEventTriggerEvent(EventTriggerType.BeginDrag, e => OnCameraScrollRectBeginDrag((PointerEventData)e));
+            m_CameraScrollRect.AddEventTriggerEvent(EventTriggerType.EndDrag, e => OnCameraScrollRectEndDrag((PointerEventData)e));
 
             // 起飞/降落区
             m_TakeOffButton.AddEventTriggerEvent(EventTriggerType.PointerDown, OnTakeOffButtonPointerDown);

@@ -17,7 +17,7 @@ namespace GameMain
             string patternTaiwan = @"^(5|6|9)\d{7}$";
             string patternJapan = @"^09\d{8}$";//日本移动电话8位号码
             string patternInternational = @"^\+\d{1,3}\d{7,14}$";// 国际移动电话7-14位号码
-            bool mainlan = Regex.IsMatch(value, patternMainland);
+            bool mainlan = Regex.IsMatch(value ??= string.Empty, patternMainland);
             bool macao = Regex.IsMatch(value, patternMacao);
             bool taiwan = Regex.IsMatch(value, patternTaiwan);
             bool japan = Regex.IsMatch(value, patternJapan);
@@ -37,7 +37,7 @@ namespace GameMain
             // 编写一个正则表达式来验证邮箱地址的规则
             string pattern = @"^[a-zA-Z0-9_-]+@[a-zA-Z0-9_-]+(\.[a-zA-Z0-9_-]+)+$";
             string patternOther = @"^[a-zA-Z0-9._%+-]+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,}$";
-            bool email = Regex.IsMatch(value, pattern) || Regex.IsMatch(value, patternOther);
+            bool email = Regex.IsMatch(value ??= string.Empty, pattern) || Regex.IsMatch(value, patternOther);
             return email;
         }
 

@@ -195,7 +195,7 @@ namespace GameMain
                 m_SingleProgramming.WebForm.DisableOrEnableWebForm(false, otherFormEnable);
             }
 
-            Close(isShutdown: true, 0.3f);
+            Close(true, 0.3f);
         }
 
         private void OnStopButtonClickEvent()
@@ -223,7 +223,7 @@ namespace GameMain
             {
                 sn = sn
             };
-            byte[] ipBytes = new byte[4] { 192, 168, 100, 1 };
+            byte[] ipBytes = IPAddress.Parse(Environment.GetEnvironmentVariable("DRONE_FIXED_ADDRESS") ?? "192.168.100.1").GetAddressBytes();
             IPAddress ipAddress = new IPAddress(ipBytes);
             byte ipEndValue = ipBytes[3]; // 255表示广播地址
             int port = 8085;

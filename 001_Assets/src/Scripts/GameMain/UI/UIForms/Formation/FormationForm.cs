@@ -1287,7 +1287,7 @@ namespace GameMain
             else if (m_StoreDanceStepInfo.dronenum > drones)
             {
                 m_FormationSmallDialog.RefreshSmallDialog(
-                    content: new FormationSmallDialog.FormationSmallDialogInfo()
+                    info: new FormationSmallDialog.FormationSmallDialogInfo()
                     {
                         Title = GameEntry.Localization.GetString("60003"),
                         Message = string.Format(GameEntry.Localization.GetString("60046"), m_StoreDanceStepInfo.dronenum, m_StoreDanceStepInfo.dronenum),
@@ -1335,7 +1335,7 @@ namespace GameMain
             string danceName = GameEntry.ExternalData.GetDanceStepName(m_StoreDanceStepInfo);
             int configuredDroneCount = m_StoreDanceStepInfo.dronenum;
             m_FormationLargeDialog.RefreshLargeDialog(
-                content: new FormationLargeDialog.FormationLargeDialogInfo()
+                info: new FormationLargeDialog.FormationLargeDialogInfo()
                 {
                     Status = (byte)FormationLargeDialog.UploadStatus.Uploading,
                     Title = GameEntry.Localization.GetString("60052"),
@@ -1395,7 +1395,7 @@ namespace GameMain
             string danceName = GameEntry.ExternalData.GetDanceStepName(m_StoreDanceStepInfo);
             int configuredDroneCount = m_StoreDanceStepInfo.dronenum;
             m_FormationLargeDialog.RefreshLargeDialog(
-                content: new FormationLargeDialog.FormationLargeDialogInfo()
+                info: new FormationLargeDialog.FormationLargeDialogInfo()
                 {
                     Status = success ? (byte)FormationLargeDialog.UploadStatus.Success : (byte)FormationLargeDialog.UploadStatus.Failure,
                     Title = success ? GameEntry.Localization.GetString("60103") : GameEntry.Localization.GetString("60104"),
@@ -1913,7 +1913,7 @@ namespace GameMain
             m_ReportNumberCoroutine = StartCoroutine(LinkedPlanesReportNumber());
             UpdateFormationFormByFormationProgress(FormationProgress.TakeOffCheck);
             m_FormationLargeDialog.RefreshLargeDialog(
-                content: new FormationLargeDialog.FormationLargeDialogInfo()
+                info: new FormationLargeDialog.FormationLargeDialogInfo()
                 {
                     Status = 0,
                     Title = GameEntry.Localization.GetString("60004"),
@@ -2025,7 +2025,7 @@ namespace GameMain
             {
                 m_ReportedNumber = false;
                 m_FormationLargeDialog.RefreshLargeDialog(
-                    content: new FormationLargeDialog.FormationLargeDialogInfo()
+                    info: new FormationLargeDialog.FormationLargeDialogInfo()
                     {
                         Status = 0,
                         Title = GameEntry.Localization.GetString("60004"),
@@ -2464,7 +2464,7 @@ namespace GameMain
         {
             SendTimeSyncToLinkedPlanes();
             m_FormationLargeDialog.RefreshLargeDialog(
-                content: new FormationLargeDialog.FormationLargeDialogInfo()
+                info: new FormationLargeDialog.FormationLargeDialogInfo()
                 {
                     Status = 0,
                     Title = GameEntry.Localization.GetString("60097"),
@@ -2511,7 +2511,7 @@ namespace GameMain
                 int failureCount = m_StartTimeSyncLinkedPlanesCount - successCount;
                 m_StartTimeSyncLinkedPlanesCount = 0;
                 m_FormationLargeDialog.RefreshLargeDialog(
-                    content: new FormationLargeDialog.FormationLargeDialogInfo()
+                    info: new FormationLargeDialog.FormationLargeDialogInfo()
                     {
                         Status = 1,
                         Title = GameEntry.Localization.GetString("60097"),

@@ -134,7 +134,7 @@ namespace GameMain
             if (m_WebFormInvisible)
             {
                 Debug.Log("界面遮挡恢复,显示网页界面!");
-                m_TeamProgramming.WebForm.DisableOrEnableWebForm();
+                m_TeamProgramming.WebForm.DisableOrEnableWebForm(false, false);
             }
         }
 
@@ -178,7 +178,7 @@ namespace GameMain
             if (ne.Modified)
             {
                 m_ReturnConfirmed = false;
-                m_TeamProgramming.WebForm.DisableOrEnableWebForm(true);
+                m_TeamProgramming.WebForm.DisableOrEnableWebForm(true, false);
                 GameEntry.UI.OpenDialog(new DialogParams()
                 {
                     Mode = 3,
@@ -188,7 +188,7 @@ namespace GameMain
                     OnClickConfirm = (userData) =>
                     {
                         m_ReturnConfirmed = true;
-                        m_TeamProgramming.WebForm.DisableOrEnableWebForm();
+                        m_TeamProgramming.WebForm.DisableOrEnableWebForm(false, false);
                         OnSaveButtonClickEvent();
                     },
                     CancelText = GameEntry.Localization.GetString("90045"),
@@ -202,7 +202,7 @@ namespace GameMain
                     },
                     OnClickClose = (userData) =>
                     {
-                        m_TeamProgramming.WebForm.DisableOrEnableWebForm();
+                        m_TeamProgramming.WebForm.DisableOrEnableWebForm(false, false);
                     }
                 });
             }
@@ -305,7 +305,7 @@ namespace GameMain
         private void OnFormationButtonClickEvent()
         {
             m_WebFormInvisible = true;
-            m_TeamProgramming.WebForm.DisableOrEnableWebForm(true);
+            m_TeamProgramming.WebForm.DisableOrEnableWebForm(true, false);
             ProcedureMain procedureMain = GameEntry.Procedure.CurrentProcedure as ProcedureMain;
             procedureMain.DanceStepInfo = default;
             procedureMain.DanceStepFolderPath = null;
@@ -316,7 +316,7 @@ namespace GameMain
         private void OnGenerateButtonClickEvent()
         {
             m_WebFormInvisible = true;
-            m_TeamProgramming.WebForm.DisableOrEnableWebForm(true);
+            m_TeamProgramming.WebForm.DisableOrEnableWebForm(true, false);
             (m_TeamProgramming.Adapter as TeamGameProgrammingAdapter).SetDanceStepFolderName(m_CreateTime);
             UpdateGenerateDialog(true, 0);
             ProgrammingUtility.SendWebMessage(new FunctionReturnData { FuncType = FunctionCode.RequestBlockJson });
@@ -352,14 +352,14 @@ namespace GameMain
         private void OnCloseGenerateDialogButtonClickEvent()
         {
             m_WebFormInvisible = false;
-            m_TeamProgramming.WebForm.DisableOrEnableWebForm();
+            m_TeamProgramming.WebForm.DisableOrEnableWebForm(false, false);
             UpdateGenerateDialog(false, 0);
         }
 
         private void OnGenerateDialogSimulationButtonClickEvent()
         {
             m_WebFormInvisible = true;
-            m_TeamProgramming.WebForm.DisableOrEnableWebForm(true);
+            m_TeamProgramming.WebForm.DisableOrEnableWebForm(true, false);
 
             string danceStepFolder = $"{Application.persistentDataPath}/{m_UserID}/ScratchDanceSteps/";
             string danceStepFolderPath = $"{danceStepFolder}/{m_CreateTime}/";
