@@ -259,13 +259,26 @@ namespace Tests
         // the rules the jobs rest on
 
         [Fact]
-        public void EveryWebRequestHasItsResponseAtTheNextId()
+        public void EveryRequestPacketComesBackAsItsResponseEvent()
         {
-            var ids = typeof(HttpComponent).Assembly.GetTypes().Where(t => !t.IsAbstract && t.GetCustomAttributes(typeof(WebAttribute), false).Length > 0)
-                .ToDictionary(t => t, t => ((WebAttribute)t.GetCustomAttributes(typeof(WebAttribute), false)[0]).Id);
-            foreach (var request in ids.Where(p => p.Key.IsSubclassOf(typeof(WebRequestPacketBase)) && p.Value < 20000))
+            Account("13900000042", "pass4242");
+            var web = typeof(HttpComponent).Assembly.GetTypes().Where(t => !t.IsAbstract && t.GetCustomAttributes(typeof(WebAttribute), false).Length > 0)
+                .ToDictionary(t => ((WebAttribute)t.GetCustomAttributes(typeof(WebAttribute), false)[0]).Id, t => t);
+            var waiting = new HashSet<int>();
+            EventHandler<GameEventArgs> handler = (s, e) => waiting.Remove(e.Id);
+            var requests = web.Where(p => p.Value.IsSubclassOf(typeof(WebRequestPacketBase)) && p.Key < 20000).ToList();
+            Assert.True(requests.Count > 30);
+            foreach (var request in requests)
             {
-                Assert.Contains(ids, p => p.Value == request.Value + 1 && p.Key.IsSubclassOf(typeof(WebResponsePacketBase)));
+                var create = request.Value.GetMethod("Create");
+                object[] args = create.GetParameters().Select(a => a.ParameterType == typeof(string) ? "13900000042"
+                    : a.ParameterType == typeof(DateTime) ? DateTime.Now : a.ParameterType == typeof(object) ? null : Convert.ChangeType(1, a.ParameterType)).ToArray();
+                int eventId = (int)web[request.Key + 1].GetField("EventId").GetValue(null);
+                waiting.Add(eventId);
+                GameMain.GameEntry.Event.Subscribe(eventId, handler);
+                typeof(HttpComponent).GetMethod("AddWebRequest").MakeGenericMethod(request.Value).Invoke(GameMain.GameEntry.Http, new[] { create.Invoke(null, args) });
+                Assert.True(Until(() => !waiting.Contains(eventId)), request.Value.Name);
+                GameMain.GameEntry.Event.Unsubscribe(eventId, handler);
             }
         }
 

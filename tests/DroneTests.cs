@@ -285,6 +285,34 @@ namespace Tests
             Assert.Equal("m_NormalBgSprite", imu.name);
         }
 
+        [Fact]
+        public void StatusFormOpensFromTheFormationScreenAndFollowsTheDrone()
+        {
+            DroneProcess drone = StartDrone(7);
+            Assert.True(RunSeconds(10, () => Drones.NetDeviceDict.ContainsKey("127.0.0.7")));
+            Do("click LoginForm/m_VisitorLoginButton");
+            // the menu connects the drone; an unactivated one opens ActivateForm, closed here
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.ActivateForm)));
+            Do("click ActivateForm/m_CloseButton");
+            Do("click MenuForm/m_FormationButton");
+            Assert.True(RunSeconds(6, () => Show("FormationForm/m_FormationItemsParent").Contains("m_PlaneIdText: 7")));
+            Do("click m_FormationItemPrefab(Clone)/m_BackgroundButton");
+            Do("click FormationForm/m_FormationDetailPanel/m_StatusButton");
+            drone.Type("battery 15");
+            drone.Type("temp 70");
+            string shown = null;
+            Assert.True(RunSeconds(3, () => (shown = Show("StatusForm")).Contains("m_PowerText: 15") && shown.Contains("m_TemperatureText: 70")));
+            // back to the menu, then the visitor logs out
+            Do("click FormationForm/m_ReturnButton");
+            Do("click DialogForm/Mode2/m_ConfirmButton");
+            Assert.True(RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
+            foreach (var form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => f.Logic is FormationForm || f.Logic is StatusForm).ToArray())
+                GameMain.GameEntry.UI.CloseUIForm(form);
+            Do("click MenuForm/m_UserButton");
+            Do("click DialogForm/Mode2/m_ConfirmButton");
+            Assert.True(RunSeconds(5, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLogin));
+        }
+
         // the rules the jobs rest on: MAVLink frames as the app reads them (UDP bytes and TCP stream), and the offline timeout
 
         private static readonly IPEndPoint s_From = new IPEndPoint(IPAddress.Parse("127.0.0.2"), 8085);

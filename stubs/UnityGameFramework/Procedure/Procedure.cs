@@ -24,7 +24,8 @@ namespace GameFramework.Procedure
     {
         private Fsm<IProcedureManager> m_ProcedureFsm;
 
-        internal override int Priority => -2;
+        // the procedure FSM is polled by the FSM manager (priority 1), before the UI manager (0) opens loaded forms
+        internal override int Priority => 1;
 
         public ProcedureBase CurrentProcedure => (ProcedureBase)m_ProcedureFsm?.CurrentState;
         public float CurrentProcedureTime => m_ProcedureFsm != null ? m_ProcedureFsm.CurrentStateTime : 0f;
