@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.Networking.DownloadHandler, DownloadHandlerBuffer and DownloadHandlerFile:
-// receive the response body of a UnityWebRequest (in memory, or written to a file).
+// Stand-in for Unity's UnityEngine.Networking.DownloadHandler and DownloadHandlerBuffer:
+// receive the response body of a UnityWebRequest in memory.
 using System;
 using System.IO;
 using System.Text;
@@ -52,34 +52,5 @@ namespace UnityEngine.Networking
             if (m_Bytes != null) return m_Bytes;
             lock (m_Stream) return m_Stream.ToArray();
         }
-    }
-
-    public sealed class DownloadHandlerFile : DownloadHandler
-    {
-        readonly string m_Path;
-        FileStream m_File;
-
-        public DownloadHandlerFile(string path) { m_Path = path; }
-
-        internal override void Begin(long contentLength)
-        {
-            string dir = Path.GetDirectoryName(Path.GetFullPath(m_Path));
-            if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-            m_File = new FileStream(m_Path, FileMode.Create, FileAccess.Write);
-        }
-
-        internal override void Receive(byte[] buffer, int count) { m_File.Write(buffer, 0, count); }
-
-        internal override void End() { Close(); }
-
-        void Close()
-        {
-            if (m_File != null) { m_File.Dispose(); m_File = null; }
-        }
-
-        protected override byte[] GetData() { throw new NotSupportedException("Raw data access is not supported for DownloadHandlerFile"); }
-        protected override string GetText() { throw new NotSupportedException("String access is not supported for DownloadHandlerFile"); }
-
-        public override void Dispose() { Close(); }
     }
 }

@@ -42,12 +42,10 @@ namespace UnityEngine.Networking
         public string method { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        public int timeout { get; set; }
         public bool isDone { get; private set; }
         public Result result { get; private set; }
         public string error { get; private set; }
         public long responseCode { get; private set; } = -1;
-        public ulong downloadedBytes { get { return (ulong)Interlocked.Read(ref m_Downloaded); } }
 
         public float downloadProgress
         {
@@ -70,11 +68,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Get(string uri)
         {
             return new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer(), null);
-        }
-
-        public static UnityWebRequest Head(string uri)
-        {
-            return new UnityWebRequest(uri, "HEAD", null, null);
         }
 
         public static UnityWebRequest Put(string uri, byte[] bodyData)
@@ -126,7 +119,6 @@ namespace UnityEngine.Networking
             result = Result.InProgress;
             m_Operation = new UnityWebRequestAsyncOperation { webRequest = this };
             m_Cancel = new CancellationTokenSource();
-            if (timeout > 0) m_Cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             Task.Run(() => Transfer(m_Cancel.Token));
             return m_Operation;
         }

@@ -1,6 +1,6 @@
 // Stand-in for UnityGameFramework's DownloadComponent (and GameFramework's download manager and DownloadInfo):
 // downloads wait for one of a few agents, each fetched with HttpClient into "<path>.download" and moved to the path when
-// complete; start/update/success/failure events are fired on the main thread through the EventComponent.
+// complete; success and failure events are fired on the main thread through the EventComponent.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -182,7 +182,6 @@ namespace UnityGameFramework.Runtime
                 }
                 task.IdleTime = 0f;
                 task.ReportedLength = length;
-                if (length > 0) Fire(DownloadUpdateEventArgs.Create(task.SerialId, task.Path, task.Uri, length, task.UserData));
             }
             while (m_Waiting.Count > 0 && m_Working.Count < Math.Max(1, DownloadAgentHelperCount))
             {
@@ -191,52 +190,11 @@ namespace UnityGameFramework.Runtime
                 task.Status = DownloadStatus.Doing;
                 task.Cancel = new CancellationTokenSource();
                 m_Working.Add(task);
-                Fire(DownloadStartEventArgs.Create(task.SerialId, task.Path, task.Uri, 0L, task.UserData));
                 Run(task);
             }
         }
 
         private void ModuleShutdown() => RemoveAllDownloads();
-    }
-
-    public sealed class DownloadStartEventArgs : GameEventArgs
-    {
-        public static readonly int EventId = typeof(DownloadStartEventArgs).GetHashCode();
-        public override int Id => EventId;
-        public int SerialId { get; private set; }
-        public string DownloadPath { get; private set; }
-        public string DownloadUri { get; private set; }
-        public long CurrentLength { get; private set; }
-        public object UserData { get; private set; }
-
-        public static DownloadStartEventArgs Create(int serialId, string downloadPath, string downloadUri, long currentLength, object userData)
-        {
-            DownloadStartEventArgs e = ReferencePool.Acquire<DownloadStartEventArgs>();
-            e.SerialId = serialId; e.DownloadPath = downloadPath; e.DownloadUri = downloadUri; e.CurrentLength = currentLength; e.UserData = userData;
-            return e;
-        }
-
-        public override void Clear() { SerialId = 0; DownloadPath = null; DownloadUri = null; CurrentLength = 0L; UserData = null; }
-    }
-
-    public sealed class DownloadUpdateEventArgs : GameEventArgs
-    {
-        public static readonly int EventId = typeof(DownloadUpdateEventArgs).GetHashCode();
-        public override int Id => EventId;
-        public int SerialId { get; private set; }
-        public string DownloadPath { get; private set; }
-        public string DownloadUri { get; private set; }
-        public long CurrentLength { get; private set; }
-        public object UserData { get; private set; }
-
-        public static DownloadUpdateEventArgs Create(int serialId, string downloadPath, string downloadUri, long currentLength, object userData)
-        {
-            DownloadUpdateEventArgs e = ReferencePool.Acquire<DownloadUpdateEventArgs>();
-            e.SerialId = serialId; e.DownloadPath = downloadPath; e.DownloadUri = downloadUri; e.CurrentLength = currentLength; e.UserData = userData;
-            return e;
-        }
-
-        public override void Clear() { SerialId = 0; DownloadPath = null; DownloadUri = null; CurrentLength = 0L; UserData = null; }
     }
 
     public sealed class DownloadSuccessEventArgs : GameEventArgs
