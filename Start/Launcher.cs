@@ -1,6 +1,6 @@
 // Builds what the app's launch scene holds: the GameFramework object with the framework's built-in components
 // and the app's custom ones, the procedure list with ProcedureLaunch as entrance, the UI groups and the web
-// request agent helper, then the app's GameEntry.
+// request agent helper, the event system and the main camera, then the app's GameEntry.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -74,6 +74,7 @@ namespace Start
             }
 
             new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
             framework.AddComponent<GameMain.GameEntry>();
             return framework;
         }

@@ -152,8 +152,9 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
+        // on an object that is hidden itself the search takes its whole subtree (panels read their labels while hidden)
         public Component GetComponentInChildren(Type type, bool includeInactive) =>
-            m_Transform.Walk(includeInactive).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
+            m_Transform.Walk(includeInactive || !activeInHierarchy).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) =>
             m_Transform.Walk(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();

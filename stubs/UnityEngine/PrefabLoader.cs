@@ -10,7 +10,10 @@
 // serialized reference field still null (public or [SerializeField]) of that component: a child named after the field
 // holding an object of the field's type (GameObject, Transform, any Component; abstract types get their first concrete
 // subtype), a blank asset for Sprite/Texture/Material, an empty array/list for arrays/lists, a new instance for
-// [Serializable] classes. UI objects (the component or a field type from UnityEngine.UI/EventSystems/TMPro, or a path
+// [Serializable] classes. The rule holds for every component the loader builds, not only the form's: a child's component
+// (and one a view file adds) gets its own null fields filled under its own object; a field whose type an object above
+// it holds points at that object's component. A control made this way carries what Unity's UI menu gives it: its Image,
+// and a Button its label (a child "Text"). UI objects (the component or a field type from UnityEngine.UI/EventSystems/TMPro, or a path
 // with "/UI/") use RectTransforms.
 //
 // View file (optional), read before the null fields are filled: dataPath/<assetPath without "Assets/">.json, e.g.
@@ -66,8 +69,10 @@ namespace UnityEngine
             var root = new GameObject(name, true, rect);
             Component main = null;
             if (type != null && !typeof(Transform).IsAssignableFrom(type)) main = root.AddComponent(type);
-            if (view != null) ApplyNode(root, root, view, rect, main);
+            var added = new List<Component>();
+            if (view != null) ApplyNode(root, root, view, rect, main, added);
             if (main != null) FillNullFields(root, main, rect);
+            foreach (var c in added) FillNullFields(c.gameObject, c, rect);
             return root;
         }
 
@@ -94,7 +99,7 @@ namespace UnityEngine
             catch (Exception ex) { Debug.LogError($"PrefabLoader: bad view file {file}: {ex.Message}"); return null; }
         }
 
-        static void ApplyNode(GameObject root, GameObject go, JObject node, bool rect, Component main)
+        static void ApplyNode(GameObject root, GameObject go, JObject node, bool rect, Component main, List<Component> added)
         {
             if (node["active"] != null && !node["active"].Value<bool>()) go.m_ActiveSelf = false;
             var set = new List<(Component, JObject)>();
@@ -105,6 +110,7 @@ namespace UnityEngine
                     var t = FindType(tn, x => typeof(Component).IsAssignableFrom(x) && !x.IsAbstract);
                     if (t == null) { Debug.LogError($"PrefabLoader: unknown component type '{tn}'"); continue; }
                     var comp = typeof(Transform).IsAssignableFrom(t) ? go.AddComponent(t) : (go.GetComponent(t) ?? go.AddComponent(t));
+                    if (!IsEngineType(t)) added.Add(comp);
                     if (c is JObject co && co["fields"] is JObject cf) set.Add((comp, cf));
                 }
             if (node["children"] is JArray children)
@@ -113,7 +119,7 @@ namespace UnityEngine
                     var cg = new GameObject(ch["name"]?.Value<string>() ?? "GameObject", false, rect);
                     cg.transform.m_Parent = go.transform;
                     go.transform.m_Children.Add(cg.transform);
-                    ApplyNode(root, cg, ch, rect, null);
+                    ApplyNode(root, cg, ch, rect, null, added);
                 }
             // references are resolved once the node's children exist ("@path" may name them)
             foreach (var (comp, cf) in set) SetMembers(root, comp, cf);
@@ -166,9 +172,11 @@ namespace UnityEngine
         }
 
         // Unity deserializes every serialized field: references left empty become the pieces described above.
+        static bool IsEngineType(Type t) => (t.Namespace ?? "").StartsWith("UnityEngine") || t.Namespace == "TMPro";
+
         static void FillNullFields(GameObject root, Component main, bool rect)
         {
-            for (var t = main.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object) && !(t.Namespace ?? "").StartsWith("UnityEngine"); t = t.BaseType)
+            for (var t = main.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object) && !IsEngineType(t); t = t.BaseType)
                 foreach (var f in t.GetFields(Inst | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsStatic || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute))) continue;
@@ -189,6 +197,9 @@ namespace UnityEngine
             if (ft == typeof(Material)) return new Material { name = fieldName };
             if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
             {
+                if (ft != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(ft) && !IsEngineType(ft))
+                    for (var up = root.transform; up != null; up = up.parent)
+                        if (up.gameObject.GetComponent(ft) is Component above) return above;
                 var existing = root.transform.Find(fieldName);
                 GameObject child;
                 if (existing != null) child = existing.gameObject;
@@ -206,7 +217,19 @@ namespace UnityEngine
                 if (ct == null) return null;
                 // a control made from Unity's UI menu carries the Image that is its target graphic
                 if (typeof(UI.Selectable).IsAssignableFrom(ct) && child.GetComponent<UI.Image>() == null) child.AddComponent<UI.Image>();
-                return child.GetComponent(ft) ?? child.AddComponent(ct);
+                // and a Button from that menu its label: a child "Text"
+                if (typeof(UI.Button).IsAssignableFrom(ct) && child.transform.Find("Text") == null)
+                {
+                    var label = new GameObject("Text", false, true);
+                    label.transform.m_Parent = child.transform;
+                    child.transform.m_Children.Add(label.transform);
+                    label.AddComponent<UI.Text>();
+                }
+                var have = child.GetComponent(ft);
+                if (have != null) return have;
+                var made = child.AddComponent(ct);
+                if (!IsEngineType(ct)) FillNullFields(child, made, rect);
+                return made;
             }
             if (!ft.IsValueType && !ft.IsAbstract && !ft.IsInterface && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(ft))
             {

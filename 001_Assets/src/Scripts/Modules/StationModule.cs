@@ -34,6 +34,11 @@ namespace GameMain
         {
             get { return m_UWBServer != null && m_UWBServer.UwbState == UwbServerState.Connected; }
         }
+        private void Start()
+        {
+            StartUwbSever();
+        }
+
         private void StartUwbSever()
         {
             m_UWBServer = new UwbServerBuilder()
