@@ -305,8 +305,8 @@ namespace Tests
             // back to the menu, then the visitor logs out
             Do("click FormationForm/m_ReturnButton");
             Do("click DialogForm/Mode2/m_ConfirmButton");
-            Assert.True(RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
-            foreach (var form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => f.Logic is FormationForm || f.Logic is StatusForm).ToArray())
+            Assert.True(RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.FormationForm)));
+            foreach (var form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => f.Logic is StatusForm).ToArray())
                 GameMain.GameEntry.UI.CloseUIForm(form);
             Do("click MenuForm/m_UserButton");
             Do("click DialogForm/Mode2/m_ConfirmButton");

@@ -13,7 +13,7 @@
 // [Serializable] classes. The rule holds for every component the loader builds, not only the form's: a child's component
 // (and one a view file adds) gets its own null fields filled under its own object; a field whose type an object above
 // it holds points at that object's component. A control made this way carries what Unity's UI menu gives it: its Image,
-// and a Button its label (a child "Text"). UI objects (the component or a field type from UnityEngine.UI/EventSystems/TMPro, or a path
+// a Button its label (a child "Text"), a Dropdown its caption (a child "Label"). UI objects (the component or a field type from UnityEngine.UI/EventSystems/TMPro, or a path
 // with "/UI/") use RectTransforms.
 //
 // View file (optional), read before the null fields are filled: dataPath/<assetPath without "Assets/">.json, e.g.
@@ -172,7 +172,8 @@ namespace UnityEngine
         }
 
         // Unity deserializes every serialized field: references left empty become the pieces described above.
-        static bool IsEngineType(Type t) => (t.Namespace ?? "").StartsWith("UnityEngine") || t.Namespace == "TMPro";
+        // the stand-ins' own types (the app also declares types in UnityEngine.UI)
+        static bool IsEngineType(Type t) => t.Assembly == typeof(Component).Assembly;
 
         static void FillNullFields(GameObject root, Component main, bool rect)
         {
@@ -217,17 +218,20 @@ namespace UnityEngine
                 if (ct == null) return null;
                 // a control made from Unity's UI menu carries the Image that is its target graphic
                 if (typeof(UI.Selectable).IsAssignableFrom(ct) && child.GetComponent<UI.Image>() == null) child.AddComponent<UI.Image>();
-                // and a Button from that menu its label: a child "Text"
-                if (typeof(UI.Button).IsAssignableFrom(ct) && child.transform.Find("Text") == null)
+                // and a Button from that menu its label (a child "Text"), a Dropdown its caption (a child "Label")
+                UI.Text label = null;
+                string labelName = typeof(UI.Button).IsAssignableFrom(ct) ? "Text" : typeof(UI.Dropdown).IsAssignableFrom(ct) ? "Label" : null;
+                if (labelName != null && child.transform.Find(labelName) == null)
                 {
-                    var label = new GameObject("Text", false, true);
-                    label.transform.m_Parent = child.transform;
-                    child.transform.m_Children.Add(label.transform);
-                    label.AddComponent<UI.Text>();
+                    var labelObject = new GameObject(labelName, false, true);
+                    labelObject.transform.m_Parent = child.transform;
+                    child.transform.m_Children.Add(labelObject.transform);
+                    label = labelObject.AddComponent<UI.Text>();
                 }
                 var have = child.GetComponent(ft);
                 if (have != null) return have;
                 var made = child.AddComponent(ct);
+                if (made is UI.Dropdown dropdown && dropdown.captionText == null) dropdown.captionText = label;
                 if (!IsEngineType(ct)) FillNullFields(child, made, rect);
                 return made;
             }

@@ -1,5 +1,5 @@
 // Stand-in for UnityGameFramework.Runtime.UIComponent (and GameFramework's UI manager): UI groups, serial ids, forms
-// loaded from their asset (UnityEngine.PrefabLoader) on the next update, instantiated under their group, kept in a pool
+// loaded from their asset (UnityEngine.PrefabLoader) or taken from the pool on the next update, instantiated under their group, kept in a pool
 // when closed and reused; open success/failure and close complete events go through the EventComponent.
 using System;
 using System.Collections.Generic;
@@ -88,15 +88,8 @@ namespace UnityGameFramework.Runtime
             if (!m_UIGroups.TryGetValue(uiGroupName, out UIGroup uiGroup))
                 throw new GameFrameworkException(Utility.Text.Format("UI group '{0}' is not exist.", uiGroupName));
             int serialId = ++m_Serial;
-            if (m_InstancePool.TryGetValue(uiFormAssetName, out Stack<UIForm> pool) && pool.Count > 0)
-            {
-                UIForm uiForm = pool.Pop();
-                InternalOpenUIForm(serialId, uiFormAssetName, uiGroup, uiForm, pauseCoveredUIForm, false, 0f, userData);
-            }
-            else
-            {
-                m_BeingLoaded.Add(new Loading { SerialId = serialId, AssetName = uiFormAssetName, Group = uiGroup, PauseCoveredUIForm = pauseCoveredUIForm, UserData = userData, StartTime = Time.realtimeSinceStartup });
-            }
+            // a form opens on the next update, whether loaded or taken from the pool
+            m_BeingLoaded.Add(new Loading { SerialId = serialId, AssetName = uiFormAssetName, Group = uiGroup, PauseCoveredUIForm = pauseCoveredUIForm, UserData = userData, StartTime = Time.realtimeSinceStartup });
             return serialId;
         }
 
@@ -188,6 +181,11 @@ namespace UnityGameFramework.Runtime
 
         private void LoadAndOpen(Loading loading)
         {
+            if (m_InstancePool.TryGetValue(loading.AssetName, out Stack<UIForm> pool) && pool.Count > 0)
+            {
+                InternalOpenUIForm(loading.SerialId, loading.AssetName, loading.Group, pool.Pop(), loading.PauseCoveredUIForm, false, 0f, loading.UserData);
+                return;
+            }
             GameObject template = AssetLoader.LoadPrefab(loading.AssetName, null, out string error);
             if (template == null) { Fail(loading.SerialId, loading.AssetName, loading.Group.Name, loading.PauseCoveredUIForm, error, loading.UserData); return; }
             GameObject instance = Instantiate(template);

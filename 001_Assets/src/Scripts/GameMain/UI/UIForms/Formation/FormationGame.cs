@@ -5,5 +5,9 @@ namespace GameMain
     /// </summary>
     public class FormationGame : GameBase
     {
+        public override void Shutdown()
+        {
+            GameEntry.UI.GetUIForm(UIFormId.FormationForm)?.Close(true);
+        }
     }
 }
