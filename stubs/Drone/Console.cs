@@ -67,8 +67,9 @@ namespace DroneStandIn
                     return "rebooting";
                 case "status":
                     lock (drone.Lock)
-                        return $"id {s.Id} SN {s.SN} wifi \"{s.Name}\"/\"{s.Password}\" mode {s.WiFiMode} band {s.WiFiBand} broadcast {s.WiFiBroadcast}\n" +
+                        return $"id {s.Id} SN {s.SN} wifi \"{s.Name}\"/\"{s.Password}\" mode {s.WiFiMode} channel {s.WiFiChannel} broadcast {s.WiFiBroadcast}\n" +
                             $"activated {s.Activated} {s.ActivateTime} | battery {s.Battery}% temp {s.Temperature} health 0x{s.SensorsHealth:X4}/0x{s.SensorsPresent:X4}\n" +
+                            $"{drone.SettingsLine()}\n" +
                             $"link {(drone.ClientEndPoint?.ToString() ?? "none")} | app heartbeat {(drone.LastAppHeartbeat == default ? "never" : drone.LastAppHeartbeat.ToString("HH:mm:ss"))} mode {drone.AppMode} | app time {drone.AppTime}";
                 default:
                     return Help;

@@ -10,7 +10,7 @@ using MAVLink;
 
 namespace DroneStandIn
 {
-    public class Drone
+    public partial class Drone
     {
         public const int TcpPort = 8888, UdpPort = 8085, AppPort = 8668, AckDelayMs = 20;
 
@@ -69,7 +69,7 @@ namespace DroneStandIn
             m_UdpBroadcast?.Close();
         }
 
-        public static void Log(string text) => Console.WriteLine($"[{DateTime.Now:HH:mm:ss.fff}] {text}");
+        public static void Log(string text) { Console.WriteLine($"[{DateTime.Now:HH:mm:ss.fff}] {text}"); Logged?.Invoke(text); }
 
         #region links
         private void AcceptLoop()
@@ -207,7 +207,7 @@ namespace DroneStandIn
                     plane_id = State.Id,
                     bind_client = m_Client == null ? (byte)0xff : (byte)1,
                     wifi_mode = State.WiFiMode,
-                    wifi_power = State.WiFiLowPower ? (byte)40 : (byte)90,
+                    wifi_power = State.WiFiLowPower ? (byte)0 : (byte)1, // 0 low (14 dBm), as the app reads it
                     sn = Encoding.UTF8.GetBytes(State.SN),
                     ip = Encoding.UTF8.GetBytes(m_Ip.ToString()),
                 };
@@ -273,6 +273,9 @@ namespace DroneStandIn
                 case mavlink_wifi_sets_t t:
                     OnWiFiSets(t, replyTo);
                     break;
+                case mavlink_console_t t:
+                    OnConsole(t);
+                    break;
                 case mavlink_longitude_latitude_t t:
                     lock (Lock)
                     {
@@ -293,6 +296,7 @@ namespace DroneStandIn
 
         private void OnPlaneCommand(mavlink_plane_command_t t, EndPoint replyTo)
         {
+            if (OnWiFiCommand(t, replyTo)) return;
             string what;
             lock (Lock)
             {
@@ -302,10 +306,6 @@ namespace DroneStandIn
                         Log($"activation state asked: {(State.Activated ? "activated " + State.ActivateTime : "not activated")}");
                         SendActivateState(t.token, replyTo);
                         return;
-                    case PlaneCmd.WiFiBroadcast: State.WiFiBroadcast = t.type != 0; what = $"wifi broadcast {(State.WiFiBroadcast ? "on" : "off")}"; break;
-                    case PlaneCmd.WiFiBand: State.WiFiBand = t.type; what = $"wifi band switch {t.type}"; break;
-                    case PlaneCmd.WiFiPower: State.WiFiLowPower = t.type != 0; what = $"wifi low power {State.WiFiLowPower}"; break;
-                    case PlaneCmd.WiFiToSTA: State.WiFiMode = 1; what = "wifi to station mode"; break;
                     case PlaneCmd.VideoResolution: State.VideoResolution = t.type; what = $"video resolution {t.type}"; break;
                     case PlaneCmd.ScreenFlicker: State.Flicker = t.type; what = $"anti-flicker {t.type}"; break;
                     case PlaneCmd.Laser:
@@ -389,6 +389,7 @@ namespace DroneStandIn
             string what = ((MAV_FORM_CMD)t.cmd).ToString();
             lock (Lock)
             {
+                what += OnSettingCommand(t);
                 switch ((MAV_FORM_CMD)t.cmd)
                 {
                     case MAV_FORM_CMD.CMD_SET_PARAMETER:
@@ -422,6 +423,7 @@ namespace DroneStandIn
 
         private void OnWiFiSets(mavlink_wifi_sets_t t, EndPoint replyTo)
         {
+            if (t.type == 2) { OnRouterSets(t, replyTo); return; }
             string name = t.name == null ? "" : Encoding.UTF8.GetString(t.name).Replace("\0", "");
             string password = t.password == null ? "" : Encoding.UTF8.GetString(t.password).Replace("\0", "");
             bool setName = t.type == 1 || t.type == 2 || t.type == 4;

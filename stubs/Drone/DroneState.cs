@@ -5,7 +5,7 @@ using System.Text.Json;
 
 namespace DroneStandIn
 {
-    public class DroneState
+    public partial class DroneState
     {
         // sensor bits of report_stats_t.sensors_present / sensors_health, as the app reads them (NetDevice)
         public const ushort Imu = 0x01 | 0x02, Magnetometer = 0x04, Barometer = 0x08, Flow = 0x20, BottomCamera = 0x80,
@@ -16,9 +16,8 @@ namespace DroneStandIn
         // Wi-Fi (AP) name and password, set by wifi_sets_t
         public string Name { get; set; }
         public string Password { get; set; } = "12345678";
-        public byte WiFiMode { get; set; } // 0 AP, 1 station
+        public byte WiFiMode { get; set; } // 0 AP 2.4 GHz, 1 AP 5.8 GHz, 10 AP 5.2 GHz, 2 station
         public bool WiFiBroadcast { get; set; } = true;
-        public byte WiFiBand { get; set; }
         public bool WiFiLowPower { get; set; }
         public bool Activated { get; set; }
         public string ActivateTime { get; set; }

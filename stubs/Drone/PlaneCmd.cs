@@ -6,7 +6,7 @@ namespace DroneStandIn
         public const byte VideoResolution = 4; // type: resolution
         public const byte Laser = 7; // type 0 single shot, 1 keep on, 2 off
         public const byte WiFiToSTA = 10;
-        public const byte WiFiBand = 11; // type 0 auto, 1 band, 2 channel
+        public const byte WiFiBand = 11; // type: the band, i.e. the wifi_mode (0 2.4 GHz, 1 5.8 GHz, 10 5.2 GHz)
         public const byte WiFiPower = 14; // type 1 low
         public const byte WiFiBroadcast = 15; // type 1 on
         public const byte WiFiSets = 18; // ack of wifi_sets_t (LinkedManager listens on 18)

@@ -44,6 +44,8 @@ namespace DroneStandIn
 
             var drone = new Drone(address, IPAddress.Parse(broadcast), s);
             drone.Start();
+            drone.StartHttp();
+            drone.StartLogs(state);
             Console.WriteLine($"drone {s.Id} SN {s.SN} \"{s.Name}\" on {ip}: tcp {Drone.TcpPort}, udp {Drone.UdpPort}, announcing to {broadcast}:{Drone.AppPort}; state {state}");
             DroneConsole.Run(drone);
             drone.Stop();
