@@ -235,6 +235,14 @@ namespace Start
             {
                 m_Out.WriteLine("  " + path + " = " + slider.value.ToString(CultureInfo.InvariantCulture));
             }
+            if (root.GetComponent<Image>() is Image image && image.overrideSprite != null)
+            {
+                m_Out.WriteLine("  " + path + " <" + image.overrideSprite.name + ">");
+            }
+            if (root.GetComponents<MonoBehaviour>().Any(c => c is IDragHandler && !c.GetType().Namespace.StartsWith("UnityEngine")) && root.transform is RectTransform rect)
+            {
+                m_Out.WriteLine("  " + path + " at " + rect.anchoredPosition);
+            }
             for (int i = 0; i < root.childCount; i++)
             {
                 Transform child = root.GetChild(i);
