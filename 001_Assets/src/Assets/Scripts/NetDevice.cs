@@ -170,7 +170,7 @@ public class NetDevice
             result += 4;
         }
 
-        if (result != 0) t232 = t;
+        t232 = t;
         T232UpdateTime = DateTime.Now;
         return result;
     }

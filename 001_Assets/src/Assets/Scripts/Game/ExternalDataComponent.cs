@@ -491,6 +491,7 @@ namespace GameMain
             string jsonStr = JsonMapper.ToJson(this.CustomSettings);
             string id = string.IsNullOrEmpty(this.UserDetailInfo.uid) ? "NullValue" : this.UserDetailInfo.uid;
             string fullFileName = $"{Application.persistentDataPath}/{id}/CustomSettings.json";
+            Directory.CreateDirectory(Path.GetDirectoryName(fullFileName));
             File.WriteAllText(fullFileName, jsonStr, new UTF8Encoding(false));
         }
 

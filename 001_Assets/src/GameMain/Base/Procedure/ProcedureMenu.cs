@@ -76,6 +76,7 @@ namespace GameMain
             m_Logout = false;
             MenuPerformance = UnityEngine.Object.FindObjectOfType<MenuPerformance>();
             m_SyncUserDetailInfo = true;
+            GameEntry.ExternalData.LoadCustomSettings();
 
             GameEntry.UI.OpenUIForm(UIFormId.MenuForm, this);
         }
