@@ -67,14 +67,27 @@ namespace DroneStandIn
         private void OnLogged(string line)
         {
             lock (m_LogFile) m_LogFile.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff}] {line}");
-            // the live log to the linked app, in statustext pieces of 50 bytes
-            byte[] bytes = Encoding.UTF8.GetBytes(line + "\n");
-            for (int i = 0, seq = 0; i < bytes.Length; i += 50, seq++)
+            // the live log to the linked app: statustext holds 50 bytes, so a long line goes as several lines cut between words
+            var piece = new StringBuilder();
+            byte seq = 0;
+            foreach (string word in line.Split(' '))
             {
-                var text = new byte[50];
-                Array.Copy(bytes, i, text, 0, Math.Min(50, bytes.Length - i));
-                Send(new mavlink_statustext_t { severity = 6, text = text, id = 139, chunk_seq = (byte)seq });
+                if (piece.Length > 0 && Encoding.UTF8.GetByteCount(piece + " " + word) > 49)
+                {
+                    SendLogLine(piece + "\n", seq++);
+                    piece.Clear();
+                }
+                piece.Append(piece.Length > 0 ? " " : "").Append(word);
             }
+            SendLogLine(piece + "\n", seq);
+        }
+
+        private void SendLogLine(string piece, byte seq)
+        {
+            var text = new byte[50];
+            byte[] bytes = Encoding.UTF8.GetBytes(piece);
+            Array.Copy(bytes, text, Math.Min(50, bytes.Length));
+            Send(new mavlink_statustext_t { severity = 6, text = text, id = 139, chunk_seq = seq });
         }
 
         private string ListLogs(NameValueCollection query)

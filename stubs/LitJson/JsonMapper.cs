@@ -1,6 +1,6 @@
 // Stand-in for LitJson's JsonMapper (ToJson / ToObject<T>), using the vendored ExporterFunc, ImporterFunc and
 // PropertyMetadata. As LitJson does: objects export their public readable properties then public fields; enums as
-// numbers; import fills public fields and writable properties, skips unknown names, converts numbers to the
+// numbers; import fills public fields and writable properties (a private setter too), skips unknown names, converts numbers to the
 // member's numeric type and throws JsonException when a value can't be assigned.
 using System;
 using System.Collections;
@@ -121,7 +121,7 @@ namespace LitJson
             if (ImportMeta.TryGetValue(type, out var map)) return map;
             map = new Dictionary<string, PropertyMetadata>();
             foreach (var p in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
-                if (p.CanWrite && p.GetSetMethod() != null && p.GetIndexParameters().Length == 0)
+                if (p.CanWrite && p.GetIndexParameters().Length == 0)
                     map[p.Name] = new PropertyMetadata { Info = p, IsField = false, Type = p.PropertyType };
             foreach (var f in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
                 if (!f.IsInitOnly) map[f.Name] = new PropertyMetadata { Info = f, IsField = true, Type = f.FieldType };
