@@ -265,6 +265,7 @@ namespace GameMain
             m_ConsoleInputField.text = null;
             m_CurrentIndex = 0;
             
+            Directory.CreateDirectory(Path.GetDirectoryName(m_ConsoleCmdPath));
             File.WriteAllLines(m_ConsoleCmdPath, GameEntry.DroneMgr.ConsoleCommands, Encoding.UTF8);
         }
 
