@@ -3,6 +3,7 @@
 // TCP link on port 8888 and its UDP messages on port 8085 (app heartbeat, commands), acks commands with the same
 // cmd/token, keeps its own state (id, SN, Wi-Fi name and password, activation, battery...) in a JSON file and reports it
 // (plane_status_t, report_stats_t, report_flight_data_t) while linked. Typed lines on stdin change it (see Console.cs).
+// Its HTTP server on port 12346 (Http.cs) lists and serves its media and log files.
 // Start: dotnet run --project stubs/Drone -- --ip 127.0.0.2 --state DIR/drone2.json [--id N] [--broadcast 127.255.255.255]
 // (one process per drone, each on its own 127.x address; the app's DRONE_BROADCAST_ADDRESS=127.255.255.255 reaches them all).
 using System;
