@@ -228,6 +228,7 @@ namespace UnityEngine
                 var have = child.GetComponent(ft);
                 if (have != null) return have;
                 var made = child.AddComponent(ct);
+                if (made is UI.Selectable selectable && selectable.targetGraphic == null) selectable.targetGraphic = child.GetComponent<UI.Graphic>();
                 if (!IsEngineType(ct)) FillNullFields(child, made, rect);
                 return made;
             }

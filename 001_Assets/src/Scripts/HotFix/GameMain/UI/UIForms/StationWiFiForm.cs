@@ -17,7 +17,7 @@ namespace GameMain
     /// </summary>
     public class StationWiFiForm : UGuiForm
     {
-        private readonly byte[] m_IPAddressBytes = { 192, 168, 1, 1 };
+        private readonly byte[] m_IPAddressBytes = IPAddress.Parse(Environment.GetEnvironmentVariable("DRONE_STATION_ADDRESS") ?? "192.168.1.1").GetAddressBytes();
 
         private readonly int m_Port = 8889;
 
