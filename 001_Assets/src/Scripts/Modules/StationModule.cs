@@ -526,6 +526,7 @@ namespace GameMain
 
 
             Debug.Log($"升级基站固件第{upgradeStep++}步: 更新自己基站固件，发启动升级的指令，然后等待1秒! {DateTime.Now:HH:mm:ss:fff}");
+            tool.UpdateFinishOne();
             tool.UpdateAllNew(false, false, true, false, false, false);
             tool.SendUpdateCmdAsync();
             await UniTask.Delay(1000);

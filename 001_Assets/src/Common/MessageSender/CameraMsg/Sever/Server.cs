@@ -224,6 +224,7 @@ namespace NetMsgg.Sever
                 }
 
                 byte[] mbytes = module.TryUnpackMsg(ndata);
+                cacheBytes = null;
 
                 if (mbytes != null && mbytes.Length != 0)
                 {

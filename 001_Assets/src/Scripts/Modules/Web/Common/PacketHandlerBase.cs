@@ -14,7 +14,10 @@ namespace NetMsgg.Common
     {
         private readonly List<MsgInfo> m_MsgList = new List<MsgInfo>();
         private readonly HashSet<Type> m_Types = new HashSet<Type>();
-        private readonly HashSet<Type> m_WaitTypes = new HashSet<Type>();
+        // the newest wait for each type and how many waits are still running: a wait that timed out stops taking
+        // replies once a newer one starts, and the type stays waited for until the last one ends
+        private readonly Dictionary<Type, object> m_WaitTypes = new Dictionary<Type, object>();
+        private readonly Dictionary<Type, int> m_WaitCounts = new Dictionary<Type, int>();
         private readonly Dictionary<Type, UnityAction<object>> m_Listeners = new Dictionary<Type, UnityAction<object>>();
         private readonly object m_Lock = new object();
 
@@ -44,19 +47,31 @@ namespace NetMsgg.Common
 
         public async UniTask<T> WaitGetMsg<T>(CancellationToken token)
         {
-            WaitMsg<T>();
-            T msg;
-            while (!Poll(out msg))
+            object wait;
+            lock (m_Lock)
             {
+                WaitMsg<T>();
+                wait = m_WaitTypes[typeof(T)];
+            }
+            while (true)
+            {
+                lock (m_Lock)
+                {
+                    if (!m_WaitTypes.TryGetValue(typeof(T), out object current) || current != wait) throw new OperationCanceledException();
+                    if (Poll(out T msg)) return msg;
+                }
                 await UniTask.Delay(10, cancellationToken: token);
             }
-            return msg;
         }
 
         public void UnSubscribe<T>()
         {
             lock (m_Lock)
             {
+                m_WaitCounts.TryGetValue(typeof(T), out int count);
+                m_WaitCounts[typeof(T)] = --count;
+                if (count > 0) return;
+                m_WaitCounts.Remove(typeof(T));
                 m_WaitTypes.Remove(typeof(T));
                 m_MsgList.RemoveAll(info => info.type == typeof(T));
             }
@@ -66,7 +81,9 @@ namespace NetMsgg.Common
         {
             lock (m_Lock)
             {
-                m_WaitTypes.Add(typeof(T));
+                m_WaitTypes[typeof(T)] = new object();
+                m_WaitCounts.TryGetValue(typeof(T), out int count);
+                m_WaitCounts[typeof(T)] = count + 1;
             }
         }
 
@@ -75,6 +92,7 @@ namespace NetMsgg.Common
             lock (m_Lock)
             {
                 m_WaitTypes.Remove(typeof(T));
+                m_WaitCounts.Remove(typeof(T));
             }
         }
 
@@ -145,7 +163,7 @@ namespace NetMsgg.Common
             UnityAction<object> listeners;
             lock (m_Lock)
             {
-                if (m_WaitTypes.Contains(type))
+                if (m_WaitTypes.ContainsKey(type))
                 {
                     m_MsgList.Add(new MsgInfo() { type = type, msg = msg });
                 }

@@ -91,8 +91,8 @@ namespace NetMsgg.Sever
 
             if (realIndex >= data.Length - 1) return null;
 
-            var items = new byte[data.Length - startIndex];
-            Array.Copy(data, startIndex, items, 0, items.Length);
+            var items = new byte[data.Length - realIndex];
+            Array.Copy(data, realIndex, items, 0, items.Length);
 
             return items;
         }
