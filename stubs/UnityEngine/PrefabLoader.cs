@@ -232,6 +232,7 @@ namespace UnityEngine
                 if (have != null) return have;
                 var made = child.AddComponent(ct);
                 if (made is UI.Dropdown dropdown && dropdown.captionText == null) dropdown.captionText = label;
+                if (made is UI.Selectable selectable && selectable.targetGraphic == null) selectable.targetGraphic = child.GetComponent<UI.Graphic>();
                 if (!IsEngineType(ct)) FillNullFields(child, made, rect);
                 return made;
             }
