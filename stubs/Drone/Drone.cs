@@ -10,7 +10,7 @@ using MAVLink;
 
 namespace DroneStandIn
 {
-    public class Drone
+    public partial class Drone
     {
         public const int TcpPort = 8888, UdpPort = 8085, AppPort = 8668, AckDelayMs = 20;
 
@@ -58,6 +58,7 @@ namespace DroneStandIn
             if (m_UdpBroadcast != null) new Thread(() => UdpLoop(m_UdpBroadcast)) { IsBackground = true }.Start();
             new Thread(AcceptLoop) { IsBackground = true }.Start();
             new Thread(TickLoop) { IsBackground = true }.Start();
+            StartFileTransfer();
         }
 
         public void Stop()
@@ -67,6 +68,8 @@ namespace DroneStandIn
             m_Listener?.Stop();
             m_Udp?.Close();
             m_UdpBroadcast?.Close();
+            m_FileListener?.Stop();
+            m_FixedUdp?.Close();
         }
 
         public static void Log(string text) => Console.WriteLine($"[{DateTime.Now:HH:mm:ss.fff}] {text}");
@@ -270,6 +273,8 @@ namespace DroneStandIn
                 case mavlink_formation_cmd_t t:
                     OnFormationCommand(t, replyTo, udp);
                     break;
+                case mavlink_file_heads_t t: OnFileHeads(t, replyTo); break;
+                case mavlink_broadcast_plane_status_t t: OnPythonStop(t, from); break;
                 case mavlink_wifi_sets_t t:
                     OnWiFiSets(t, replyTo);
                     break;
@@ -312,6 +317,7 @@ namespace DroneStandIn
                         if (t.type != 0) State.Laser = t.type == 1;
                         what = t.type == 0 ? "laser shot" : $"laser {(State.Laser ? "on" : "off")}";
                         break;
+                    case MicroPythonCmd: OnMicroPython(t, replyTo); return;
                     case PlaneCmd.ShutdownReboot: what = t.type == 0 ? "shutdown" : "reboot"; break;
                     default: what = $"plane command {t.cmd} type {t.type} data {t.data}"; break;
                 }

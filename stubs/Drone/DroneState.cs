@@ -57,6 +57,8 @@ namespace DroneStandIn
             return s;
         }
 
+        public string GetPath() => m_Path;
+
         public void Save()
         {
             string dir = Path.GetDirectoryName(m_Path);

@@ -86,5 +86,13 @@ namespace GameMain
         /// 章节界面（故事闯关）。
         /// </summary>
         ChapterForm = 167,
+
+        /// <summary>
+        /// 单机编程界面、多机编程界面、编程网页界面、Python界面。
+        /// </summary>
+        SingleForm = 168,
+        TeamForm = 169,
+        WebForm = 170,
+        PythonForm = 171,
     }
 }

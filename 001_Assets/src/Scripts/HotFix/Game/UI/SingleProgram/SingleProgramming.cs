@@ -109,8 +109,12 @@ namespace GameMain
                 m_Adapter = new GameObject("SingleGameProgrammingAdapter").AddComponent<SingleGameProgrammingAdapter>();
             }
             m_Adapter.Initialize();
+            m_Adapter.InitProgrammingAdapter(FindOrCreateDrone());
 
             m_SimulationCamera = Object.FindObjectOfType<SimulationCamera>();
+
+            GameEntry.UI.OpenUIForm(UIFormId.WebForm, ProgrammingMode.Single);
+            GameEntry.UI.OpenUIForm(UIFormId.SingleForm, this);
         }
 
         public override void Update(float elapseSeconds, float realElapseSeconds)
@@ -126,9 +130,26 @@ namespace GameMain
             m_Adapter.Shutdown();
             m_Adapter = null;
             m_SimulationCamera = null;
+            GameEntry.UI.GetUIForm(UIFormId.PythonForm)?.Close(true);
+            if (SingleForm != null && SingleForm.Available) SingleForm.Close(true);
+            if (WebForm != null && WebForm.Available) WebForm.Close(true);
             WebForm = null;
             SingleForm = null;
             VideoForm = null;
+        }
+
+        /// <summary>
+        /// 模拟飞行的飞机(自发光和激光)，场景中没有时创建
+        /// </summary>
+        private static Transform FindOrCreateDrone()
+        {
+            EmissionComponent emission = Object.FindObjectOfType<EmissionComponent>();
+            if (emission == null)
+            {
+                emission = new GameObject("Drone").AddComponent<EmissionComponent>();
+                new GameObject("Laser").AddComponent<LineRenderer>().transform.SetParent(emission.transform);
+            }
+            return emission.transform;
         }
 
         /// <summary>
@@ -182,6 +203,9 @@ namespace GameMain
             PythonName = $"{GameEntry.Setting.GetString("LabProgramName")}.py";
             PythonFilePath = $"{folderPath}/{PythonName}";
             File.WriteAllText(PythonFilePath, PythonContent, new UTF8Encoding(false));
+
+            WebForm?.DisableOrEnableWebForm(true, false);
+            GameEntry.UI.OpenUIForm(UIFormId.PythonForm, this);
         }
     }
 }

@@ -38,6 +38,9 @@ namespace GameMain
             }
             Adapter = adapter;
             Adapter.Initialize();
+
+            GameEntry.UI.OpenUIForm(UIFormId.WebForm, ProgrammingMode.Team);
+            GameEntry.UI.OpenUIForm(UIFormId.TeamForm, this);
         }
 
         public override void Update(float elapseSeconds, float realElapseSeconds)
@@ -51,6 +54,8 @@ namespace GameMain
 
             Adapter.Shutdown();
             Adapter = null;
+            GameEntry.UI.GetUIForm(UIFormId.TeamForm)?.Close(true);
+            if (WebForm != null && WebForm.Available) WebForm.Close(true);
             WebForm = null;
         }
 
