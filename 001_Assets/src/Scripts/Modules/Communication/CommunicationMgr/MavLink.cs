@@ -376,7 +376,7 @@ namespace CommunicationMgr
         /// <param name="data">文件名</param>
         public static mavlink_file_heads_t FileHeads(uint fileSize, byte[] deviceSN, byte[] md5, ushort planeID, byte cmd, byte[] timeStamp, byte[] buffer, byte[] data)
         {
-            return FileHeads(fileSize, null, timeStamp ?? deviceSN, planeID, cmd, null, md5 ?? buffer, data);
+            return FileHeads(fileSize, null, timeStamp ?? deviceSN, planeID, (int)cmd, null, md5 ?? buffer, data);
         }
 
         /// <summary> 文件头(上传文件前发送) </summary>

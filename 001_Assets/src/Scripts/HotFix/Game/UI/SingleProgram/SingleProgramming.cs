@@ -130,9 +130,9 @@ namespace GameMain
             m_Adapter.Shutdown();
             m_Adapter = null;
             m_SimulationCamera = null;
-            GameEntry.UI.GetUIForm(UIFormId.PythonForm)?.Close(true);
-            if (SingleForm != null && SingleForm.Available) SingleForm.Close(true);
-            if (WebForm != null && WebForm.Available) WebForm.Close(true);
+            GameEntry.UI.GetUIForm(UIFormId.PythonForm)?.Close(false);
+            if (SingleForm != null && SingleForm.Available) SingleForm.Close(false);
+            if (WebForm != null && WebForm.Available) WebForm.Close(false);
             WebForm = null;
             SingleForm = null;
             VideoForm = null;

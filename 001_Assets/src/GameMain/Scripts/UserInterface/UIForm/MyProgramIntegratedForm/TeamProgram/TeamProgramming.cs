@@ -54,8 +54,8 @@ namespace GameMain
 
             Adapter.Shutdown();
             Adapter = null;
-            GameEntry.UI.GetUIForm(UIFormId.TeamForm)?.Close(true);
-            if (WebForm != null && WebForm.Available) WebForm.Close(true);
+            GameEntry.UI.GetUIForm(UIFormId.TeamForm)?.Close(false);
+            if (WebForm != null && WebForm.Available) WebForm.Close(false);
             WebForm = null;
         }
 
