@@ -1080,7 +1080,7 @@ namespace GameMain
 
             UpdateRunningButtonSprite(!m_Playing);
 
-            var status = m_Playing ? ProgrammingStatus.Standby : ProgrammingStatus.Playing;
+            var status = m_Playing ? ProgrammingStatus.Playing : ProgrammingStatus.Standby;
             FireRunningSingleButtonClickEventArgs(status);
 
             m_RunningButton.interactable = true;
