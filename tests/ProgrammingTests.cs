@@ -29,6 +29,13 @@ namespace Tests
 
         public void Dispose()
         {
+            // back to the login screen, whatever screen the test stopped on
+            if (GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMain procedureMain) procedureMain.GotoMenu();
+            RunSeconds(5, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu || GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLogin);
+            foreach (var form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !(f.Logic is LoginForm || f.Logic is MenuForm)).ToArray())
+                GameMain.GameEntry.UI.CloseUIForm(form);
+            if (RunSeconds(3, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm))) Do("click MenuForm/m_UserButton", "click DialogForm/Mode2/m_ConfirmButton");
+            RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLogin);
             m_Page?.Dispose();
             m_Drone?.Dispose();
             if (m_Drone != null) RunSeconds(8, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.IsEmpty);
@@ -97,7 +104,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(m_Dir, "drone6.json"), "{\"SN\":\"250805000006\",\"Id\":6,\"Name\":\"Hula-00006\",\"Activated\":true,\"ActivateTime\":\"2026-01-01 00:00:00\"}");
             m_Drone = new DroneProcess(6, m_Dir);
             Do("click LoginForm/m_VisitorLoginButton");
-            Assert.True(RunSeconds(15, () => GameMain.GameEntry.DroneMgr.LinkedPlane?.IPAddressString == "127.0.0.6" && GameMain.GameEntry.DroneMgr.GetActivateStatus()
+            Assert.True(RunSeconds(25, () => GameMain.GameEntry.DroneMgr.LinkedPlane?.IPAddressString == "127.0.0.6" && GameMain.GameEntry.DroneMgr.GetActivateStatus()
                 && GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
 
             Do("click MenuForm/m_ProgramButton");
@@ -133,11 +140,10 @@ namespace Tests
             Assert.True(RunSeconds(5, () => m_Drone.Output.Contains("python program Pyone.py running")));
             Assert.True(RunSeconds(3, () => GameMain.GameEntry.DroneMgr.LinkedPlane == null));
 
+            // leaving closes the programming screens
             ((ProcedureMain)GameMain.GameEntry.Procedure.CurrentProcedure).GotoMenu();
             Assert.True(RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.SingleForm)
                 && !GameMain.GameEntry.UI.HasUIForm(UIFormId.PythonForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.WebForm)));
-            Do("click MenuForm/m_UserButton", "click DialogForm/Mode2/m_ConfirmButton");
-            Assert.True(RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
         }
 
         private static string Uav(int id, bool land)

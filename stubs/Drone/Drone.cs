@@ -270,6 +270,7 @@ namespace DroneStandIn
                 case mavlink_plane_ack_extend_t t:
                     OnAckExtend(t, replyTo);
                     break;
+                case mavlink_formation_cmd_t t when IsProgramBlock(t, udp): OnProgramBlock(t, replyTo); break;
                 case mavlink_formation_cmd_t t:
                     OnFormationCommand(t, replyTo, udp);
                     break;
