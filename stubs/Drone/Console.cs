@@ -71,7 +71,7 @@ namespace DroneStandIn
                             $"activated {s.Activated} {s.ActivateTime} | battery {s.Battery}% temp {s.Temperature} health 0x{s.SensorsHealth:X4}/0x{s.SensorsPresent:X4}\n" +
                             $"link {(drone.ClientEndPoint?.ToString() ?? "none")} | app heartbeat {(drone.LastAppHeartbeat == default ? "never" : drone.LastAppHeartbeat.ToString("HH:mm:ss"))} mode {drone.AppMode} | app time {drone.AppTime}";
                 default:
-                    return Help;
+                    return drone.FlightInput(w) ?? Help + "\n" + Drone.FlightHelp;
             }
         }
     }

@@ -10,7 +10,7 @@ using MAVLink;
 
 namespace DroneStandIn
 {
-    public class Drone
+    public partial class Drone
     {
         public const int TcpPort = 8888, UdpPort = 8085, AppPort = 8668, AckDelayMs = 20;
 
@@ -183,6 +183,7 @@ namespace DroneStandIn
                 bool rebooting = DateTime.Now < m_Resume;
                 if (tick % 5 == 0 && !rebooting) Announce();
                 if (m_Client == null) { lastDrain = DateTime.Now; continue; }
+                FlightTick(0.2);
                 SendReports(tick % 5 == 0);
                 if (DrainSeconds > 0 && (DateTime.Now - lastDrain).TotalSeconds >= DrainSeconds)
                 {
@@ -231,7 +232,7 @@ namespace DroneStandIn
                     system_version = State.SystemVersion,
                     sensors_present = State.SensorsPresent,
                     sensors_health = State.SensorsHealth,
-                    drone_status = 0,
+                    drone_status = FlightStatus,
                     battery_volumn = State.Battery,
                     temperature = State.Temperature,
                     rgb_status = (byte)m_Rgb,
@@ -243,7 +244,7 @@ namespace DroneStandIn
                 Send(status);
                 Send(stats);
             }
-            Send(new mavlink_report_flight_data_t());
+            Send(FlightData());
         }
         #endregion
 
@@ -258,8 +259,14 @@ namespace DroneStandIn
                     LastAppHeartbeat = DateTime.Now;
                     AppMode = t.mode;
                     break;
-                case mavlink_manual_control_t:
-                    // stick input: this drone does not fly
+                case mavlink_manual_control_t t:
+                    OnSticks(t);
+                    break;
+                case mavlink_line_walking_t t:
+                    OnLineWalking(t, replyTo);
+                    break;
+                case mavlink_color_track_target_t t:
+                    OnColorTrack(t);
                     break;
                 case mavlink_plane_command_t t:
                     OnPlaneCommand(t, replyTo);
@@ -312,7 +319,7 @@ namespace DroneStandIn
                         if (t.type != 0) State.Laser = t.type == 1;
                         what = t.type == 0 ? "laser shot" : $"laser {(State.Laser ? "on" : "off")}";
                         break;
-                    case PlaneCmd.ShutdownReboot: what = t.type == 0 ? "shutdown" : "reboot"; break;
+                    case PlaneCmd.ShutdownReboot: what = t.type == 0 ? "reboot" : "shutdown"; break;
                     default: what = $"plane command {t.cmd} type {t.type} data {t.data}"; break;
                 }
                 State.Save();
@@ -321,7 +328,7 @@ namespace DroneStandIn
             Log($"{what} (token {t.token}) -> ack result 0");
             Send(new mavlink_plane_ack_t(t.token, State.Id, t.cmd, t.type, 0), replyTo);
             if (t.cmd != PlaneCmd.ShutdownReboot) return;
-            if (t.type == 0)
+            if (t.type != 0)
             {
                 Log("powered off by the app");
                 Stop();
@@ -386,6 +393,7 @@ namespace DroneStandIn
         {
             // a command for a range of drones (sent to the broadcast address too): only those in the range answer
             if (udp && (State.Id < t.start_id || State.Id > t.end_id)) return;
+            if (OnFlightCommand(t, replyTo)) return;
             string what = ((MAV_FORM_CMD)t.cmd).ToString();
             lock (Lock)
             {
