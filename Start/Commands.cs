@@ -51,8 +51,8 @@ namespace Start
                 switch (words[0])
                 {
                     case "click": Pointer(target, ExecuteEvents.pointerDownHandler, ExecuteEvents.pointerUpHandler, ExecuteEvents.pointerClickHandler); break;
-                    case "down": Pointer(target, ExecuteEvents.pointerDownHandler); break;
-                    case "up": Pointer(target, ExecuteEvents.pointerUpHandler); break;
+                    case "down": m_Held.Add(target); Pointer(target, ExecuteEvents.pointerDownHandler); break;
+                    case "up": m_Held.Remove(target); Pointer(target, ExecuteEvents.pointerUpHandler); break;
                     case "drag": Drag(target, rest); break;
                     case "type": Type(target, rest); break;
                     case "set": Set(target, rest); break;
@@ -122,6 +122,8 @@ namespace Start
             }
         }
 
+        private readonly HashSet<GameObject> m_Held = new HashSet<GameObject>();
+
         private static PointerEventData NewPointer(GameObject target)
         {
             var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
@@ -160,14 +162,16 @@ namespace Start
             string[] parts = rest.Split(' ');
             var delta = new Vector2(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture));
             PointerEventData data = NewPointer(target);
-            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
+            // a pointer held down (down PATH) stays down after the drag, until up PATH
+            bool held = m_Held.Contains(target);
+            if (!held) ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.initializePotentialDrag);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.beginDragHandler);
             data.delta = delta;
             data.position += delta;
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.dragHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.endDragHandler);
-            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
+            if (!held) ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
         }
 
         private void Type(GameObject target, string text)

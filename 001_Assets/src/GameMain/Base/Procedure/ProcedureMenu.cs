@@ -47,6 +47,7 @@ namespace GameMain
         /// <param name="aerial">是否单机驾驶</param>
         public void OnDrivingButtonClickEvent(bool aerial)
         {
+            ((ProcedureDriving)GameEntry.Procedure.GetProcedure<ProcedureDriving>()).Aerial = aerial;
             m_NextProcedureName = "ProcedureDriving";
         }
 

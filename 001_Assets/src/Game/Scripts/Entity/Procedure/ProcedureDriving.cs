@@ -4,11 +4,20 @@ using GameFramework.Procedure;
 namespace GameMain
 {
     /// <summary>
-    /// 驾驶流程：驾驶界面由菜单打开，返回时回到菜单流程。
+    /// 驾驶流程：打开单机驾驶界面或多人混战界面，返回时回到菜单流程。
     /// </summary>
     public class ProcedureDriving : ProcedureBase
     {
         private bool m_GotoMenu = false;
+
+        /// <summary>
+        /// 是否单机驾驶。
+        /// </summary>
+        public bool Aerial
+        {
+            get;
+            set;
+        }
 
         public override bool UseNativeDialog
         {
@@ -34,6 +43,7 @@ namespace GameMain
             base.OnEnter(procedureOwner);
 
             m_GotoMenu = false;
+            GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset(Aerial ? "AerialForm" : "FlightForm"), "Default", this);
         }
 
         protected override void OnUpdate(IFsm<IProcedureManager> procedureOwner, float elapseSeconds, float realElapseSeconds)
