@@ -1,0 +1,278 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using GameMain;
+using MAVLink;
+using Modules.Communication;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityGameFramework.Runtime;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>One activated drone stand-in for the flight tests, on 127.0.0.12.</summary>
+    public sealed class FlightDrone : IDisposable
+    {
+        public const string Ip = "127.0.0.12";
+        private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "drone-tests-flight-" + Guid.NewGuid().ToString("N"));
+        public readonly DroneProcess Drone;
+
+        public FlightDrone()
+        {
+            // the drone keeps its activation in its state file, as a real one does across power cycles
+            Directory.CreateDirectory(m_Dir);
+            File.WriteAllText(Path.Combine(m_Dir, "drone12.json"),
+                "{ \"SN\": \"250805000012\", \"Id\": 12, \"Name\": \"Hula-00012\", \"Activated\": true, \"ActivateTime\": \"2026-01-01 00:00:00\" }");
+            Drone = new DroneProcess(12, m_Dir);
+        }
+
+        public void Dispose()
+        {
+            Drone.Dispose();
+            // the app forgets the stopped drone (no more announcements)
+            FlightTests.RunSeconds(8, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.IsEmpty);
+        }
+    }
+
+    [Collection("app")]
+    public class FlightTests : IClassFixture<FlightDrone>
+    {
+        private static readonly StringWriter s_Out = new StringWriter();
+        private static readonly Start.Commands s_Commands = new Start.Commands(s_Out);
+        private readonly FlightDrone m_Drone;
+
+        public FlightTests(RunningApp app, FlightDrone drone)
+        {
+            m_Drone = drone;
+            // a test that failed half-way leaves its screens: back to the menu, then to the login screen
+            if (GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureDriving driving)
+            {
+                driving.GotoMenu(false);
+                RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm));
+            }
+            CloseForms();
+            if (GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)) Logout();
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLogin));
+            // the tips screen the app opens once at its start (a test before may have closed it)
+            if (!GameMain.GameEntry.UI.HasUIForm(UIFormId.TipsForm)) GameMain.GameEntry.UI.OpenUIForm(UIFormId.TipsForm);
+        }
+
+        public static bool RunSeconds(float seconds, Func<bool> done = null)
+        {
+            var clock = Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < seconds)
+            {
+                if (done != null && done()) return true;
+                EngineLoop.Tick(1f / 60f);
+                System.Threading.Thread.Sleep(5);
+            }
+            return done == null || done();
+        }
+
+        private static string Show(string path)
+        {
+            s_Out.GetStringBuilder().Clear();
+            s_Commands.Run("show " + path);
+            return s_Out.ToString();
+        }
+
+        private static void Do(string line)
+        {
+            s_Commands.Run(line);
+            RunSeconds(0.3f);
+        }
+
+        private static void CloseForms(bool keepDrivingScreen = false)
+        {
+            foreach (UIForm form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !(f.Logic is LoginForm || f.Logic is MenuForm || f.Logic is TipsForm || (keepDrivingScreen && f.Logic is AerialForm))).ToArray())
+                GameMain.GameEntry.UI.CloseUIForm(form);
+            RunSeconds(0.5f);
+        }
+
+        private static void Logout()
+        {
+            // a visitor confirms in a dialog, an account logs out from its panel
+            if (!Start.Commands.Find("MenuForm/m_UserSettingsPanel").activeSelf) Do("click MenuForm/m_UserButton");
+            if (GameMain.GameEntry.UI.HasUIForm(UIFormId.DialogForm)) Do("click DialogForm/Mode2/m_ConfirmButton");
+            else Do("click MenuForm/m_UserSettingsPanel/m_LogoutButton");
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
+        }
+
+        // the visitor logs in (the menu connects the drone), then the menu's Aerial button opens the driving screen
+        private static void OpenDrivingScreen()
+        {
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.ContainsKey(FlightDrone.Ip)));
+            Do("click LoginForm/m_VisitorLoginButton");
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.LinkedPlane != null && GameMain.GameEntry.DroneMgr.GetActivateStatus()));
+            Do("click MenuForm/m_AerialButton");
+            Assert.True(RunSeconds(5, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureDriving && Show("AerialForm").Contains("m_FlyText: Standby")));
+        }
+
+        private static void TakeOff()
+        {
+            Do("down AerialForm/m_TakeOffButton");
+            RunSeconds(1.4f);
+            Do("up AerialForm/m_TakeOffButton");
+            Assert.True(RunSeconds(5, () => Show("AerialForm").Contains("m_FlyText: Hovering")));
+        }
+
+        // back to the menu with the drone on the ground, then the visitor logs out
+        private static void BackToLogin()
+        {
+            CloseForms(true);
+            Do("click AerialForm/m_ReturnButton");
+            Assert.True(RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
+            CloseForms();
+            Logout();
+        }
+
+        [Fact]
+        public void FlyTakesOffClimbsOnTheStickLandsAndRefusesTakeOffOnCriticalBattery()
+        {
+            OpenDrivingScreen();
+            TakeOff();
+            Assert.Contains("m_HeightText: H: 1m", Show("AerialForm"));
+            // the left stick held up climbs (throttle), released it hovers
+            Do("down AerialForm/m_LeftStick");
+            Do("drag AerialForm/m_LeftStick 0 40");
+            RunSeconds(1);
+            Do("up AerialForm/m_LeftStick");
+            string climbed = Show("AerialForm/m_HeightText");
+            Assert.True(float.Parse(climbed.Split("H: ")[1].Split('m')[0]) >= 1.5f, climbed);
+            Do("click AerialForm/m_TakeOffButton");
+            Do("click DialogForm/Mode2/m_ConfirmButton");
+            Assert.True(RunSeconds(8, () => Show("AerialForm").Contains("m_FlyText: Standby")));
+            Assert.Contains("m_HeightText: H: 0m", Show("AerialForm"));
+
+            m_Drone.Drone.Type("battery 8");
+            Assert.True(RunSeconds(3, () => Show("AerialForm").Contains("m_PowerText: 8")));
+            Do("down AerialForm/m_TakeOffButton");
+            RunSeconds(1.4f);
+            Do("up AerialForm/m_TakeOffButton");
+            Assert.True(RunSeconds(3, () => m_Drone.Drone.Output.Contains("take-off refused: battery 8% critical")));
+            Assert.Contains("m_FlyText: Standby", Show("AerialForm"));
+            m_Drone.Drone.Type("battery 100");
+            BackToLogin();
+        }
+
+        [Fact]
+        public void SpecialMotionIsRefusedOnTheGroundAndDoneInTheAir()
+        {
+            OpenDrivingScreen();
+            Do("click AerialForm/m_OptionsButton");
+            Do("click m_OptionsPanel/m_VerticalCircleButton");
+            Do("click m_OptionsPanel/m_IntroducePanelConfirmButton");
+            Assert.True(RunSeconds(3, () => Show("TipsForm").Contains("Fly higher than 1 before doing this move.")));
+            TakeOff();
+            Do("click AerialForm/m_OptionsButton");
+            Do("click m_OptionsPanel/m_BounceButton");
+            Do("click m_OptionsPanel/m_IntroducePanelConfirmButton");
+            Assert.True(RunSeconds(1, () => Show("AerialForm").Contains("m_FlyText: Flying")));
+            Assert.False(Start.Commands.Find("AerialForm/m_OptionsButton").GetComponent<Button>().interactable);
+            // done: the drone acks when the motion ends, and the screen gives the options back
+            Assert.True(RunSeconds(5, () => Start.Commands.Find("AerialForm/m_OptionsButton").GetComponent<Button>().interactable));
+            Assert.Matches(@"CMD_BOUNCE \(token \d+\) done at 100 cm -> ack result 1", m_Drone.Drone.Output);
+            Assert.True(RunSeconds(1, () => Show("AerialForm").Contains("m_FlyText: Hovering")));
+            // emergency stop: the lock slider pulled to its end locks the motors
+            Do("click AerialForm/m_LockButton");
+            Do("set AerialForm/m_LockSlider 1");
+            Do("up AerialForm/m_LockSlider");
+            Assert.True(RunSeconds(3, () => Show("AerialForm").Contains("m_FlyText: Standby")));
+            BackToLogin();
+        }
+
+        [Fact]
+        public void LevelCalibrationFromTheDrivingScreensSettingsIsDone()
+        {
+            OpenDrivingScreen();
+            Do("click AerialForm/m_SettingButton");
+            Do("click SettingsForm/m_ControlButton");
+            Do("click m_ControlPanel/m_DeviationCalibrateButton");
+            Do("click DeviationForm/m_CalibrateButton");
+            Assert.Contains("Calibrating. Please wait.", Show("TipsForm"));
+            Assert.True(RunSeconds(4, () => Show("TipsForm").Contains("Calibration succeeded.")));
+            BackToLogin();
+        }
+
+        // the rules: how the screens read the drone's acks and calibration steps (frames as they come off the link)
+
+        private static readonly IPEndPoint s_From = new IPEndPoint(IPAddress.Parse("127.0.0.13"), 8888);
+
+        private static void Receive<T>(T message) where T : struct
+        {
+            MavlinkMessageMgr.Instance.ReceveMavlinkMsgBytes(MavlinkCUtil.GenerateMAVLinkPacket(message, 13, false), s_From);
+            RunSeconds(0.1f);
+        }
+
+        private static void StatusText(ushort id, string text)
+        {
+            var bytes = new byte[50];
+            Encoding.UTF8.GetBytes(text, 0, text.Length, bytes, 0);
+            Receive(new mavlink_statustext_t { id = id, text = bytes });
+        }
+
+        [Fact]
+        public void AckResultsReadAsFailureOnlyWhereEachScreenSaysSo()
+        {
+            // the driving screen: 241 height out of range, 242 not high enough (30 for a flip or bounce), else done
+            GameMain.GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("AerialForm"), "Default");
+            RunSeconds(0.5f);
+            Receive(new mavlink_formation_cmd_ack_t(1, 13, (byte)MAV_FORM_CMD.CMD_CIRCLE, 241, 0));
+            Assert.Contains("The flight height must be between 0.5 m and 3 m.", Show("TipsForm"));
+            Receive(new mavlink_formation_cmd_ack_t(2, 13, (byte)MAV_FORM_CMD.CMD_FLIP, 242, 0));
+            Assert.Contains("Fly higher than 30 before doing this move.", Show("TipsForm"));
+            Start.Commands.Find("AerialForm/m_OptionsButton").GetComponent<Button>().interactable = false;
+            Receive(new mavlink_formation_cmd_ack_t(3, 13, (byte)MAV_FORM_CMD.CMD_YAW_TURN, 1, 0));
+            Assert.True(Start.Commands.Find("AerialForm/m_OptionsButton").GetComponent<Button>().interactable);
+            CloseForms();
+
+            // the level screen: 1 accepted (nothing shown), 0xff busy, anything else shown as done
+            GameMain.GameEntry.UI.OpenUIForm(UIFormId.DeviationCalibratePanel);
+            RunSeconds(3);
+            Receive(new mavlink_formation_cmd_ack_t(4, 13, (byte)MAV_FORM_CMD.CMD_ENTER_CALLEVEL, 1, 0));
+            Assert.DoesNotContain("TipsForm/", Show("TipsForm"));
+            Receive(new mavlink_formation_cmd_ack_t(5, 13, (byte)MAV_FORM_CMD.CMD_ENTER_CALLEVEL, 0xff, 0));
+            Assert.Contains("The device is busy. Please try again later.", Show("TipsForm"));
+            CloseForms();
+        }
+
+        [Fact]
+        public void CalibrationStepsFollowTheDronesStatusTextsAndAFailedStepStartsOver()
+        {
+            var device = new NetDevice(IPAddress.Parse("127.0.0.13"), new mavlink_broadcast_plane_status_t { sn = Encoding.UTF8.GetBytes("SN13"), ip = Encoding.UTF8.GetBytes("127.0.0.13") });
+            GameMain.GameEntry.UI.OpenUIForm(UIFormId.IMUCalibratePanel, device);
+            RunSeconds(0.5f);
+            StatusText(38, "acc_cal_hold_still");
+            Assert.Contains("m_TipsText: Step 1/6", Show("CalibrateForm"));
+            StatusText(39, "acc_cal_side_0_ok");
+            StatusText(39, "acc_cal_side_3_ok");
+            Assert.Contains("m_TipsText: Step 3/6", Show("CalibrateForm"));
+            StatusText(41, "acc_cal_failed");
+            string failed = Show("CalibrateForm");
+            Assert.Contains("m_TipsText: Calibration failed.", failed);
+            Assert.Contains("m_CalibrateButton/Text: Recalibrate", failed);
+            StatusText(39, "acc_cal_side_0_ok");
+            Assert.Contains("m_TipsText: Step 2/6", Show("CalibrateForm"));
+            // a status text of another screen's steps is not read here
+            StatusText(141, "level_cal_ok");
+            Assert.Contains("m_TipsText: Step 2/6", Show("CalibrateForm"));
+            CloseForms();
+
+            // the compass: level done (4) turns to the upright step, 51 fails, 50 passes
+            GameMain.GameEntry.UI.OpenUIForm(UIFormId.FormationMagnetometerCalibrationForm, device);
+            RunSeconds(0.5f);
+            Assert.Contains("m_TipsText: Hold the drone level and turn it slowly.", Show("MagnetometerForm"));
+            StatusText(4, "mag_cal_level_ok");
+            Assert.Contains("m_TipsText: Hold the drone upright and turn it slowly.", Show("MagnetometerForm"));
+            StatusText(51, "mag_cal_failed");
+            Assert.Contains("m_TipsText: Magnetometer calibration failed. Please try again.", Show("MagnetometerForm"));
+            StatusText(50, "mag_cal_passed");
+            Assert.Contains("m_CalibrateButtonText: Calibrate", Show("MagnetometerForm"));
+            CloseForms();
+        }
+    }
+}
