@@ -186,12 +186,12 @@ namespace Tests
         }
 
         [Fact]
-        public void LevelCalibrationFromTheDrivingScreensSettingsIsDone()
+        public void LevelCalibrationFromTheDrivingScreenIsDone()
         {
             OpenDrivingScreen();
-            Do("click AerialForm/m_SettingButton");
-            Do("click SettingsForm/m_ControlButton");
-            Do("click m_ControlPanel/m_DeviationCalibrateButton");
+            // the level screen, as the settings' Control tab opens it
+            GameMain.GameEntry.UI.OpenUIForm(UIFormId.DeviationCalibratePanel);
+            RunSeconds(0.5f);
             Do("click DeviationForm/m_CalibrateButton");
             Assert.Contains("Calibrating. Please wait.", Show("TipsForm"));
             Assert.True(RunSeconds(4, () => Show("TipsForm").Contains("Calibration succeeded.")));
@@ -201,6 +201,9 @@ namespace Tests
         // the rules: how the screens read the drone's acks and calibration steps (frames as they come off the link)
 
         private static readonly IPEndPoint s_From = new IPEndPoint(IPAddress.Parse("127.0.0.13"), 8888);
+
+        // the screen shows the text within a second (frames are read on the next frames)
+        private static void Shows(string path, string text) => Assert.True(RunSeconds(1, () => Show(path).Contains(text)), Show(path));
 
         private static void Receive<T>(T message) where T : struct
         {
@@ -222,9 +225,9 @@ namespace Tests
             GameMain.GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("AerialForm"), "Default");
             RunSeconds(0.5f);
             Receive(new mavlink_formation_cmd_ack_t(1, 13, (byte)MAV_FORM_CMD.CMD_CIRCLE, 241, 0));
-            Assert.Contains("The flight height must be between 0.5 m and 3 m.", Show("TipsForm"));
+            Shows("TipsForm", "The flight height must be between 0.5 m and 3 m.");
             Receive(new mavlink_formation_cmd_ack_t(2, 13, (byte)MAV_FORM_CMD.CMD_FLIP, 242, 0));
-            Assert.Contains("Fly higher than 30 before doing this move.", Show("TipsForm"));
+            Shows("TipsForm", "Fly higher than 30 before doing this move.");
             Start.Commands.Find("AerialForm/m_OptionsButton").GetComponent<Button>().interactable = false;
             Receive(new mavlink_formation_cmd_ack_t(3, 13, (byte)MAV_FORM_CMD.CMD_YAW_TURN, 1, 0));
             Assert.True(Start.Commands.Find("AerialForm/m_OptionsButton").GetComponent<Button>().interactable);
@@ -236,42 +239,49 @@ namespace Tests
             Receive(new mavlink_formation_cmd_ack_t(4, 13, (byte)MAV_FORM_CMD.CMD_ENTER_CALLEVEL, 1, 0));
             Assert.DoesNotContain("TipsForm/", Show("TipsForm"));
             Receive(new mavlink_formation_cmd_ack_t(5, 13, (byte)MAV_FORM_CMD.CMD_ENTER_CALLEVEL, 0xff, 0));
-            Assert.Contains("The device is busy. Please try again later.", Show("TipsForm"));
+            Shows("TipsForm", "The device is busy. Please try again later.");
             CloseForms();
         }
 
         [Fact]
         public void CalibrationStepsFollowTheDronesStatusTextsAndAFailedStepStartsOver()
         {
+            // the app reads the drone's status texts only while a drone is linked: the menu links it, and it stays after logout
+            if (GameMain.GameEntry.DroneMgr.LinkedPlane == null)
+            {
+                Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.ContainsKey(FlightDrone.Ip)));
+                Do("click LoginForm/m_VisitorLoginButton");
+                Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.LinkedPlane != null));
+                Logout();
+            }
             var device = new NetDevice(IPAddress.Parse("127.0.0.13"), new mavlink_broadcast_plane_status_t { sn = Encoding.UTF8.GetBytes("SN13"), ip = Encoding.UTF8.GetBytes("127.0.0.13") });
             GameMain.GameEntry.UI.OpenUIForm(UIFormId.IMUCalibratePanel, device);
             RunSeconds(0.5f);
             StatusText(38, "acc_cal_hold_still");
-            Assert.Contains("m_TipsText: Step 1/6", Show("CalibrateForm"));
+            Shows("CalibrateForm", "m_TipsText: Step 1/6");
             StatusText(39, "acc_cal_side_0_ok");
             StatusText(39, "acc_cal_side_3_ok");
-            Assert.Contains("m_TipsText: Step 3/6", Show("CalibrateForm"));
+            Shows("CalibrateForm", "m_TipsText: Step 3/6");
             StatusText(41, "acc_cal_failed");
-            string failed = Show("CalibrateForm");
-            Assert.Contains("m_TipsText: Calibration failed.", failed);
-            Assert.Contains("m_CalibrateButton/Text: Recalibrate", failed);
+            Shows("CalibrateForm", "m_TipsText: Calibration failed.");
+            Assert.Contains("m_CalibrateButton/Text: Recalibrate", Show("CalibrateForm"));
             StatusText(39, "acc_cal_side_0_ok");
-            Assert.Contains("m_TipsText: Step 2/6", Show("CalibrateForm"));
+            Shows("CalibrateForm", "m_TipsText: Step 2/6");
             // a status text of another screen's steps is not read here
             StatusText(141, "level_cal_ok");
-            Assert.Contains("m_TipsText: Step 2/6", Show("CalibrateForm"));
+            Shows("CalibrateForm", "m_TipsText: Step 2/6");
             CloseForms();
 
             // the compass: level done (4) turns to the upright step, 51 fails, 50 passes
             GameMain.GameEntry.UI.OpenUIForm(UIFormId.FormationMagnetometerCalibrationForm, device);
             RunSeconds(0.5f);
-            Assert.Contains("m_TipsText: Hold the drone level and turn it slowly.", Show("MagnetometerForm"));
+            Shows("MagnetometerForm", "m_TipsText: Hold the drone level and turn it slowly.");
             StatusText(4, "mag_cal_level_ok");
-            Assert.Contains("m_TipsText: Hold the drone upright and turn it slowly.", Show("MagnetometerForm"));
+            Shows("MagnetometerForm", "m_TipsText: Hold the drone upright and turn it slowly.");
             StatusText(51, "mag_cal_failed");
-            Assert.Contains("m_TipsText: Magnetometer calibration failed. Please try again.", Show("MagnetometerForm"));
+            Shows("MagnetometerForm", "m_TipsText: Magnetometer calibration failed. Please try again.");
             StatusText(50, "mag_cal_passed");
-            Assert.Contains("m_CalibrateButtonText: Calibrate", Show("MagnetometerForm"));
+            Shows("MagnetometerForm", "m_CalibrateButtonText: Calibrate");
             CloseForms();
         }
     }

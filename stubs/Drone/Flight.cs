@@ -39,6 +39,8 @@ namespace DroneStandIn
         {
             lock (Lock)
             {
+                if (t.x != m_Sticks.x || t.y != m_Sticks.y || t.z != m_Sticks.z || t.r != m_Sticks.r)
+                    Log($"sticks: forward {t.x} right {t.y} throttle {t.z} yaw {t.r}");
                 m_Sticks = t;
                 m_SticksTime = DateTime.Now;
             }
