@@ -72,7 +72,7 @@ namespace DroneStandIn
                             $"{drone.SettingsLine()}\n" +
                             $"link {(drone.ClientEndPoint?.ToString() ?? "none")} | app heartbeat {(drone.LastAppHeartbeat == default ? "never" : drone.LastAppHeartbeat.ToString("HH:mm:ss"))} mode {drone.AppMode} | app time {drone.AppTime}";
                 default:
-                    return Help;
+                    return drone.FlightInput(w) ?? Help + "\n" + Drone.FlightHelp;
             }
         }
     }
