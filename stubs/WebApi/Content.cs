@@ -261,6 +261,7 @@ namespace WebApi
             {
                 if (bookType != null && dance["bookType"]?.ToJsonString() != bookType) continue;
                 var copy = (JsonObject)dance.DeepClone();
+                DanceFiles.Make(m_DataDir, copy);
                 if (copy["file"] is JsonValue f && copy.Remove("file"))
                 {
                     string path = Path.Combine(m_DataDir, "files", (string)f);
