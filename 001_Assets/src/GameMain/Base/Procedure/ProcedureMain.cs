@@ -94,6 +94,7 @@ namespace GameMain
             base.OnEnter(procedureOwner);
 
             m_GotoMenu = false;
+            LocationMode = (LocationMode)GameEntry.Setting.GetInt("LocationMode", (int)LocationMode.QR);
             CurrentGame = m_NextGame ?? new FormationGame();
             m_NextGame = null;
             CurrentGame.Initialize();
