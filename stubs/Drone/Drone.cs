@@ -10,7 +10,7 @@ using MAVLink;
 
 namespace DroneStandIn
 {
-    public class Drone
+    public partial class Drone
     {
         public const int TcpPort = 8888, UdpPort = 8085, AppPort = 8668, AckDelayMs = 20;
 
@@ -230,12 +230,12 @@ namespace DroneStandIn
                     firmware_version = State.FirmwareVersion,
                     system_version = State.SystemVersion,
                     sensors_present = State.SensorsPresent,
-                    sensors_health = State.SensorsHealth,
-                    drone_status = 0,
+                    sensors_health = ReportedHealth(),
+                    drone_status = FlightStatus(),
                     battery_volumn = State.Battery,
                     temperature = State.Temperature,
                     rgb_status = (byte)m_Rgb,
-                    dance_name = new byte[4],
+                    dance_name = DanceName(),
                 };
             }
             if (full)
@@ -312,6 +312,7 @@ namespace DroneStandIn
                         if (t.type != 0) State.Laser = t.type == 1;
                         what = t.type == 0 ? "laser shot" : $"laser {(State.Laser ? "on" : "off")}";
                         break;
+                    case SwitchQRCmd: what = SwitchQR(t.type != 0); break;
                     case PlaneCmd.ShutdownReboot: what = t.type == 0 ? "shutdown" : "reboot"; break;
                     default: what = $"plane command {t.cmd} type {t.type} data {t.data}"; break;
                 }
@@ -387,8 +388,10 @@ namespace DroneStandIn
             // a command for a range of drones (sent to the broadcast address too): only those in the range answer
             if (udp && (State.Id < t.start_id || State.Id > t.end_id)) return;
             string what = ((MAV_FORM_CMD)t.cmd).ToString();
+            byte result = 0;
             lock (Lock)
             {
+                what += ShowCommand(t, ref result);
                 switch ((MAV_FORM_CMD)t.cmd)
                 {
                     case MAV_FORM_CMD.CMD_SET_PARAMETER:
@@ -416,8 +419,8 @@ namespace DroneStandIn
                 State.Save();
             }
             // 0: done, as the app reads formation_cmd_ack_t.result
-            Log($"{what} (token {t.token}, ids {t.start_id}-{t.end_id}) -> ack result 0");
-            Send(new mavlink_formation_cmd_ack_t(t.token, State.Id, t.cmd, 0, t.mode), replyTo);
+            Log($"{what} (token {t.token}, ids {t.start_id}-{t.end_id}) -> ack result {result}");
+            Send(new mavlink_formation_cmd_ack_t(t.token, State.Id, t.cmd, result, t.mode), replyTo);
         }
 
         private void OnWiFiSets(mavlink_wifi_sets_t t, EndPoint replyTo)

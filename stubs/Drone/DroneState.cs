@@ -41,6 +41,7 @@ namespace DroneStandIn
         public byte Flicker { get; set; }
         public double Longitude { get; set; }
         public double Latitude { get; set; }
+        public string DanceFileId { get; set; } // the kept dance's file id (formation shows)
 
         private string m_Path;
         private static readonly JsonSerializerOptions s_Json = new JsonSerializerOptions { WriteIndented = true };
