@@ -255,6 +255,23 @@ namespace GameMain
             }
             // 开始自动机号
             m_RandomIDCoroutine = StartCoroutine(RandomIDCoroutine(linkedPlanes));
+            UpdatePlaneIDPanel(true, false);
+            if (m_RefreshPlaneIDCoroutine != null)
+            {
+                StopCoroutine(m_RefreshPlaneIDCoroutine);
+            }
+            m_RefreshPlaneIDCoroutine = StartCoroutine(RefreshPlaneIDCoroutine(m_RandomIDCoroutine));
+        }
+
+        /// <summary>
+        /// 等待全部飞机回复新的机号后显示成功
+        /// </summary>
+        private IEnumerator RefreshPlaneIDCoroutine(Coroutine changeIDCoroutine)
+        {
+            yield return changeIDCoroutine;
+            yield return new WaitUntil(() => m_NewRandomPlaneIDDict.Count == 0);
+            UpdatePlaneIDPanel(true, true);
+            m_RefreshPlaneIDCoroutine = null;
         }
 
         /// <summary>
