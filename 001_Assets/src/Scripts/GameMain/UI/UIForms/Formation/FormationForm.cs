@@ -1011,6 +1011,7 @@ namespace GameMain
         #region 3.2 二维码定位/UWB定位切换
         private void OnLocationModeButtonClickEvent()
         {
+            UpdateLocationModeButtonAndPanel(true, m_TempModeInLocationPanel);
         }
 
         private void OnUWBLocationButtonClickEvent()
