@@ -273,7 +273,7 @@ namespace DroneStandIn
                 case mavlink_formation_cmd_t t:
                     OnFormationCommand(t, replyTo, udp);
                     break;
-                case mavlink_file_heads_t t: OnFileHeads(t, replyTo); break;
+                case mavlink_file_heads_t t: NoteDanceHeads(t); OnFileHeads(t, replyTo); break;
                 case mavlink_broadcast_plane_status_t t: OnPythonStop(t, from); break;
                 case mavlink_wifi_sets_t t:
                     OnWiFiSets(t, replyTo);
@@ -319,7 +319,7 @@ namespace DroneStandIn
                         break;
                     case SwitchQRCmd: what = SwitchQR(t.type != 0); break;
                     case MicroPythonCmd: OnMicroPython(t, replyTo); return;
-                    case PlaneCmd.ShutdownReboot: what = t.type == 0 ? "shutdown" : "reboot"; break;
+                    case PlaneCmd.ShutdownReboot: what = t.type == 1 ? "shutdown" : "reboot"; break;
                     default: what = $"plane command {t.cmd} type {t.type} data {t.data}"; break;
                 }
                 State.Save();
@@ -328,7 +328,7 @@ namespace DroneStandIn
             Log($"{what} (token {t.token}) -> ack result 0");
             Send(new mavlink_plane_ack_t(t.token, State.Id, t.cmd, t.type, 0), replyTo);
             if (t.cmd != PlaneCmd.ShutdownReboot) return;
-            if (t.type == 0)
+            if (t.type == 1)
             {
                 Log("powered off by the app");
                 Stop();

@@ -5,6 +5,9 @@
 // The show plays the kept dance file's steps (x, y, z, rgb a frame at its fps) from the take-off time the app sends.
 using System;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using MAVLink;
 
 namespace DroneStandIn
@@ -39,8 +42,35 @@ namespace DroneStandIn
 
         private ushort ReportedHealth() => m_QrOn ? State.SensorsHealth : (ushort)(State.SensorsHealth & ~DroneState.QR);
 
+        private string m_PendingDanceId; // the dance announced by its file heads, until its file is kept
+        private byte[] m_PendingDanceMd5;
+
+        // file heads of a dance: "dancestep0.dac|<file id>"
+        private void NoteDanceHeads(mavlink_file_heads_t t)
+        {
+            if (t.flag != (byte)MAV_CMD.CMD_DOWN_GAIT_FILE_INFO) return;
+            string name = t.file_name == null ? "" : Encoding.ASCII.GetString(t.file_name).Replace("\0", "");
+            int bar = name.IndexOf('|');
+            lock (Lock)
+            {
+                m_PendingDanceId = bar >= 0 ? name.Substring(bar + 1) : null;
+                m_PendingDanceMd5 = t.md5;
+            }
+        }
+
+        private string DancePath() => KeptPath((byte)MAV_CMD.CMD_DOWN_GAIT_FILE_INFO, "dancestep0.dac");
+
+        // the kept dance's file id (called under Lock): a dance announced is taken once its file is kept whole
         private byte[] DanceName()
         {
+            string path = DancePath();
+            if (m_PendingDanceId != null && File.Exists(path) && MD5.HashData(File.ReadAllBytes(path)).SequenceEqual(m_PendingDanceMd5 ?? new byte[0]))
+            {
+                State.DanceFileId = m_PendingDanceId;
+                State.Save();
+                m_PendingDanceId = null;
+                Log($"dance {State.DanceFileId} kept: {new FileInfo(path).Length} bytes");
+            }
             uint.TryParse(State.DanceFileId, out uint id);
             return BitConverter.GetBytes(id);
         }
@@ -145,6 +175,5 @@ namespace DroneStandIn
             return new Show { Seconds = BitConverter.ToSingle(bytes, 4), Fps = BitConverter.ToSingle(bytes, 8), Bytes = bytes };
         }
 
-        private string DancePath() => null;
     }
 }
