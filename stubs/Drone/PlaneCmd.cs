@@ -11,7 +11,7 @@ namespace DroneStandIn
         public const byte WiFiBroadcast = 15; // type 1 on
         public const byte WiFiSets = 18; // ack of wifi_sets_t (LinkedManager listens on 18)
         public const byte ScreenFlicker = 20; // type 1 anti-flicker
-        public const byte ShutdownReboot = 24; // type 0 shutdown, 1 reboot
+        public const byte ShutdownReboot = 24; // type 0 reboot, 1 shutdown (the app reboots with 0: formation detail, upgrade, Wi-Fi change; shuts down with 1)
         public const byte TimeSync = 25; // plane_ack_extend_t carrying the app's time (DroneManager)
         public const byte Activate = 28; // plane_command_t asks the state; plane_ack_extend_t type 1/2 activates (extend: time), 0 cancels
     }

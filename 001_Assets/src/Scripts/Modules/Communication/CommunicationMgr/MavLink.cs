@@ -153,7 +153,7 @@ namespace CommunicationMgr
 
         public static mavlink_plane_command_t Plane_Cmd_51VERSION(ushort planeId) => PlaneCommand(PlaneCmd.VERSION_51, 0, 0, planeId);
 
-        /// <param name="type">0关机 1重启</param>
+        /// <param name="type">0重启 1关机</param>
         public static mavlink_plane_command_t Plane_Cmd_SHUTDOWN_REBOOT(byte type, ushort planeId) => PlaneCommand(PlaneCmd.SHUTDOWN_REBOOT, type, 0, planeId);
 
         /// <summary> 查询飞机激活状态,飞机以mavlink_plane_ack_extend_t(cmd=28)回复 </summary>
