@@ -63,10 +63,10 @@ namespace Tests
         private static T Form<T>(UIFormId id) where T : UGuiForm => (T)GameMain.GameEntry.UI.GetUIForm(id);
 
         // a drone on the formation's router (station Wi-Fi mode), as a person sets it up before the show
-        private DroneProcess StartDrone(int last)
+        private DroneProcess StartDrone(int last, int id = -1)
         {
             Directory.CreateDirectory(m_Dir);
-            File.WriteAllText(Path.Combine(m_Dir, $"drone{last}.json"), $"{{\"SN\":\"2508050000{last:D2}\",\"Id\":{last},\"Name\":\"Hula-000{last:D2}\",\"WiFiMode\":2}}");
+            File.WriteAllText(Path.Combine(m_Dir, $"drone{last}.json"), $"{{\"SN\":\"2508050000{last:D2}\",\"Id\":{(id < 0 ? last : id)},\"Name\":\"Hula-000{last:D2}\",\"WiFiMode\":2}}");
             var drone = new DroneProcess(last, m_Dir);
             m_Drones.Add(drone);
             return drone;
@@ -98,6 +98,14 @@ namespace Tests
             Do("click MenuForm/m_UserButton");
             Do("click DialogForm/Mode2/m_ConfirmButton");
             Assert.True(RunSeconds(5, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLogin));
+        }
+
+        // a button of the open dialog (a closed one waits in the pool under the same name)
+        private void DialogButton(string name)
+        {
+            UGuiForm dialog = Form<UGuiForm>(UIFormId.DialogForm);
+            dialog.GetComponentsInChildren<Button>(true).First(b => b.name == name && b.gameObject.activeInHierarchy).onClick.Invoke();
+            RunSeconds(0.3f);
         }
 
         private string DanceFolder(string zipName) =>
@@ -235,6 +243,67 @@ namespace Tests
             Assert.Contains("CMD_SET_RGB OFF", first.Output);
             Assert.Contains("CMD_SET_RGB OFF", second.Output);
             Assert.True(renumbered);
+        }
+        [Fact]
+        public void DanceIsUploadedCheckedThenTheDronesTakeOffInTimeAndLand()
+        {
+            DroneProcess first = StartDrone(13, 0), second = StartDrone(14, 1);
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.Count == 2));
+            OpenFormation();
+            Assert.True(RunSeconds(12, () => GameMain.GameEntry.DroneMgr.UdpPlaneDict.Count == 2));
+            DownloadAndChooseFirstDance();
+            // the dance is chosen once its files are all unpacked
+            Assert.True(RunSeconds(5, () => { Do("click \"m_StoreItem 0/m_BackgroundButton\""); return !GameMain.GameEntry.UI.HasUIForm(UIFormId.Store); }));
+            Do("click FormationForm/m_UploadButton");
+            Assert.True(RunSeconds(8, () => Show("FormationForm/m_FormationLargeDialog").Contains("Circle Dance (2 drones): 2 succeeded, 0 failed.")));
+            Do("click FormationForm/m_FormationLargeDialog/m_ConfirmButton");
+            Assert.True(RunSeconds(3, () => GameMain.GameEntry.DroneMgr.UdpPlaneDict.Values.All(p => p.DanceName == "1001")));
+            Do("click FormationForm/m_TakeOffCheckButton");
+            Do("click FormationForm/m_ConfirmPlacementButton");
+            // each drone blinks its number in turn, then the check's result
+            Assert.True(RunSeconds(5, () => Show("FormationForm/m_FormationLargeDialog").Contains("m_RetryButtonText: Check again")));
+            Do("click FormationForm/m_FormationLargeDialog/m_ConfirmButton");
+            Assert.True(RunSeconds(2, () => Show("FormationForm/m_TipsText").Contains("m_TipsText: Check passed")));
+
+            // a drone low on battery stops the take-off with the app's question
+            second.Type("battery 5");
+            Assert.True(RunSeconds(3, () => GameMain.GameEntry.DroneMgr.UdpPlaneDict.Values.Any(p => p.BatteryVolume == 5)));
+            RunSeconds(0.5f);
+            Do("click FormationForm/m_TakeOffButton");
+            Assert.True(RunSeconds(2, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.DialogForm)));
+            string lowBattery = Show("DialogForm");
+            DialogButton("m_CancelButton");
+            RunSeconds(1);
+            bool syncedBeforeCharge = (first.Output + second.Output).Contains("CMD_TIME_SYNC");
+            second.Type("battery 100");
+            Assert.True(RunSeconds(3, () => GameMain.GameEntry.DroneMgr.UdpPlaneDict.Values.All(p => p.BatteryVolume == 100)));
+            RunSeconds(0.5f);
+
+            // time sync, the delay, then both take off at the same time and fly the dance; then they land
+            Do("click FormationForm/m_TakeOffButton");
+            Assert.True(RunSeconds(5, () => Show("FormationForm/m_FormationLargeDialog").Contains("Time sync done: 2 succeeded, 0 failed.")));
+            Do("click FormationForm/m_FormationLargeDialog/m_ConfirmButton");
+            Do("click FormationForm/m_ConfirmModifyTakeOffDelayButton");
+            Assert.True(RunSeconds(10, () => first.Output.Contains("flying the dance: status 4") && second.Output.Contains("flying the dance: status 4")));
+            Assert.True(RunSeconds(3, () => Show("FormationForm/m_TakeOffButton").Contains("m_TakeOffButton/Text: Land")));
+            Do("click FormationForm/m_TakeOffButton");
+            string land = Show("DialogForm");
+            DialogButton("m_ConfirmButton");
+            Assert.True(RunSeconds(6, () => first.Output.Contains("landed: status 2") && second.Output.Contains("landed: status 2")));
+            LeaveFormation();
+
+            Assert.Contains("m_MessageText: Drones 1 have low battery or are not ready. Continue?", lowBattery);
+            Assert.False(syncedBeforeCharge);
+            Assert.Contains("m_MessageText: Land the drone now?", land);
+            foreach (DroneProcess drone in new[] { first, second })
+            {
+                string log = drone.Output;
+                int sync = log.IndexOf("CMD_TIME_SYNC", StringComparison.Ordinal), aux = log.IndexOf("CMD_AUX_SETUP", StringComparison.Ordinal),
+                    prepare = log.IndexOf("CMD_PREPARE motors starting", StringComparison.Ordinal), takeOff = log.IndexOf("CMD_TAKEOFF at", StringComparison.Ordinal),
+                    up = log.IndexOf("taking off: status 3", StringComparison.Ordinal), land9 = log.IndexOf("CMD_LAND landing: status 9", StringComparison.Ordinal);
+                Assert.True(sync >= 0 && sync < aux && aux < prepare && prepare < takeOff && takeOff < up && up < land9, log);
+                Assert.Contains("dance 1001 kept: 7244 bytes", log);
+            }
         }
     }
 }
