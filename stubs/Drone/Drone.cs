@@ -234,12 +234,12 @@ namespace DroneStandIn
                     firmware_version = State.FirmwareVersion,
                     system_version = State.SystemVersion,
                     sensors_present = State.SensorsPresent,
-                    sensors_health = State.SensorsHealth,
-                    drone_status = FlightStatus,
+                    sensors_health = ReportedHealth(),
+                    drone_status = AppMode == 2 ? ShowStatus() : FlightStatus,
                     battery_volumn = State.Battery,
                     temperature = State.Temperature,
                     rgb_status = (byte)m_Rgb,
-                    dance_name = new byte[4],
+                    dance_name = DanceName(),
                 };
             }
             if (full)
@@ -281,7 +281,7 @@ namespace DroneStandIn
                 case mavlink_formation_cmd_t t:
                     OnFormationCommand(t, replyTo, udp);
                     break;
-                case mavlink_file_heads_t t: OnFileHeads(t, replyTo); break;
+                case mavlink_file_heads_t t: NoteDanceHeads(t); OnFileHeads(t, replyTo); break;
                 case mavlink_broadcast_plane_status_t t: OnPythonStop(t, from); break;
                 case mavlink_wifi_sets_t t:
                     OnWiFiSets(t, replyTo);
@@ -325,6 +325,7 @@ namespace DroneStandIn
                         if (t.type != 0) State.Laser = t.type == 1;
                         what = t.type == 0 ? "laser shot" : $"laser {(State.Laser ? "on" : "off")}";
                         break;
+                    case SwitchQRCmd: what = SwitchQR(t.type != 0); break;
                     case MicroPythonCmd: OnMicroPython(t, replyTo); return;
                     case PlaneCmd.ShutdownReboot: what = t.type == 0 ? "reboot" : "shutdown"; break;
                     default: what = $"plane command {t.cmd} type {t.type} data {t.data}"; break;
@@ -400,11 +401,14 @@ namespace DroneStandIn
         {
             // a command for a range of drones (sent to the broadcast address too): only those in the range answer
             if (udp && (State.Id < t.start_id || State.Id > t.end_id)) return;
-            if (OnFlightCommand(t, replyTo)) return;
+            // in the formation screen the show takes take-off and landing (Formation.cs); else the flight does (Flight.cs)
+            if (!(AppMode == 2 && (t.cmd == (byte)MAV_FORM_CMD.CMD_TAKEOFF || t.cmd == (byte)MAV_FORM_CMD.CMD_LAND)) && OnFlightCommand(t, replyTo)) return;
             string what = ((MAV_FORM_CMD)t.cmd).ToString();
+            byte result = 0;
             lock (Lock)
             {
                 what += OnSettingCommand(t);
+                what += ShowCommand(t, ref result);
                 switch ((MAV_FORM_CMD)t.cmd)
                 {
                     case MAV_FORM_CMD.CMD_SET_PARAMETER:
@@ -432,8 +436,8 @@ namespace DroneStandIn
                 State.Save();
             }
             // 0: done, as the app reads formation_cmd_ack_t.result
-            Log($"{what} (token {t.token}, ids {t.start_id}-{t.end_id}) -> ack result 0");
-            Send(new mavlink_formation_cmd_ack_t(t.token, State.Id, t.cmd, 0, t.mode), replyTo);
+            Log($"{what} (token {t.token}, ids {t.start_id}-{t.end_id}) -> ack result {result}");
+            Send(new mavlink_formation_cmd_ack_t(t.token, State.Id, t.cmd, result, t.mode), replyTo);
         }
 
         private void OnWiFiSets(mavlink_wifi_sets_t t, EndPoint replyTo)
