@@ -7,7 +7,7 @@ namespace DroneStandIn
     {
         private const string Help =
             "commands: battery N | drain SECONDS (1% per SECONDS while linked, 0 off) | temp N | sensor imu|mag|baro|flow|bottom|qr|tof ok|fail\n" +
-            "          deactivate | kick (drop the app's link) | reboot [SECONDS] | status | help | quit";
+            "          hit ATTACKER_SN | deactivate | kick (drop the app's link) | reboot [SECONDS] | status | help | quit";
 
         public static void Run(Drone drone)
         {
@@ -59,6 +59,8 @@ namespace DroneStandIn
                 case "deactivate":
                     lock (drone.Lock) { s.Activated = false; s.ActivateTime = null; s.Save(); }
                     return "not activated";
+                case "hit":
+                    return drone.Hit(w[1]);
                 case "kick":
                     drone.Unlink("link dropped by hand");
                     return "ok";

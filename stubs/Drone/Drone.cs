@@ -10,7 +10,7 @@ using MAVLink;
 
 namespace DroneStandIn
 {
-    public class Drone
+    public partial class Drone
     {
         public const int TcpPort = 8888, UdpPort = 8085, AppPort = 8668, AckDelayMs = 20;
 

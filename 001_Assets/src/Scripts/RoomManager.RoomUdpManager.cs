@@ -25,7 +25,7 @@ namespace GameMain
         public void Initialize()
         {
             LocalIPAddress = null;
-            m_UdpClientSend = new UdpClient();
+            m_UdpClientSend = new UdpClient { EnableBroadcast = true };
 
             IPEndPoint ipEndPointReceive = new IPEndPoint(IPAddress.Any, m_UdpPort);
             m_SocketReceive = new Socket(AddressFamily.InterNetwork, SocketType.Dgram,ProtocolType.Udp);
@@ -80,6 +80,7 @@ namespace GameMain
                     if (LocalIPAddress==null|| LocalIPAddress.ToString() == IPAddress.Loopback.ToString()
                                        || LocalIPAddress.ToString() == IPAddress.Broadcast.ToString())
                     {
+                        Thread.Sleep(1000);
                         continue;
                     }
                     

@@ -182,7 +182,7 @@ namespace GameMain
             m_WebSocketServer = null;
             if (WebSocketState == WebSocketState.Connecting || WebSocketState == WebSocketState.Open)
             {
-                m_WebSocketClient.CloseAsync(CloseStatusCode.Normal);
+                var closing = m_WebSocketClient; System.Threading.Tasks.Task.Run(() => closing.Close(CloseStatusCode.Normal));
             }
             m_WebSocketClient = null;
             m_RoomAndBattleInfo = default;
@@ -719,7 +719,7 @@ namespace GameMain
                 m_WebsocketHeartPingTimer.Start();
             }
             //以异步方式连接到服务器
-            m_WebSocketClient.ConnectAsync();
+            System.Threading.Tasks.Task.Run(m_WebSocketClient.Connect);
         }
         
         //WebSocket客户端开启事件

@@ -77,7 +77,7 @@ namespace GameMain
             MenuPerformance = UnityEngine.Object.FindObjectOfType<MenuPerformance>();
             m_SyncUserDetailInfo = true;
 
-            GameEntry.UI.OpenUIForm(UIFormId.MenuForm, this);
+            RoomReturn.OpenForm(this);
         }
 
         protected override void OnLeave(IFsm<IProcedureManager> procedureOwner, bool isShutdown)
@@ -141,6 +141,14 @@ namespace GameMain
             {
                 m_MenuForm = menuForm;
             }
+        }
+
+        /// <summary>
+        /// 进入对战服务器房间流程。
+        /// </summary>
+        public void OnRaceModeEvent()
+        {
+            m_NextProcedureName = "ProcedureRoom";
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace Modules.Communication
             m_WebSocket = new WebSocket(string.Format("ws://{0}:{1}/room/ws/{2}/{3}", ip, port, roomId, linkId));
             m_WebSocket.OnMessage += OnMessage;
             m_WebSocket.OnError += (sender, e) => { Debug.LogError($"对战房间WebSocket异常:{e.Message}"); };
-            m_WebSocket.ConnectAsync();
+            System.Threading.Tasks.Task.Run(m_WebSocket.Connect);
         }
 
         /// <summary>
@@ -56,7 +56,8 @@ namespace Modules.Communication
             m_WebSocket.OnMessage -= OnMessage;
             if (m_WebSocket.ReadyState == WebSocketState.Open || m_WebSocket.ReadyState == WebSocketState.Connecting)
             {
-                m_WebSocket.CloseAsync(CloseStatusCode.Normal);
+                var closing = m_WebSocket;
+                System.Threading.Tasks.Task.Run(() => closing.Close(CloseStatusCode.Normal));
             }
             m_WebSocket = null;
         }

@@ -550,6 +550,7 @@ namespace GameMain
         private void GotoCompleteForm()
         {
             GameEntry.UI.OpenUIForm(UIFormId.CompleteForm);
+            m_WaitingGotoCompleteForm = false;
             Close(true, 0.3f);
         }
 

@@ -702,6 +702,7 @@ namespace GameMain
             {
                 // 响应房主确定按钮被点击
                 m_ProcedureMenu.OnRoomConfirmButtonClickEvent();
+                GameEntry.Room.WebSocketClientReceiveDataCallback -= WebSocketClientReceiveDataCallback;
                 // 关闭房间信息界面
                 Close(true, 0.3f);
             }
