@@ -171,6 +171,7 @@ namespace WebApi
                 ["/Apps/version"] = AppVersion,
                 ["/Pc/Firmware2"] = Firmware,
                 ["/user/danceTypelist3"] = DanceList,
+                ["/api/game/raceMode/list"] = RaceModeList,
             };
         }
 

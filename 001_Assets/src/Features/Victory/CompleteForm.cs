@@ -145,6 +145,7 @@ namespace GameMain
                 m_CurReturnRoomIE = null;
                 GameEntry.Room.Shutdown(3);
                 Close(true, 0.3f);
+                yield break;
             }
         }
 

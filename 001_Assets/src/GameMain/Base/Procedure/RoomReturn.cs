@@ -7,14 +7,22 @@ namespace GameMain
     {
         public static void OpenForm(ProcedureMenu procedureMenu)
         {
-            bool openRoomInfoForm = Take("OpenRoomInfoForm");
-            bool openBattleModeForm = Take("OpenBattleModeForm");
             var procedureRoom = (ProcedureRoom)GameEntry.Procedure.GetProcedure<ProcedureRoom>();
-            if (GameEntry.Setting.GetBool("OpenRaceModeForm", false) || (openRoomInfoForm && procedureRoom.isRoomOwner != 0))
+            bool openRoomInfoForm = GameEntry.Setting.GetBool("OpenRoomInfoForm", false);
+            bool openBattleModeForm = Take("OpenBattleModeForm");
+            if (openRoomInfoForm ? procedureRoom.isRoomOwner != 0 : !openBattleModeForm && GameEntry.Setting.GetBool("OpenRaceModeForm", false))
             {
-                // 对战服务器的房间：回到房间流程（竞速模式界面或房间界面）
+                // 对战服务器的房间：回到房间流程，由它打开房间界面或竞速模式界面
                 procedureMenu.OnRaceModeEvent();
                 return;
+            }
+
+            Take("OpenRoomInfoForm");
+            if (openBattleModeForm)
+            {
+                // 离开对战服务器
+                Take("OpenRaceModeForm");
+                procedureRoom.isRoomOwner = 0;
             }
 
             GameEntry.UI.OpenUIForm(openRoomInfoForm ? UIFormId.ScuffleForm : openBattleModeForm ? UIFormId.RaceSelectForm : UIFormId.MenuForm, procedureMenu);

@@ -41,7 +41,8 @@ namespace Modules.Communication
             m_WebSocket = new WebSocket(string.Format("ws://{0}:{1}/room/ws/{2}/{3}", ip, port, roomId, linkId));
             m_WebSocket.OnMessage += OnMessage;
             m_WebSocket.OnError += (sender, e) => { Debug.LogError($"对战房间WebSocket异常:{e.Message}"); };
-            System.Threading.Tasks.Task.Run(m_WebSocket.Connect);
+            // 连接完成后再发出加入房间等请求：连接打开时已到的消息会被WebSocketSharp在.NET上丢失
+            m_WebSocket.Connect();
         }
 
         /// <summary>

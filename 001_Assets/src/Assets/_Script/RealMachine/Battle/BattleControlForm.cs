@@ -296,6 +296,9 @@ namespace Modules.RealMachine
                 Debug.LogError($"{ep}非本机受伤消息");
                 return;
             }
+            var request = CreateRequest<BattleBeHitRequest>();
+            request.Json = new JObject { { "roomId", m_ProcedureRoom.RoomInfo.roomId }, { "sn", LinkedPlane.NetDevice.SN }, { "linkId", MyPlaneid }, { "attackerSn", extend.Split('-')[0] } }.ToString();
+            SendLANWebRequsetWithHandle(request, (s, e) => { }, null);
         }
         #region 网络
         private void OnBattleRoomWSMessage(object sender, GameEventArgs e)

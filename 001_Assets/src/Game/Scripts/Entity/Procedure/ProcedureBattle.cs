@@ -35,6 +35,14 @@ namespace GameMain
             base.OnEnter(procedureOwner);
 
             m_GotoMenu = false;
+            if (procedureOwner.HasData("GameMode"))
+            {
+                // 对战服务器的房间开始的对战
+                procedureOwner.RemoveData("GameMode");
+                GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("BattleControlForm"), "Default", GameEntry.Procedure.GetProcedure<ProcedureRoom>());
+                return;
+            }
+
             GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("BattleForm"), "Default", this);
         }
 

@@ -61,7 +61,12 @@ namespace GameMain
             m_ExitMenu = false;
             GameEntry.Event.Subscribe(OpenUIFormSuccessEventArgs.EventId, OnOpenUIFormSuccess);
 
-            if (GameEntry.Setting.GetBool("OpenRaceModeForm", false))
+            if (GameEntry.Setting.GetBool("OpenRoomInfoForm", false) && isRoomOwner != 0)
+            {
+                GameEntry.Setting.SetBool("OpenRoomInfoForm", false);
+                GameEntry.UI.OpenUIForm(UIFormId.JoinRoomForm, this);
+            }
+            else if (GameEntry.Setting.GetBool("OpenRaceModeForm", false))
             {
                 GameEntry.UI.OpenUIForm(UIFormId.RaceModeForm, this);
             }
@@ -95,6 +100,7 @@ namespace GameMain
             if (m_ExitMenu)
             {
                 ChangeState<ProcedureMenu>(procedureOwner);
+                BattleRoomWebSocketHandle.Instance.Close();
             }
         }
 

@@ -241,6 +241,9 @@ namespace GameMain
 
         private void OnBattleRoyaleButtonClickEvent()
         {
+            GameEntry.Setting.SetBool("OpenRaceModeForm", true);
+            m_ProcedureMenu.OnRaceModeEvent();
+            Close(true, 0.3f);
         }
 
         private void OnStatusButtonClickEvent()
