@@ -79,7 +79,7 @@ namespace GameMain
             m_SyncUserDetailInfo = true;
             GameEntry.ExternalData.LoadCustomSettings();
 
-            GameEntry.UI.OpenUIForm(UIFormId.MenuForm, this);
+            RoomReturn.OpenForm(this);
         }
 
         protected override void OnLeave(IFsm<IProcedureManager> procedureOwner, bool isShutdown)
@@ -143,6 +143,14 @@ namespace GameMain
             {
                 m_MenuForm = menuForm;
             }
+        }
+
+        /// <summary>
+        /// 进入对战服务器房间流程。
+        /// </summary>
+        public void OnRaceModeEvent()
+        {
+            m_NextProcedureName = "ProcedureRoom";
         }
 
         /// <summary>
