@@ -24,6 +24,11 @@ namespace Tests
         public AccountTests(RunningApp app)
         {
             m_App = app;
+            if (s_UserDetailResponses == 0)
+            {
+                s_UserDetailResponses = 1;
+                GameMain.GameEntry.Event.Subscribe(GetUserDetailInfoResponse.EventId, (sender, e) => s_UserDetailResponses++);
+            }
             // a test that failed half-way leaves its screens: back to the login screen
             foreach (UIForm form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !(f.Logic is LoginForm || f.Logic is MenuForm)))
                 GameMain.GameEntry.UI.CloseUIForm(form);
@@ -122,8 +127,15 @@ namespace Tests
             GameMain.GameEntry.Event.Unsubscribe(GetUserDetailInfoResponse.EventId, handler);
         }
 
-        private static void InMenu() =>
+        private static int s_UserDetailResponses;
+
+        private static void InMenu()
+        {
+            int answered = s_UserDetailResponses;
             Assert.True(Until(() => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu && GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm)));
+            // the menu asks for the user's details once the login screen is gone: a hand is not faster than that answer
+            Until(() => s_UserDetailResponses > answered, 3);
+        }
 
         private static void Logout()
         {

@@ -78,16 +78,27 @@ namespace Tests
             { UIFormId.UpgradeForm, () => Package(PackageMode.UpgradeSoftware, new SoftwareInfo { versionName = "9.9.9" }) },
             { UIFormId.UpgradeSoftwarePanel, () => Package(PackageMode.UpgradeSoftware, new SoftwareInfo { versionName = "9.9.9" }) },
             { UIFormId.UserInfoForm, () => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero) },
+            { UIFormId.MBlockForm, () => Procedure<ProcedureMenu>() },
+            { UIFormId.PlayerInfoDisplayForm, () => Procedure<ProcedureRoom>() },
+            { UIFormId.RaceSelectForm, () => Procedure<ProcedureMenu>() },
+            { UIFormId.ScuffleForm, () => Procedure<ProcedureMenu>() },
+            { UIFormId.SelectedSkillPanel, () => new ProgramOrSpecialSkillInfo(ProgramSkillLevel.BlackIronSkill, SpecialSkillLevel.None, null) },
+            { UIFormId.SkillForm, () => Procedure<ProcedureMenu>() },
         };
 
         // opened in the formation screen's procedure, with it as user data
         private static readonly UIFormId[] s_MainCallers = { UIFormId.Adjust, UIFormId.Station, UIFormId.Store };
 
         // opened by the start itself and the screens that lead here
-        private static readonly UIFormId[] s_OpenOnTheWay = { UIFormId.LoginForm, UIFormId.MenuForm, UIFormId.TipsForm, UIFormId.FormationForm };
+        private static readonly UIFormId[] s_OpenOnTheWay =
+            { UIFormId.LoginForm, UIFormId.MenuForm, UIFormId.LabTableForm, UIFormId.MainForm, UIFormId.TipsForm, UIFormId.FormationForm };
 
-        private static readonly UIFormId[] s_Pending = { UIFormId.CompleteForm, UIFormId.PlaySimulationForm, UIFormId.SimulationForm, UIFormId.VideoForm,
-            UIFormId.ChapterMapForm, UIFormId.LevelTipsForm, UIFormId.ChapterForm };
+        // opened only inside their job's screens, as their callers do it there (FormationTests, ProgrammingTests, RoomTests)
+        private static readonly UIFormId[] s_OpenedByTheirJobs =
+            { UIFormId.SimulationForm, UIFormId.PlaySimulationForm, UIFormId.CompleteForm, UIFormId.SingleForm, UIFormId.TeamForm, UIFormId.WebForm, UIFormId.PythonForm, UIFormId.VideoForm };
+
+        // the level game's screens wait for its chapter data
+        private static readonly UIFormId[] s_Pending = { UIFormId.ChapterMapForm, UIFormId.LevelTipsForm, UIFormId.ChapterForm };
 
         private static string Open(UIFormId id, object userData)
         {
@@ -107,7 +118,7 @@ namespace Tests
         {
             var table = File.ReadAllLines(Path.Combine(Application.dataPath, "GameMain/DataTables/UIForm.txt"))
                 .Where(line => !line.StartsWith("#")).Select(line => (UIFormId)int.Parse(line.Split('\t')[1])).ToArray();
-            Assert.Empty(table.Except(s_MenuCallers.Keys).Except(s_MainCallers).Except(s_OpenOnTheWay).Except(s_Pending));
+            Assert.Empty(table.Except(s_MenuCallers.Keys).Except(s_MainCallers).Except(s_OpenOnTheWay).Except(s_OpenedByTheirJobs).Except(s_Pending));
 
             var failures = new List<string>();
             Do("click LoginForm/m_VisitorLoginButton");
