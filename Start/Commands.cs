@@ -227,6 +227,10 @@ namespace Start
             {
                 m_Out.WriteLine("  " + path + ": " + text.text);
             }
+            if (root.GetComponent<Image>() is Image image && image.overrideSprite != null)
+            {
+                m_Out.WriteLine("  " + path + " <" + image.overrideSprite.name + ">");
+            }
             if (root.GetComponent<Toggle>() is Toggle toggle)
             {
                 m_Out.WriteLine("  " + path + " [" + (toggle.isOn ? "x" : " ") + "]");

@@ -69,7 +69,7 @@ namespace Start
                 Type type = typeof(GameMain.GameEntry).Assembly.GetType(typeName);
                 if (type != null)
                 {
-                    customs.AddComponent(type);
+                    PrefabLoader.ApplyFields(customs.AddComponent(type), "Assets/Launcher/" + type.Name);
                 }
             }
 

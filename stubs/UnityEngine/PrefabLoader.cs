@@ -27,7 +27,8 @@
 // A field value: JSON number/bool/string; "@path" is the object at that path under the root ("@" alone = the root),
 // converted to the field's type (GameObject, Transform or the component of that type there); for a Sprite, Texture
 // or Material a plain string names a blank asset; a JSON array fills an array or List<T>
-// (e.g. { "type": "MeshRenderer", "fields": { "materials": ["body", "glow"] } }).
+// (e.g. { "type": "MeshRenderer", "fields": { "materials": ["body", "glow"] } }); for a TextAsset a string is a file under dataPath.
+// ApplyFields(component, assetPath): applies such a file to a scene object holding that component (its fields, children).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -56,6 +57,12 @@ namespace UnityEngine
                 if (go != null) s_Cache[key] = go;
                 return go;
             }
+        }
+
+        public static void ApplyFields(Component target, string assetPath)
+        {
+            var view = target != null ? ReadView(assetPath) : null;
+            if (view != null) ApplyNode(target.gameObject, target.gameObject, view, false, target, new List<Component>());
         }
 
         static GameObject Build(string assetPath, Type type)
@@ -167,6 +174,11 @@ namespace UnityEngine
             }
             if (v.Type == JTokenType.String && (type == typeof(Material) || type == typeof(Sprite) || typeof(Texture).IsAssignableFrom(type)))
                 return MakeValue(root, v.Value<string>(), type, false);
+            if (v.Type == JTokenType.String && type == typeof(TextAsset))
+            {
+                string file = Path.Combine(Application.dataPath, v.Value<string>());
+                return new TextAsset(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file));
+            }
             if (type.IsEnum) return v.Type == JTokenType.String ? Enum.Parse(type, v.Value<string>()) : Enum.ToObject(type, v.Value<long>());
             return v.ToObject(type);
         }

@@ -104,6 +104,7 @@ namespace GameMain
             {
                 m_SyncUserDetailInfo = false;
                 GameEntry.ExternalData.SyncUserDetailInfo();
+                GameEntry.ChapterInfo.InitChapterInfo();
             }
 
             if (m_Logout)

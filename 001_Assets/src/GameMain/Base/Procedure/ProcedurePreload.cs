@@ -16,6 +16,7 @@ namespace GameMain
             "UIForm",
             "Scene",
             "Sound",
+            "TipsInfo",
         };
 
         private Dictionary<string, bool> m_LoadedFlag = new Dictionary<string, bool>();
