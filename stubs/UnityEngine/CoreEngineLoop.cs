@@ -112,6 +112,7 @@ namespace UnityEngine
                 s_FixedAccum -= Time.fixedDeltaTime; steps++;
                 foreach (var mb in Live()) if (Lifecycle.Has(mb, "FixedUpdate")) { EnsureStarted(mb); if (Runs(mb)) Lifecycle.Send(mb, "FixedUpdate"); }
                 foreach (var mb in Live()) foreach (var co in mb.m_Coroutines.ToArray()) if (co.WaitsForFixedUpdate) co.ResumeFixed();
+                PhysicsTriggers.Step();
             }
             if (Time.fixedDeltaTime > 0 && steps == 10) s_FixedAccum = 0;
 

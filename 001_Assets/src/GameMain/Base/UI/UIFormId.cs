@@ -86,5 +86,15 @@ namespace GameMain
         /// 章节界面（故事闯关）。
         /// </summary>
         ChapterForm = 167,
+
+        /// <summary>
+        /// 关卡界面（故事闯关）。
+        /// </summary>
+        LevelForm = 168,
+
+        /// <summary>
+        /// 关卡结算界面（故事闯关）。
+        /// </summary>
+        SettlementForm = 169,
     }
 }

@@ -32,6 +32,11 @@ namespace GameMain
             return Utility.Text.Format("Assets/GameMain/UI/UIForms/{0}.prefab", assetName);
         }
 
+        public static string GetLevelAsset(string assetName)
+        {
+            return Utility.Text.Format("Assets/GameMain/Levels/{0}.prefab", assetName);
+        }
+
         public static string GetLevelSpritesAsset(string assetName)
         {
             return Utility.Text.Format("Assets/GameMain/Textures/LevelSprites/{0}.png", assetName);
