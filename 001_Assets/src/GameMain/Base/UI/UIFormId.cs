@@ -88,13 +88,21 @@ namespace GameMain
         ChapterForm = 167,
 
         /// <summary>
+        /// 单机编程界面、多机编程界面、编程网页界面、Python界面。
+        /// </summary>
+        SingleForm = 168,
+        TeamForm = 169,
+        WebForm = 170,
+        PythonForm = 171,
+
+        /// <summary>
         /// 关卡界面（故事闯关）。
         /// </summary>
-        LevelForm = 168,
+        LevelForm = 172,
 
         /// <summary>
         /// 关卡结算界面（故事闯关）。
         /// </summary>
-        SettlementForm = 169,
+        SettlementForm = 173,
     }
 }
