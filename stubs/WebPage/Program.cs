@@ -5,6 +5,7 @@
 // Start: dotnet run --project stubs/WebPage [-- --url ws://127.0.0.1:4649/CallUnity] [--run FILE]
 // Typed lines (one a line; also the lines of a `run FILE`):
 //   open | close                                     the web view loads the page (connects) / drops it (disconnects)
+//   level                                            the level page: the lines below send ClassType 501 (5011006, 5011005 ...)
 //   connected | loaded | clear                       1011006 page connected, 1011008 page loaded, 1011002 all cleared
 //   count N [DATA]                                   1011005 the block count (Data: the page's note)
 //   json FILE [on]                                   1011007 the blocks' JSON read from FILE (SwitchOn: save and leave)
@@ -147,7 +148,8 @@ namespace WebPage
             s_Socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None).GetAwaiter().GetResult();
         }
 
-        private static JsonObject Basic(int func) => new JsonObject { ["ClassType"] = 101, ["FuncType"] = func };
+        private static int s_Class = 101;
+        private static JsonObject Basic(int func) => new JsonObject { ["ClassType"] = s_Class, ["FuncType"] = func + (s_Class - 101) * 10000 };
 
         private static bool Do(string line)
         {
@@ -163,6 +165,7 @@ namespace WebPage
                     case "close":
                         s_Socket?.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None).GetAwaiter().GetResult();
                         break;
+                    case "level": s_Class = 501; break;
                     case "connected": Send(Basic(1011006)); break;
                     case "loaded": Send(Basic(1011008)); break;
                     case "clear": Send(Basic(1011002)); break;
