@@ -10,7 +10,7 @@ using UnityGameFramework.Runtime;
 namespace GameMain
 {
     /// <summary>
-    /// 关卡流程：打开关卡界面，加载当前关卡和虚拟无人机，由关卡编程适配器执行网页发来的积木；
+    /// 关卡流程：打开关卡界面和关卡编程网页，加载当前关卡和虚拟无人机，由关卡编程适配器执行网页发来的积木；
     /// 降落后结算星星（到达终点 1 颗，另按最少积木和收集物品各 1 颗），返回时回到选关流程。
     /// </summary>
     public class ProcedureLevel : ProcedureBase
@@ -66,6 +66,7 @@ namespace GameMain
             m_GotoSelection = false;
 
             GameEntry.UI.OpenUIForm(UIFormId.LevelForm, this);
+            GameEntry.UI.OpenUIForm(UIFormId.WebForm, ProgrammingMode.Level);
             m_Adapter = new GameObject("LevelGameProgrammingAdapter").AddComponent<LevelGameProgrammingAdapter>();
             m_Adapter.Initialize();
             LoadLevel();
@@ -77,6 +78,10 @@ namespace GameMain
             GameEntry.Event.Unsubscribe(EmbedCommandEventArgs.EventId, OnEmbedCommand);
             GameEntry.Event.Unsubscribe(InteractiveCompleteEventArgs.EventId, OnInteractiveComplete);
             GameEntry.Event.Unsubscribe(ResetLevelGameEventArgs.EventId, OnResetLevelGame);
+            if (WebForm != null && WebForm.Available)
+            {
+                WebForm.Close(!isShutdown);
+            }
             WebForm = null;
 
             if (m_Drone != null)

@@ -15,6 +15,7 @@ namespace GameMain
         private string m_NextProcedureName = null;
         private bool m_Logout = false;
         private bool m_SyncUserDetailInfo = false;
+        private bool m_InitChapterInfo = false;
 
         public override bool UseNativeDialog
         {
@@ -71,11 +72,13 @@ namespace GameMain
             base.OnEnter(procedureOwner);
 
             GameEntry.Event.Subscribe(OpenUIFormSuccessEventArgs.EventId, OnOpenUIFormSuccess);
+            GameEntry.Event.Subscribe(GetUserDetailInfoResponse.EventId, OnGetUserDetailInfoResponse);
 
             m_NextProcedureName = null;
             m_Logout = false;
             MenuPerformance = UnityEngine.Object.FindObjectOfType<MenuPerformance>();
             m_SyncUserDetailInfo = true;
+            m_InitChapterInfo = true;
 
             GameEntry.UI.OpenUIForm(UIFormId.MenuForm, this);
         }
@@ -83,6 +86,7 @@ namespace GameMain
         protected override void OnLeave(IFsm<IProcedureManager> procedureOwner, bool isShutdown)
         {
             GameEntry.Event.Unsubscribe(OpenUIFormSuccessEventArgs.EventId, OnOpenUIFormSuccess);
+            GameEntry.Event.Unsubscribe(GetUserDetailInfoResponse.EventId, OnGetUserDetailInfoResponse);
 
             if (m_MenuForm != null && m_MenuForm.Available)
             {
@@ -104,7 +108,7 @@ namespace GameMain
             {
                 m_SyncUserDetailInfo = false;
                 GameEntry.ExternalData.SyncUserDetailInfo();
-                GameEntry.ChapterInfo.InitChapterInfo();
+                if (GameEntry.Setting.GetBool("VisitorLogin", false)) GameEntry.ChapterInfo.InitChapterInfo();
             }
 
             if (m_Logout)
@@ -127,6 +131,14 @@ namespace GameMain
             }
 
             ChangeState(procedureOwner, nextProcedureType);
+        }
+
+        // 用户信息同步后（会话已就绪）读取章节信息并与服务器同步
+        private void OnGetUserDetailInfoResponse(object sender, GameEventArgs e)
+        {
+            if (m_SyncUserDetailInfo || !m_InitChapterInfo) return;
+            m_InitChapterInfo = false;
+            GameEntry.ChapterInfo.InitChapterInfo();
         }
 
         private void OnOpenUIFormSuccess(object sender, GameEventArgs e)
