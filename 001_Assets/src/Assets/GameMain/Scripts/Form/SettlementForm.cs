@@ -206,7 +206,7 @@ namespace GameMain
             if (GameEntry.Http.NetworkReachable && !isDefaultUserId)
             {
                 int chapterStarNumber = GameEntry.ChapterInfo.GetChapterStarNumber(m_CurrentChapterId);
-                LevelPassRequest levelPassRequest = LevelPassRequest.Create(userID, (byte)m_CurrentChapterId, (ushort)chapterStarNumber, (ushort)m_CurrentLevelId, (ushort)starNumber, currentLevelBlockJsonData, 1);
+                LevelPassRequest levelPassRequest = LevelPassRequest.Create(userID, (byte)m_CurrentChapterId, (ushort)chapterStarNumber, (ushort)m_CurrentLevelId, (ushort)starNumber, currentLevelBlockJsonData, (byte)(starNumber > 0 ? 1 : 0));
                 GameEntry.Http.AddWebRequest(levelPassRequest);
             }
         }
