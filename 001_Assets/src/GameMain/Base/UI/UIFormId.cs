@@ -94,5 +94,15 @@ namespace GameMain
         TeamForm = 169,
         WebForm = 170,
         PythonForm = 171,
+
+        /// <summary>
+        /// 关卡界面（故事闯关）。
+        /// </summary>
+        LevelForm = 172,
+
+        /// <summary>
+        /// 关卡结算界面（故事闯关）。
+        /// </summary>
+        SettlementForm = 173,
     }
 }
