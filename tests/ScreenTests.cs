@@ -78,6 +78,9 @@ namespace Tests
             { UIFormId.UpgradeForm, () => Package(PackageMode.UpgradeSoftware, new SoftwareInfo { versionName = "9.9.9" }) },
             { UIFormId.UpgradeSoftwarePanel, () => Package(PackageMode.UpgradeSoftware, new SoftwareInfo { versionName = "9.9.9" }) },
             { UIFormId.UserInfoForm, () => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero) },
+            { UIFormId.ChapterMapForm, () => Procedure<ProcedureSelection>() },
+            { UIFormId.LevelTipsForm, () => new LevelTipsParams { Id = 1 } },
+            { UIFormId.ChapterForm, () => Procedure<ProcedureSelection>() },
             { UIFormId.MBlockForm, () => Procedure<ProcedureMenu>() },
             { UIFormId.PlayerInfoDisplayForm, () => Procedure<ProcedureRoom>() },
             { UIFormId.RaceSelectForm, () => Procedure<ProcedureMenu>() },
@@ -93,12 +96,11 @@ namespace Tests
         private static readonly UIFormId[] s_OpenOnTheWay =
             { UIFormId.LoginForm, UIFormId.MenuForm, UIFormId.LabTableForm, UIFormId.MainForm, UIFormId.TipsForm, UIFormId.FormationForm };
 
-        // opened only inside their job's screens, as their callers do it there (FormationTests, ProgrammingTests, RoomTests)
+        // opened only inside their job's screens, as their callers do it there (FormationTests, ProgrammingTests, RoomTests, LevelGameTests)
         private static readonly UIFormId[] s_OpenedByTheirJobs =
-            { UIFormId.SimulationForm, UIFormId.PlaySimulationForm, UIFormId.CompleteForm, UIFormId.SingleForm, UIFormId.TeamForm, UIFormId.WebForm, UIFormId.PythonForm, UIFormId.VideoForm };
+            { UIFormId.SimulationForm, UIFormId.PlaySimulationForm, UIFormId.CompleteForm, UIFormId.SingleForm, UIFormId.TeamForm, UIFormId.WebForm, UIFormId.PythonForm, UIFormId.VideoForm,
+              UIFormId.MissionBriefingForm, UIFormId.LevelForm, UIFormId.SettlementForm };
 
-        // the level game's screens wait for its chapter data
-        private static readonly UIFormId[] s_Pending = { UIFormId.ChapterMapForm, UIFormId.LevelTipsForm, UIFormId.ChapterForm };
 
         private static string Open(UIFormId id, object userData)
         {
@@ -118,7 +120,7 @@ namespace Tests
         {
             var table = File.ReadAllLines(Path.Combine(Application.dataPath, "GameMain/DataTables/UIForm.txt"))
                 .Where(line => !line.StartsWith("#")).Select(line => (UIFormId)int.Parse(line.Split('\t')[1])).ToArray();
-            Assert.Empty(table.Except(s_MenuCallers.Keys).Except(s_MainCallers).Except(s_OpenOnTheWay).Except(s_OpenedByTheirJobs).Except(s_Pending));
+            Assert.Empty(table.Except(s_MenuCallers.Keys).Except(s_MainCallers).Except(s_OpenOnTheWay).Except(s_OpenedByTheirJobs));
 
             var failures = new List<string>();
             Do("click LoginForm/m_VisitorLoginButton");
