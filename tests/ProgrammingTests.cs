@@ -140,6 +140,12 @@ namespace Tests
             Assert.True(RunSeconds(5, () => m_Drone.Output.Contains("python program Pyone.py running")));
             Assert.True(RunSeconds(3, () => GameMain.GameEntry.DroneMgr.LinkedPlane == null));
 
+            // stop: no drone is linked now; the stop message carries the SN kept at the run, to the drone's fixed address
+            Environment.SetEnvironmentVariable("DRONE_FIXED_ADDRESS", "127.0.0.6");
+            Do("click PythonForm/m_StopButton");
+            Environment.SetEnvironmentVariable("DRONE_FIXED_ADDRESS", null);
+            Assert.True(RunSeconds(5, () => m_Drone.Output.Contains("python program Pyone.py stopped")));
+
             // leaving closes the programming screens
             ((ProcedureMain)GameMain.GameEntry.Procedure.CurrentProcedure).GotoMenu();
             Assert.True(RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.SingleForm)

@@ -413,6 +413,7 @@ namespace GameMain
                 else if (t.result == 1 && LinkedPlane != null)
                 {
                     // 脚本运行成功，自动断开和机器人的链接
+                    GameEntry.Setting.SetString("DeviceSNCode", Encoding.UTF8.GetString(LinkedPlane.NetDevice.t232.sn).Replace("\0", null));
                     GameEntry.DroneMgr.Disconnect(LinkedPlane.NetDevice);
 
                     message = GameEntry.Localization.GetString("30257");
