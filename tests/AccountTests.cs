@@ -131,8 +131,8 @@ namespace Tests
 
         private static void InMenu()
         {
-            int answered = s_UserDetailResponses;
             Assert.True(Until(() => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu && GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm)));
+            int answered = s_UserDetailResponses;
             // the menu asks for the user's details once the login screen is gone: a hand is not faster than that answer
             Until(() => s_UserDetailResponses > answered, 3);
         }
