@@ -136,6 +136,7 @@ namespace DroneStandIn
         public void Reboot(int seconds)
         {
             Unlink("rebooting");
+            BootFirmware();
             lock (Lock) m_Resume = DateTime.Now.AddSeconds(seconds);
         }
 
@@ -327,6 +328,7 @@ namespace DroneStandIn
                         break;
                     case SwitchQRCmd: what = SwitchQR(t.type != 0); break;
                     case MicroPythonCmd: OnMicroPython(t, replyTo); return;
+                    case UpgradeCmd: OnUpgrade(t, replyTo); return;
                     case PlaneCmd.ShutdownReboot: what = t.type == 0 ? "reboot" : "shutdown"; break;
                     default: what = $"plane command {t.cmd} type {t.type} data {t.data}"; break;
                 }

@@ -239,13 +239,13 @@ namespace WebApi
 
         private Reply AppVersion(Req r)
         {
-            JsonObject package = Package(LoadData("versions.json")?["apps"]?[r["upobject"] ?? ""]);
+            JsonObject package = Package(Versions()["apps"]?[r["upobject"] ?? ""]);
             return package == null ? Reply.Fail(0, "no install package for upobject " + r["upobject"]) : Reply.Ok(package);
         }
 
         private Reply Firmware(Req r)
         {
-            if (!(LoadData("versions.json")?["firmware"]?[r["upobject"] ?? ""] is JsonObject entry))
+            if (!(Versions()["firmware"]?[r["upobject"] ?? ""] is JsonObject entry))
                 return Reply.Fail(0, "no firmware for upobject " + r["upobject"]);
             var data = new JsonObject();
             foreach (var kv in entry) data[kv.Key] = Package(kv.Value);
@@ -300,7 +300,7 @@ namespace WebApi
                 response.Headers["Content-Range"] = $"bytes {from}-{to}/{bytes.Length}";
             }
             response.Headers["Accept-Ranges"] = "bytes";
-            Write(response, "application/octet-stream", bytes.Skip((int)from).Take((int)(to - from + 1)).ToArray());
+            WriteFile(response, bytes.Skip((int)from).Take((int)(to - from + 1)).ToArray());
             return new Reply { Written = true };
         }
 

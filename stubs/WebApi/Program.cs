@@ -39,6 +39,7 @@ namespace WebApi
             listener.Start();
             Console.WriteLine("web api stand-in listening on " + baseUrl + (statePath != null ? ", state " + Path.GetFullPath(statePath) : ""));
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; listener.Stop(); };
+            new System.Threading.Thread(() => { string line; while ((line = Console.ReadLine()) != null) { string said = server.Typed(line); if (said != null) Console.WriteLine(said); } }) { IsBackground = true }.Start();
             while (listener.IsListening)
             {
                 HttpListenerContext context;

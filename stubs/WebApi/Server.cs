@@ -182,12 +182,12 @@ namespace WebApi
             {
                 Req r = Req.Read(context.Request);
                 response.Headers["Date"] = DateTime.UtcNow.ToString("r");
-                Reply reply;
+                Reply reply = r.Path.StartsWith("/files/") ? ServeFile(r, response) : null; // a download takes its time outside the lock
                 string sessid;
                 lock (m_Lock)
                 {
-                    if (r.Path.StartsWith("/oss/")) reply = ObjectStore(r, response);
-                    else if (r.Path.StartsWith("/files/")) reply = ServeFile(r, response);
+                    if (reply != null || r.Path.StartsWith("/files/")) { }
+                    else if (r.Path.StartsWith("/oss/")) reply = ObjectStore(r, response);
                     else if (m_Routes.TryGetValue(r.Path.TrimEnd('/').Length == 0 ? "/" : r.Path.TrimEnd('/'), out var route)) reply = route(r);
                     else reply = null;
                     if (m_StatePath != null && reply != null) Save();

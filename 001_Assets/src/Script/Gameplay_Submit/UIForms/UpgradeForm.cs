@@ -2195,6 +2195,7 @@ namespace GameMain
 
             if (isClose)
             {
+                m_UpgradePackage = null;
                 Close(true, 0.3f);
             }
         }

@@ -461,7 +461,7 @@ namespace GameMain
                 var serverFirmwareMd5 = firmwareData.md5?.ToLower(); //服务器固件MD5...
 
                 //计算本地固件的MD5值...
-                var localFirmwareMd5 = FileUtility.GetFileMD5(firmPath, 32768, true);
+                var localFirmwareMd5 = FileUtility.GetFileMD5(firmPath, 32768, false);
                 var ignore = File.Exists(firmPath) && serverFirmwareMd5 == localFirmwareMd5;
 
                 GameEntry.Http.IgnoreDownloadFirmware = ignore;

@@ -247,7 +247,7 @@ namespace GameMain
             }
             m_LocalFirmwarePath = localFirmwareFilePath + "Firmware.img";
 
-            m_FirmwareMD5Info = m_LocalFirmwareMD5Info = FileUtility.GetFileMD5(m_LocalFirmwarePath, 32768, true);
+            m_FirmwareMD5Info = m_LocalFirmwareMD5Info = FileUtility.GetFileMD5(m_LocalFirmwarePath, 32768, false);
             m_DownloadedFirmware = File.Exists(m_LocalFirmwarePath) && m_FirmwareMD5Info == savedFirmwareMD5Info;
 
             FirmwareButtonMode downloadStatus = m_DownloadedFirmware ? FirmwareButtonMode.LatestVersion : FirmwareButtonMode.Disconnected;
