@@ -90,7 +90,7 @@ namespace Tests
         };
 
         // opened in the formation screen's procedure, with it as user data
-        private static readonly UIFormId[] s_MainCallers = { UIFormId.Adjust, UIFormId.Station, UIFormId.Store };
+        private static readonly UIFormId[] s_MainCallers = { UIFormId.Adjust, UIFormId.Station, UIFormId.Store, UIFormId.OpenAngleForm };
 
         // opened by the start itself and the screens that lead here
         private static readonly UIFormId[] s_OpenOnTheWay =
