@@ -1,9 +1,12 @@
 // Stand-in for the drone: its flight (motors, one-key take-off and landing, the sticks, special motions, line walking,
-// colour tracking) and its calibrations (accelerometer, level, compass), reported the way the app reads them:
+// colour tracking, the single program's block commands) and its calibrations (accelerometer, level, compass), reported
+// the way the app reads them:
 // report_stats_t.drone_status (0 standby, 2 motors idle, 3 hovering, 4 taking off, 5 flying, 6 landing, 9 return landing,
 // as SingleForm and the dictionary read it), report_flight_data_t (height and TOF distance in cm, speeds),
 // formation_cmd_ack_t results (1 done; 241 height out of 0.5-3 m, 242 not high enough, as AerialForm reads them;
-// 0 refused; 0xff busy, as DeviationForm reads it) and statustext_t for each calibration step.
+// 0 refused; 0xff busy, as DeviationForm reads it) and statustext_t for each calibration step. A block command (program
+// mode over the TCP link while the app's heartbeat says it is programming) flies the same way: acked 1 when taken, then
+// 255 once flown or not flown (241/242 for a stunt's height), as the programming screen reads it.
 using System;
 using System.Net;
 using System.Text;
@@ -18,14 +21,17 @@ namespace DroneStandIn
         public const byte CriticalBattery = 10; // the app warns and lands at or below this (DroneManager)
         private const double ClimbRate = 50, MaxStickRate = 100; // cm/s
         private const double MotionSeconds = 3, LineWalkSpeed = 50; // a special motion's time; line walking in cm/s
+        public const byte ProgramMode = 1, AppProgramming = 1, BlockTaken = 1, BlockDone = 255;
 
         public byte FlightStatus { get; private set; } = Locked;
         public double Height { get; private set; } // cm
-        private double m_TargetHeight, m_VelX, m_VelY, m_VelZ, m_Yaw;
+        private double m_TargetHeight, m_VelX, m_VelY, m_VelZ, m_Yaw, m_X, m_Y;
         private mavlink_manual_control_t m_Sticks;
-        private DateTime m_SticksTime, m_MotionEnd;
-        private mavlink_formation_cmd_t m_Motion; // the special motion in progress, acked when done
+        private DateTime m_SticksTime;
+        private mavlink_formation_cmd_t m_Motion; // the motion in progress (a special motion, a move, a block's take-off or landing), acked when done
         private EndPoint m_MotionReplyTo;
+        private bool m_MotionBlock;
+        private double m_MotionVx, m_MotionVy, m_MotionVz, m_MotionYawRate, m_MotionLeft; // cm/s, degrees/s; seconds still to fly
         private bool m_LineWalking, m_Tracking;
         private double m_LineLeft; // cm of line still ahead
         private uint[] m_Target; // the colour target in the camera's view (x, y, w, h), null when none
@@ -46,12 +52,24 @@ namespace DroneStandIn
             }
         }
 
+        private bool IsProgramBlock(mavlink_formation_cmd_t t, bool udp) => t.mode == ProgramMode && !udp && AppMode == AppProgramming;
+
+        // a block command: the flight's own; the others (lights, avoidance...) are taken and done at once
+        private void OnProgramBlock(mavlink_formation_cmd_t t, EndPoint replyTo)
+        {
+            if (OnFlightCommand(t, replyTo, true)) return;
+            Log($"program block {(MAV_FORM_CMD)t.cmd} params {t.param1},{t.param2},{t.param3},{t.param4} xyz {t.x},{t.y},{t.z} (token {t.token}) -> ack result {BlockTaken}, {BlockDone}");
+            Send(new mavlink_formation_cmd_ack_t(t.token, State.Id, t.cmd, BlockTaken, t.mode), replyTo);
+            Send(new mavlink_formation_cmd_ack_t(t.token, State.Id, t.cmd, BlockDone, t.mode), replyTo);
+        }
+
         // the formation commands of the flight and the calibrations; false for those this part does not take
-        private bool OnFlightCommand(mavlink_formation_cmd_t t, EndPoint replyTo)
+        private bool OnFlightCommand(mavlink_formation_cmd_t t, EndPoint replyTo, bool block = false)
         {
             var cmd = (MAV_FORM_CMD)t.cmd;
             byte result;
             string what;
+            bool later = false; // acked when the motion is done
             lock (Lock)
             {
                 switch (cmd)
@@ -74,12 +92,14 @@ namespace DroneStandIn
                         {
                             m_TargetHeight = t.param1 > 0 ? t.param1 : 100;
                             FlightStatus = TakingOff;
+                            if (block) later = StartMotion(t, replyTo, true, double.MaxValue);
                         }
                         what = canTakeOff ? $"taking off to {m_TargetHeight} cm" : $"take-off refused: {Refusal()}";
                         break;
                     case MAV_FORM_CMD.CMD_LAND:
                         result = Height > 0 ? (byte)1 : (byte)0;
                         if (result == 1) BeginLanding();
+                        if (result == 1 && block) later = StartMotion(t, replyTo, true, double.MaxValue);
                         what = result == 1 ? $"landing from {Height:F0} cm" : "land refused: on the ground";
                         break;
                     case MAV_FORM_CMD.CMD_CIRCLE:
@@ -90,16 +110,33 @@ namespace DroneStandIn
                     case MAV_FORM_CMD.CMD_BOUNCE:
                         // not in the air: 242 (fly higher first); outside 0.5-3 m: 241; else done when the motion ends
                         result = !Airborne() || m_Motion.cmd != 0 ? (byte)242 : Height < 50 || Height > 300 ? (byte)241 : (byte)1;
+                        if (result == 1) later = StartMotion(t, replyTo, block, MotionSeconds);
+                        what = result == 1 ? $"{cmd} started at {Height:F0} cm" : $"{cmd} refused at {Height:F0} cm, {StatusName(FlightStatus)}";
+                        break;
+                    case MAV_FORM_CMD.CMD_HOLD:
+                    case MAV_FORM_CMD.CMD_UP_DOWN:
+                    case MAV_FORM_CMD.CMD_FORWARD_BACK:
+                    case MAV_FORM_CMD.CMD_LEFT_RIGHT:
+                    case MAV_FORM_CMD.CMD_ROTATE_L_R:
+                    case MAV_FORM_CMD.CMD_STRAIGHT_FLIGHT:
+                        // hold param1.param2 s; up/down, forward/back, left/right param2 cm at param1 cm/s; turn param2 degrees
+                        // at param1 degrees/s; straight to (x, y) at height z at param1 cm/s
+                        result = Airborne() && m_Motion.cmd == 0 ? (byte)1 : (byte)0;
                         if (result == 1)
                         {
-                            FlightStatus = Flying;
-                            m_Motion = t;
-                            m_MotionReplyTo = replyTo;
-                            m_MotionEnd = DateTime.Now.AddSeconds(MotionSeconds);
-                            Log($"{cmd} (token {t.token}) started at {Height:F0} cm");
-                            return true;
+                            double speed = t.param1 > 0 ? t.param1 : 50, dist = t.param2;
+                            double dx = t.x - m_X, dy = t.y - m_Y, dz = t.z - Height, d = Math.Sqrt(dx * dx + dy * dy + dz * dz);
+                            double seconds = cmd == MAV_FORM_CMD.CMD_HOLD ? t.param1 + t.param2 / 10.0
+                                : cmd == MAV_FORM_CMD.CMD_STRAIGHT_FLIGHT ? d / speed : Math.Abs(dist) / speed;
+                            later = StartMotion(t, replyTo, block, seconds);
+                            double v = seconds > 0 ? 1 / seconds : 0;
+                            m_MotionVz = cmd == MAV_FORM_CMD.CMD_UP_DOWN ? dist * v : cmd == MAV_FORM_CMD.CMD_STRAIGHT_FLIGHT ? dz * v : 0;
+                            m_MotionVx = cmd == MAV_FORM_CMD.CMD_FORWARD_BACK ? dist * v : cmd == MAV_FORM_CMD.CMD_STRAIGHT_FLIGHT ? dx * v : 0;
+                            m_MotionVy = cmd == MAV_FORM_CMD.CMD_LEFT_RIGHT ? dist * v : cmd == MAV_FORM_CMD.CMD_STRAIGHT_FLIGHT ? dy * v : 0;
+                            m_MotionYawRate = cmd == MAV_FORM_CMD.CMD_ROTATE_L_R ? dist * v : 0;
+                            what = $"{cmd} params {t.param1},{t.param2} xyz {t.x},{t.y},{t.z}: {seconds:F1} s from {Height:F0} cm";
                         }
-                        what = $"{cmd} refused at {Height:F0} cm, {StatusName(FlightStatus)}";
+                        else what = $"{cmd} refused: {StatusName(FlightStatus)}{(m_Motion.cmd != 0 ? ", busy" : "")}";
                         break;
                     case MAV_FORM_CMD.CMD_ENTER_CALACC:
                         result = OnGround() ? (byte)1 : (byte)0xff;
@@ -146,9 +183,39 @@ namespace DroneStandIn
                         return false;
                 }
             }
-            Log($"{what} (token {t.token}) -> ack result {result}");
+            string by = block ? "program block " : "";
+            if (later)
+            {
+                Log($"{by}{what} (token {t.token}) -> ack result {(block ? BlockTaken + ", " + BlockDone : "1")} when done");
+                if (block) Send(new mavlink_formation_cmd_ack_t(t.token, State.Id, t.cmd, BlockTaken, t.mode), replyTo);
+                return true;
+            }
+            if (block && result != 241 && result != 242) result = BlockDone;
+            Log($"{by}{what} (token {t.token}) -> ack result {result}");
             Send(new mavlink_formation_cmd_ack_t(t.token, State.Id, t.cmd, result, t.mode), replyTo);
             return true;
+        }
+
+        // a motion acked when done (called under Lock); true
+        private bool StartMotion(mavlink_formation_cmd_t t, EndPoint replyTo, bool block, double seconds)
+        {
+            if (t.cmd != (byte)MAV_FORM_CMD.CMD_ONEKEY_TAKEOFF && t.cmd != (byte)MAV_FORM_CMD.CMD_TAKEOFF && t.cmd != (byte)MAV_FORM_CMD.CMD_LAND) FlightStatus = Flying;
+            m_Motion = t;
+            m_MotionReplyTo = replyTo;
+            m_MotionBlock = block;
+            m_MotionLeft = seconds;
+            m_MotionVx = m_MotionVy = m_MotionVz = m_MotionYawRate = 0;
+            return true;
+        }
+
+        // the motion ends, done or broken off: 1 / 0 as the driving screen reads it, 255 for a block either way
+        private void EndMotion(bool done)
+        {
+            if (m_Motion.cmd == 0) return;
+            byte result = m_MotionBlock ? BlockDone : done ? (byte)1 : (byte)0;
+            Log($"{(m_MotionBlock ? "program block " : "")}{(MAV_FORM_CMD)m_Motion.cmd} (token {m_Motion.token}) {(done ? "done" : "broken off")} at {Height:F0} cm -> ack result {result}");
+            Send(new mavlink_formation_cmd_ack_t(m_Motion.token, State.Id, m_Motion.cmd, result, m_Motion.mode), m_MotionReplyTo);
+            m_Motion = default;
         }
 
         private void OnLineWalking(mavlink_line_walking_t t, EndPoint replyTo)
@@ -212,12 +279,15 @@ namespace DroneStandIn
                         {
                             FlightStatus = Hovering;
                             Log($"hovering at {Height:F0} cm");
+                            EndMotion(true);
                         }
                         break;
                     case Landing:
                     case LowBatteryLanding:
                         Climb(-Math.Min(ClimbRate * dt, Height));
-                        if (Height <= 0) Stop(Locked, "landed, motors locked");
+                        if (Height > 0) break;
+                        if (m_Motion.cmd == (byte)MAV_FORM_CMD.CMD_LAND) EndMotion(true);
+                        Stop(Locked, "landed, motors locked");
                         break;
                     case Hovering:
                     case Flying:
@@ -228,6 +298,8 @@ namespace DroneStandIn
                             Climb(m_Sticks.z / 1000.0 * MaxStickRate * dt);
                             m_VelX = m_Sticks.x / 1000.0 * MaxStickRate;
                             m_VelY = m_Sticks.y / 1000.0 * MaxStickRate;
+                            m_X += m_VelX * dt;
+                            m_Y += m_VelY * dt;
                             m_Yaw = (m_Yaw + m_Sticks.r / 1000.0 * 90 * dt + 360) % 360;
                         }
                         if (m_LineWalking)
@@ -240,11 +312,17 @@ namespace DroneStandIn
                                 EndLineWalking(1);
                             }
                         }
-                        else if (m_Motion.cmd != 0 && DateTime.Now >= m_MotionEnd)
+                        else if (m_Motion.cmd != 0)
                         {
-                            Log($"{(MAV_FORM_CMD)m_Motion.cmd} (token {m_Motion.token}) done at {Height:F0} cm -> ack result 1");
-                            Send(new mavlink_formation_cmd_ack_t(m_Motion.token, State.Id, m_Motion.cmd, 1, m_Motion.mode), m_MotionReplyTo);
-                            m_Motion = default;
+                            double step = Math.Min(dt, m_MotionLeft);
+                            m_MotionLeft -= step;
+                            Climb(m_MotionVz * step);
+                            m_X += m_MotionVx * step;
+                            m_Y += m_MotionVy * step;
+                            m_VelX += m_MotionVx;
+                            m_VelY += m_MotionVy;
+                            m_Yaw = (m_Yaw + m_MotionYawRate * step + 360) % 360;
+                            if (m_MotionLeft <= 0) EndMotion(true);
                         }
                         if (m_Tracking) SendTrackedTarget();
                         FlightStatus = sticks || m_LineWalking || m_Tracking || m_Motion.cmd != 0 ? Flying : Hovering;
@@ -274,8 +352,7 @@ namespace DroneStandIn
 
         private void BeginLanding()
         {
-            if (m_Motion.cmd != 0) Send(new mavlink_formation_cmd_ack_t(m_Motion.token, State.Id, m_Motion.cmd, 0, m_Motion.mode), m_MotionReplyTo);
-            m_Motion = default;
+            EndMotion(false);
             if (m_LineWalking) EndLineWalking(0);
             FlightStatus = Landing;
         }
@@ -284,8 +361,7 @@ namespace DroneStandIn
         {
             m_Tracking = false;
             if (m_LineWalking) EndLineWalking(0);
-            if (m_Motion.cmd != 0) Send(new mavlink_formation_cmd_ack_t(m_Motion.token, State.Id, m_Motion.cmd, 0, m_Motion.mode), m_MotionReplyTo);
-            m_Motion = default;
+            EndMotion(false);
             Height = 0;
             FlightStatus = status;
             if (why != null) Log(why);
@@ -316,7 +392,7 @@ namespace DroneStandIn
             {
                 return new mavlink_report_flight_data_t
                 {
-                    z = (short)Math.Round(Height), distance = (short)Math.Round(Height), baro_alt = (float)(Height / 100),
+                    x = (short)Math.Round(m_X), y = (short)Math.Round(m_Y), z = (short)Math.Round(Height), distance = (short)Math.Round(Height), baro_alt = (float)(Height / 100),
                     vel_x = (short)m_VelX, vel_y = (short)m_VelY, vel_z = (short)m_VelZ, yaw = (short)(m_Yaw * 100),
                 };
             }
@@ -382,7 +458,7 @@ namespace DroneStandIn
                         m_Target = w[1] == "none" ? null : new[] { uint.Parse(w[1]), uint.Parse(w[2]), uint.Parse(w[3]), uint.Parse(w[4]) };
                         return m_Target == null ? "no target in view" : $"target at {w[1]},{w[2]} size {w[3]}x{w[4]}";
                     case "flight":
-                        return $"{StatusName(FlightStatus)} (drone_status {FlightStatus}), height {Height:F0} cm, yaw {m_Yaw:F0}";
+                        return $"{StatusName(FlightStatus)} (drone_status {FlightStatus}), height {Height:F0} cm, at {m_X:F0},{m_Y:F0}, yaw {m_Yaw:F0}";
                     default:
                         return null;
                 }
