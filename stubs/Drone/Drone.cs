@@ -235,7 +235,7 @@ namespace DroneStandIn
                     system_version = State.SystemVersion,
                     sensors_present = State.SensorsPresent,
                     sensors_health = ReportedHealth(),
-                    drone_status = AppMode == 2 ? ShowStatus() : FlightStatus,
+                    drone_status = AppMode == 2 && FlightStatus == Locked ? ShowStatus() : FlightStatus,
                     battery_volumn = State.Battery,
                     temperature = State.Temperature,
                     rgb_status = (byte)m_Rgb,
@@ -402,7 +402,7 @@ namespace DroneStandIn
             // a command for a range of drones (sent to the broadcast address too): only those in the range answer
             if (udp && (State.Id < t.start_id || State.Id > t.end_id)) return;
             // in the formation screen the show takes take-off and landing (Formation.cs); else the flight does (Flight.cs)
-            if (!(AppMode == 2 && (t.cmd == (byte)MAV_FORM_CMD.CMD_TAKEOFF || t.cmd == (byte)MAV_FORM_CMD.CMD_LAND)) && OnFlightCommand(t, replyTo)) return;
+            if (!(AppMode == 2 && FlightStatus == Locked && (t.cmd == (byte)MAV_FORM_CMD.CMD_TAKEOFF || t.cmd == (byte)MAV_FORM_CMD.CMD_LAND)) && OnFlightCommand(t, replyTo)) return;
             string what = ((MAV_FORM_CMD)t.cmd).ToString();
             byte result = 0;
             lock (Lock)
