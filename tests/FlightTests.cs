@@ -26,7 +26,7 @@ namespace Tests
             // the drone keeps its activation in its state file, as a real one does across power cycles
             Directory.CreateDirectory(m_Dir);
             File.WriteAllText(Path.Combine(m_Dir, "drone12.json"),
-                "{ \"SN\": \"250805000012\", \"Id\": 12, \"Name\": \"Hula-00012\", \"Activated\": true, \"ActivateTime\": \"2026-01-01 00:00:00\" }");
+                "{ \"SN\": \"250805000012\", \"Id\": 12, \"Name\": \"Hula-00012\", \"Activated\": true, \"ActivateTime\": \"2026-01-01 00:00:00\", \"WiFiMode\": 2 }");
             Drone = new DroneProcess(12, m_Dir);
         }
 
@@ -196,6 +196,66 @@ namespace Tests
             Assert.Contains("Calibrating. Please wait.", Show("TipsForm"));
             Assert.True(RunSeconds(4, () => Show("TipsForm").Contains("Calibration succeeded.")));
             BackToLogin();
+        }
+
+        [Fact]
+        public void AvoidanceScreenTurnsAvoidanceOnWhileOpenAndKeepsItsThresholds()
+        {
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.ContainsKey(FlightDrone.Ip)));
+            Do("click LoginForm/m_VisitorLoginButton");
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.LinkedPlane != null && GameMain.GameEntry.DroneMgr.GetActivateStatus()));
+            Do("click MenuForm/m_SettingButton");
+            Do("click SettingsForm/m_ControlButton");
+            Do("click m_ControlPanel/m_AvoidanceCalibrateButton");
+            Assert.True(RunSeconds(3, () => m_Drone.Drone.Output.Contains("CMD_ENABLE_AVOIDANCE avoidance on")));
+            Do("type AvoidanceForm/m_ForwardInputField 40");
+            Do("type AvoidanceForm/m_RightInputField 150");
+            Do("click AvoidanceForm/m_CalibrateButton");
+            Do("click AvoidanceForm/m_CloseButton");
+            Assert.True(RunSeconds(3, () => m_Drone.Drone.Output.Contains("CMD_DISABLE_AVOIDANCE avoidance off")));
+            // kept on the phone: the screen opens again with them (150 held to 100)
+            Do("click m_ControlPanel/m_AvoidanceCalibrateButton");
+            string shown = Show("AvoidanceForm");
+            Assert.Contains("m_ForwardInputField = \"40\"", shown);
+            Assert.Contains("m_RightInputField = \"100\"", shown);
+            CloseForms();
+            Logout();
+        }
+
+        [Fact]
+        public void HeadingIsSentToTheDronesOnTheGroundAndRefusedWhileOneFlies()
+        {
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.ContainsKey(FlightDrone.Ip)));
+            Do("click LoginForm/m_VisitorLoginButton");
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.LinkedPlane != null && GameMain.GameEntry.DroneMgr.GetActivateStatus()));
+            Do("click MenuForm/m_FormationButton");
+            Assert.True(RunSeconds(5, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMain && GameMain.GameEntry.DroneMgr.UdpPlaneDict.Count == 1));
+            // the stations' heading button opens it with the formation's procedure
+            GameMain.GameEntry.UI.OpenUIForm(UIFormId.OpenAngleForm, GameMain.GameEntry.Procedure.CurrentProcedure);
+            RunSeconds(0.5f);
+            Do("type CourseForm/m_CourseInputField 90");
+            Do("click CourseForm/m_CourseButton");
+            Assert.Contains("Heading set.", Show("TipsForm"));
+            Assert.True(RunSeconds(3, () => m_Drone.Drone.Output.Contains("CMD_AUX_SETUP origin 0,0,0 yaw 90")));
+            Assert.Equal(90, ((ProcedureMain)GameMain.GameEntry.Procedure.CurrentProcedure).Yaw);
+
+            // the drone taken off from its detail panel: the heading is refused
+            int logged = m_Drone.Drone.Output.Length;
+            Do("click m_FormationItemPrefab(Clone)/m_BackgroundButton");
+            Do("click FormationForm/m_FormationDetailPanel/m_TakeOffButton");
+            Assert.True(RunSeconds(5, () => m_Drone.Drone.Output.Substring(logged).Contains("hovering at 100 cm") && GameMain.GameEntry.DroneMgr.PilotInFlight(true)));
+            Do("type CourseForm/m_CourseInputField 180");
+            Do("click CourseForm/m_CourseButton");
+            Assert.Contains("The drone is busy or flying. Please land it and try again.", Show("TipsForm"));
+            Assert.DoesNotContain("yaw 180", m_Drone.Drone.Output);
+            Do("click CourseForm/m_ReturnButton");
+            Do("click m_FormationItemPrefab(Clone)/m_BackgroundButton");
+            Do("click FormationForm/m_FormationDetailPanel/m_TakeOffButton");
+            Assert.True(RunSeconds(6, () => !GameMain.GameEntry.DroneMgr.PilotInFlight(true)));
+            ((ProcedureMain)GameMain.GameEntry.Procedure.CurrentProcedure).GotoMenu();
+            Assert.True(RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
+            CloseForms();
+            Logout();
         }
 
         // the rules: how the screens read the drone's acks and calibration steps (frames as they come off the link)
