@@ -767,7 +767,7 @@ namespace GameMain
                         int index = tempInfos.FindIndex((tempInfo) => { return tempInfo.CompareTo(currentPageSnapInfos[i]); });
                         if (index < 0)
                         {
-                            tempInfos.Add(currentPageSnapInfos[i]);
+                            tempInfos.Add(currentPageSnapInfos[i].ConvertSnapInfo());
                         }
                     }
                     SnapInfos = tempInfos.ToArray();

@@ -327,6 +327,7 @@ namespace DroneStandIn
                         break;
                     case SwitchQRCmd: what = SwitchQR(t.type != 0); break;
                     case MicroPythonCmd: OnMicroPython(t, replyTo); return;
+                    case SwitchRtpCmd: case TakePhotoCmd: case VideoRecordCmd: OnCamera(t, replyTo); return;
                     case PlaneCmd.ShutdownReboot: what = t.type == 0 ? "reboot" : "shutdown"; break;
                     default: what = $"plane command {t.cmd} type {t.type} data {t.data}"; break;
                 }

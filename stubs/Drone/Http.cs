@@ -64,7 +64,7 @@ namespace DroneStandIn
                 Func<NameValueCollection, string> answer = null;
                 lock (m_MediaTypes)
                 {
-                    if (int.TryParse(request.QueryString["media_type"], out int type)) m_MediaTypes.TryGetValue(type, out answer);
+                    if (int.TryParse(request.QueryString["media_type"] ?? request.QueryString["del_type"], out int type)) m_MediaTypes.TryGetValue(type, out answer);
                 }
                 if (answer == null)
                 {

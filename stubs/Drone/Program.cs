@@ -47,6 +47,7 @@ namespace DroneStandIn
             drone.Start();
             drone.StartHttp();
             drone.StartLogs(state);
+            drone.StartCamera();
             Console.WriteLine($"drone {s.Id} SN {s.SN} \"{s.Name}\" on {ip}: tcp {Drone.TcpPort}, udp {Drone.UdpPort}, announcing to {broadcast}:{Drone.AppPort}; state {state}");
             DroneConsole.Run(drone);
             drone.Stop();

@@ -482,6 +482,7 @@ namespace com.zalbevia.f09.videocode
                 case RuntimePlatform.WindowsEditor:
                 case RuntimePlatform.OSXPlayer:
                 case RuntimePlatform.OSXEditor:
+                case RuntimePlatform.LinuxPlayer:
                     {
                         windowsCodecInit(ip, port);
                         break;
@@ -512,6 +513,7 @@ namespace com.zalbevia.f09.videocode
                 case RuntimePlatform.WindowsEditor:
                 case RuntimePlatform.OSXPlayer:
                 case RuntimePlatform.OSXEditor:
+                case RuntimePlatform.LinuxPlayer:
                     {
                         windowsCodecStop();
                         break;
@@ -563,6 +565,7 @@ namespace com.zalbevia.f09.videocode
                 case RuntimePlatform.WindowsEditor:
                 case RuntimePlatform.OSXPlayer:
                 case RuntimePlatform.OSXEditor:
+                case RuntimePlatform.LinuxPlayer:
                     {
                         windowsTextureReset();
                         break;
@@ -609,6 +612,7 @@ namespace com.zalbevia.f09.videocode
                     case RuntimePlatform.WindowsEditor:
                     case RuntimePlatform.OSXPlayer:
                     case RuntimePlatform.OSXEditor:
+                    case RuntimePlatform.LinuxPlayer:
                         {
                             windowsTextureUpdate();
                             break;
@@ -768,7 +772,7 @@ namespace com.zalbevia.f09.videocode
 
         private void Awake()
         {
-           
+            ffmpeg.RootPath = string.Empty;
         }
        
         void Update()

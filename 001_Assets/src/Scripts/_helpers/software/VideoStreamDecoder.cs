@@ -182,6 +182,7 @@ namespace com.zalbevia.f09.videocode
                 case UnityEngine.RuntimePlatform.WindowsPlayer:
                 case UnityEngine.RuntimePlatform.WindowsEditor:
                 case UnityEngine.RuntimePlatform.IPhonePlayer:
+                case UnityEngine.RuntimePlatform.LinuxPlayer:
                     {
                         _initDecoderWindows(url, HWDeviceType);
                         break;
@@ -203,6 +204,7 @@ namespace com.zalbevia.f09.videocode
                 case UnityEngine.RuntimePlatform.WindowsEditor:
                 case UnityEngine.RuntimePlatform.WindowsPlayer:
                 case UnityEngine.RuntimePlatform.IPhonePlayer:
+                case UnityEngine.RuntimePlatform.LinuxPlayer:
                     {
                         _disposeWindows();
                         break;
@@ -222,7 +224,8 @@ namespace com.zalbevia.f09.videocode
                 || UnityEngine.Application.platform == UnityEngine.RuntimePlatform.WindowsPlayer
                 || UnityEngine.Application.platform == UnityEngine.RuntimePlatform.OSXEditor
                 || UnityEngine.Application.platform == UnityEngine.RuntimePlatform.OSXPlayer
-                || UnityEngine.Application.platform == UnityEngine.RuntimePlatform.IPhonePlayer)
+                || UnityEngine.Application.platform == UnityEngine.RuntimePlatform.IPhonePlayer
+                || UnityEngine.Application.platform == UnityEngine.RuntimePlatform.LinuxPlayer)
             {
                 return _TryDecodeNextFrameWindows(out frame);
             }
