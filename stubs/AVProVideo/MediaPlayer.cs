@@ -56,6 +56,7 @@ namespace RenderHeads.Media.AVProVideo
             if (string.IsNullOrEmpty(path)) return false;
             string location = pathType == MediaPathType.RelativeToPersistentDataFolder
                 ? Path.Combine(Application.persistentDataPath, path) : path;
+            Debug.Log("[AVProVideo] Opening " + location);
             m_Session = new Session(location) { WantPlay = autoPlay };
             return true;
         }
