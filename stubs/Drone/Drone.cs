@@ -329,6 +329,7 @@ namespace DroneStandIn
                     case SwitchQRCmd: what = SwitchQR(t.type != 0); break;
                     case MicroPythonCmd: OnMicroPython(t, replyTo); return;
                     case UpgradeCmd: OnUpgrade(t, replyTo); return;
+                    case SwitchRtpCmd: case TakePhotoCmd: case VideoRecordCmd: OnCamera(t, replyTo); return;
                     case PlaneCmd.ShutdownReboot: what = t.type == 0 ? "reboot" : "shutdown"; break;
                     default: what = $"plane command {t.cmd} type {t.type} data {t.data}"; break;
                 }
