@@ -163,7 +163,7 @@ namespace DroneStandIn
             string size = State.VideoResolution == 0 ? "640x360" : "1280x720";
             // the encoder runs while the drone's pipe to it is open: a line from the drone, or the drone's end, stops it
             string ffmpeg = "ffmpeg -hide_banner -loglevel error -re -f lavfi -i testsrc=size=" + size + ":rate=30 " +
-                "-c:v libx264 -preset ultrafast -tune zerolatency -profile:v baseline -pix_fmt yuv420p -g 30 -bf 0 " +
+                "-c:v libx264 -preset ultrafast -tune zerolatency -profile:v baseline -pix_fmt yuv420p -g 30 -bf 0 -bsf:v dump_extra " +
                 $"-payload_type 98 -f rtp rtp://{app.Address}:{port}";
             var info = new ProcessStartInfo("bash", new[] { "-c", ffmpeg + " </dev/null >/dev/null & p=$!; read _; kill $p; wait $p" }) { UseShellExecute = false, RedirectStandardInput = true };
             try

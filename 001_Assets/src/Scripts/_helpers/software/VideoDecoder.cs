@@ -46,8 +46,10 @@ namespace com.zalbevia.f09.videocode
                 onSize?.Invoke(width, height);
 
                 AVPixelFormat srcFormat = AVPixelFormat.AV_PIX_FMT_NONE;
-                while (!m_StopRequested && m_StreamDecoder.TryDecodeNextFrame(out AVFrame frame))
+                while (!m_StopRequested)
                 {
+                    // a live stream goes on past a packet the decoder refuses (a slice before the first parameter sets)
+                    if (!m_StreamDecoder.TryDecodeNextFrame(out AVFrame frame)) continue;
                     if (swsContext == null || srcFormat != (AVPixelFormat)frame.format)
                     {
                         if (swsContext != null) ffmpeg.sws_freeContext(swsContext);
