@@ -76,6 +76,7 @@ namespace Start
             new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
             framework.AddComponent<GameMain.GameEntry>();
+            ARScene.Watch();
             return framework;
         }
 

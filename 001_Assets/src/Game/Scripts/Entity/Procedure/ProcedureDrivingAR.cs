@@ -31,6 +31,7 @@ namespace GameMain
             base.OnEnter(procedureOwner);
 
             m_GotoMenu = false;
+            GameEntry.Scene.LoadScene(AssetUtility.GetSceneAsset("ARScene"), this);
             GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("ARForm"), "Default", this);
             ARGameMode arGameMode = (ARGameMode)GameEntry.Setting.GetInt("m_ARGameMode");
             if (arGameMode == ARGameMode.BalloonGame)
@@ -43,9 +44,22 @@ namespace GameMain
             }
         }
 
+        protected override void OnLeave(IFsm<IProcedureManager> procedureOwner, bool isShutdown)
+        {
+            GameEntry.Scene.UnloadScene(AssetUtility.GetSceneAsset("ARScene"));
+            base.OnLeave(procedureOwner, isShutdown);
+        }
+
         protected override void OnUpdate(IFsm<IProcedureManager> procedureOwner, float elapseSeconds, float realElapseSeconds)
         {
             base.OnUpdate(procedureOwner, elapseSeconds, realElapseSeconds);
+
+            // 有飞机连接时AR模式界面打开的主界面（没有菜单流程）不属于AR驾驶，打开后即关闭
+            UGuiForm mainForm = GameEntry.UI.GetUIForm(UIFormId.MainForm);
+            if (mainForm != null)
+            {
+                mainForm.Close(false);
+            }
 
             if (m_GotoMenu)
             {
