@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using GameFramework.Fsm;
 using GameFramework.Procedure;
 
@@ -9,6 +10,8 @@ namespace GameMain
     public class ProcedureDrivingAR : ProcedureBase
     {
         private bool m_GotoMenu = false;
+        private bool m_FormsOpened = false;
+        private readonly List<int> m_FormSerialIds = new List<int>();
 
         public override bool UseNativeDialog
         {
@@ -32,20 +35,21 @@ namespace GameMain
 
             m_GotoMenu = false;
             GameEntry.Scene.LoadScene(AssetUtility.GetSceneAsset("ARScene"), this);
-            GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("ARForm"), "Default", this);
-            ARGameMode arGameMode = (ARGameMode)GameEntry.Setting.GetInt("m_ARGameMode");
-            if (arGameMode == ARGameMode.BalloonGame)
-            {
-                GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("ARBalloonForm"), "Default", this);
-            }
-            else if (arGameMode == ARGameMode.DodgeGame)
-            {
-                GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("ARAvoidingForm"), "Default", this);
-            }
+            m_FormsOpened = false;
         }
 
         protected override void OnLeave(IFsm<IProcedureManager> procedureOwner, bool isShutdown)
         {
+            // 离开AR驾驶时关闭打开的AR界面
+            foreach (int serialId in m_FormSerialIds)
+            {
+                if (GameEntry.UI.HasUIForm(serialId))
+                {
+                    GameEntry.UI.CloseUIForm(serialId);
+                }
+            }
+
+            m_FormSerialIds.Clear();
             GameEntry.Scene.UnloadScene(AssetUtility.GetSceneAsset("ARScene"));
             base.OnLeave(procedureOwner, isShutdown);
         }
@@ -59,6 +63,22 @@ namespace GameMain
             if (mainForm != null)
             {
                 mainForm.Close(false);
+            }
+
+            // AR场景载入后打开AR驾驶界面和所选AR游戏界面（它们在场景中查找ARCamera、ARModule）
+            if (!m_FormsOpened && GameEntry.Scene.SceneIsLoaded(AssetUtility.GetSceneAsset("ARScene")))
+            {
+                m_FormsOpened = true;
+                m_FormSerialIds.Add(GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("ARForm"), "Default", this));
+                ARGameMode arGameMode = (ARGameMode)GameEntry.Setting.GetInt("m_ARGameMode");
+                if (arGameMode == ARGameMode.BalloonGame)
+                {
+                    m_FormSerialIds.Add(GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("ARBalloonForm"), "Default", this));
+                }
+                else if (arGameMode == ARGameMode.DodgeGame)
+                {
+                    m_FormSerialIds.Add(GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("ARAvoidingForm"), "Default", this));
+                }
             }
 
             if (m_GotoMenu)
