@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using com.zalbevia.f09.ai;
 using com.zalbevia.f09.ar;
 using GameFramework.Event;
 using GameMain;
@@ -207,6 +208,22 @@ namespace Tests
             }
         }
 
+        // the AI module's queued detections reach the native library (its stand-in: no object, no pose) and report back
+        [Fact]
+        public void AIModuleDetectionsOnAFrameReportWhatTheNativeLibraryFound()
+        {
+            var module = new GameObject("AIModule", typeof(AIModule));
+            var frame = new Texture2D(64, 36, TextureFormat.RGB24, false);
+            int objects = -1;
+            PoseID? pose = null;
+            module.GetComponent<AIModule>().ObjectDectetSync(frame, (count, found) => objects = count);
+            module.GetComponent<AIModule>().PoseDectetSync(frame, (count, found) => pose = found.ID);
+            Assert.True(Until(() => objects >= 0 && pose != null, 5));
+            Assert.Equal(0, objects);
+            Assert.Equal(PoseID.OTM, pose);
+            UnityEngine.Object.Destroy(module);
+        }
+
         // before uploading, the mode screen compares the local best scores with the account's: a higher local one is
         // sent (at most 9999), a lower one is replaced by the account's
         [Fact]
@@ -214,20 +231,26 @@ namespace Tests
         {
             const string phone = "13900000016", password = "pilot016";
             string uid = Account(phone, password);
+            // in the menu once it has synced the user's details (the login's and the menu's answers)
+            int details = 0;
+            EventHandler<GameEventArgs> counted = (sender, e) => details++;
+            GameMain.GameEntry.Event.Subscribe(GetUserDetailInfoResponse.EventId, counted);
             Run("click LoginForm/m_PasswordGroupButton");
             Run("type LoginForm/m_AccountInputField " + phone);
             Run("type LoginForm/m_PasswordInputField " + password);
             Run("set LoginForm/m_AgreeToggle true");
             Run("set LoginForm/m_ManualVerificationSlider 1");
             Run("click LoginForm/m_RegisterOrLoginButton");
-            Assert.True(Until(() => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm) && GameMain.GameEntry.Setting.GetString("UserId") == uid));
+            Assert.True(Until(() => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && details >= 2));
+            GameMain.GameEntry.Event.Unsubscribe(GetUserDetailInfoResponse.EventId, counted);
+            Assert.Equal(uid, GameMain.GameEntry.Setting.GetString("UserId"));
             string local = Path.Combine(Application.persistentDataPath, uid, "userScore.json");
             Directory.CreateDirectory(Path.GetDirectoryName(local));
             File.WriteAllText(local, "{\"lastFinal_Score_easy\":\"12000\",\"lastFinal_Score_hard\":\"0\",\"lastFinal_Score_hardest\":\"0\",\"PassLevel_easy\":true,\"PassLevel_hard\":false,\"PassLevel_hardest\":false}");
 
             OpenARMode();
             Run("click ARModeForm/m_BalloonButton");
-            Assert.True(Until(() => Regex.IsMatch(m_App.WebApi.Output, @"POST /sign/game/addScore sendsessid=\S+ -> status 1 score saved")));
+            Assert.True(Until(() => Regex.IsMatch(m_App.WebApi.Output, @"POST /sign/game/addScore sendsessid=\S+ -> status 1 score saved")), m_App.WebApi.Output);
 
             // the local best now below the account's: the account's scores are written to the local file
             File.WriteAllText(local, "{\"lastFinal_Score_easy\":\"100\",\"lastFinal_Score_hard\":\"0\",\"lastFinal_Score_hardest\":\"0\",\"PassLevel_easy\":false,\"PassLevel_hard\":false,\"PassLevel_hardest\":false}");
