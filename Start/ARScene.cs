@@ -26,7 +26,7 @@ namespace Start
             {
                 return;
             }
-            GameObject manager = Object.Instantiate(PrefabLoader.Load(ManagerAsset));
+            GameObject manager = Object.Instantiate(PrefabLoader.Load(ManagerAsset, typeof(com.zalbevia.f09.videocode.VideoPlayer)));
             manager.name = "ARGameManager";
             s_Built[scene.handle] = manager;
         }

@@ -45,9 +45,6 @@ namespace Start
                     case "show":
                         Show(words.Length > 1 ? Find(words[1]) : null);
                         return 0;
-                    case "frame":
-                        m_Out.WriteLine(ARFrames.Show(line.Trim().Substring(5).Trim()));
-                        return 0;
                 }
                 GameObject target = Find(words[1]);
                 string rest = words.Length > 2 ? words[2] : string.Empty;

@@ -41,10 +41,15 @@ namespace Tests
     {
         private static readonly HttpClient s_Http = new HttpClient();
         private readonly RunningApp m_App;
+        private readonly ARDrone m_Drone;
+        // the AR scene's marker design (light cells 1), as a card held upside down in the drone's view: the app turns
+        // the camera's picture round before it looks for it
+        private const string MarkerCells = "1000111100010111001001101";
 
         public ARTests(RunningApp app, ARDrone drone)
         {
             m_App = app;
+            m_Drone = drone;
             // a test that failed half-way leaves its screens: back to the menu, then to the login screen
             if (GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureDrivingAR driving)
             {
@@ -110,12 +115,12 @@ namespace Tests
             // the main screen the mode screen opens for a linked drone does not stay over the AR screens
             Assert.True(Until(() => !GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
             Assert.NotNull(GameObject.Find("ARCamera"));
-            // no marker in view: nothing found; the marker in view: found
-            // the video is asked for once the AR scene sees the linked drone
-            Assert.True(Until(() => Run("frame none").Contains("frame none"), 3));
+            // the drone's live video, decoded by the app: no marker in view, nothing found; the marker card in view: found
+            m_Drone.Drone.Type("marker none");
+            Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<com.zalbevia.f09.videocode.VideoPlayer>()?.Texture2D != null));
             Until(() => false, 1);
             Assert.False(UnityEngine.Object.FindObjectOfType<ARModule>().CodeHide);
-            Run("frame marker 320 308 64");
+            m_Drone.Drone.Type($"marker 320 52 64 {MarkerCells}");
             Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<ARModule>().CodeHide && !Show("ARBalloonForm").Contains("AR marker not found")));
 
             Run("down ARForm/m_TakeOffButton");
@@ -125,12 +130,12 @@ namespace Tests
             Run("click ARBalloonForm/ARBalloonTips/TipsBg/button_start");
             Assert.True(Until(() => Show("ARBalloonForm/ARRun").Contains("txt_time_countdown"), 6));
 
-            // the camera aimed at each spawn column in turn (the marker to the right, centre, left), a shot each
-            int[] columns = { 205, 320, 435 };
+            // the camera aimed at each spawn column in turn (the marker to the left, centre, right of its picture), a shot each
+            int[] columns = { 435, 320, 205 };
             int shot = 0;
             Assert.True(Until(() =>
             {
-                Run($"frame marker {columns[shot++ % 3]} 308 64");
+                m_Drone.Drone.Type($"marker {columns[shot++ % 3]} 52 64 {MarkerCells}");
                 Until(() => false, 0.15);
                 Run("click ARForm/m_RightFireButton");
                 Until(() => false, 0.4);

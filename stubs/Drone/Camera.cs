@@ -1,7 +1,7 @@
 // Stand-in for the drone: its camera and media. Plane command 5 takes a photo, 6 starts (type 1) / stops (type 0) a
 // recording, each answered with plane_ack_extend_t (result 1 accepted, 0 refused, 2 still busy; extend: the file name);
 // plane command 3 switches the live video on (type 1) / off (0): real H.264 over RTP (payload 98) to the linked app's
-// address, port 9000 + 2·id. The pictures and clips are made by Debian's `ffmpeg` from a test pattern, kept in a media
+// address, port 9000 + 2·id, of what the camera sees (a grey floor; a marker card when one is typed in view). The pictures and clips are made by Debian's `ffmpeg` from a test pattern, kept in a media
 // folder beside the state file (picture/, video/ and their thumbnails under .thumb/), listed over HTTP
 // (http.cgi?media_type=0 pictures, 1 videos, &page=N), served ("/picture/NAME", "/video/NAME", "/.thumb/...") and
 // deleted (http.cgi?del_type=0|1&filename=NAME).
@@ -28,6 +28,8 @@ namespace DroneStandIn
         private Process m_Rtp;
         private DateTime? m_RecordStart;
         private volatile bool m_CameraBusy;
+        private volatile int[] m_Marker;
+        private volatile bool[] m_MarkerCells;
 
         /// <summary>The media folder beside the state file, listed and served over HTTP.</summary>
         public void StartCamera()
@@ -160,18 +162,70 @@ namespace DroneStandIn
             StopRtp(null);
             if (!(ClientEndPoint is IPEndPoint app)) return "live video: no app linked";
             int port = 9000 + 2 * State.Id;
-            string size = State.VideoResolution == 0 ? "640x360" : "1280x720";
-            // the encoder runs while the drone's pipe to it is open: a line from the drone, or the drone's end, stops it
-            string ffmpeg = "ffmpeg -hide_banner -loglevel error -re -f lavfi -i testsrc=size=" + size + ":rate=30 " +
+            int width = State.VideoResolution == 0 ? 640 : 1280, height = State.VideoResolution == 0 ? 360 : 720;
+            // the camera's frames go to the encoder's standard input; closing it, or the drone's end, stops the encoder
+            var info = new ProcessStartInfo("ffmpeg", $"-hide_banner -loglevel error -f rawvideo -pix_fmt gray -s {width}x{height} -r 30 -i - " +
                 "-c:v libx264 -preset ultrafast -tune zerolatency -profile:v baseline -pix_fmt yuv420p -g 30 -bf 0 -bsf:v dump_extra " +
-                $"-payload_type 98 -f rtp rtp://{app.Address}:{port}";
-            var info = new ProcessStartInfo("bash", new[] { "-c", ffmpeg + " </dev/null >/dev/null & p=$!; read _; kill $p; wait $p" }) { UseShellExecute = false, RedirectStandardInput = true };
+                $"-payload_type 98 -f rtp rtp://{app.Address}:{port}") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
             try
             {
-                lock (Lock) m_Rtp = Process.Start(info);
+                Process p = Process.Start(info);
+                lock (Lock) m_Rtp = p;
+                new Thread(() => Film(p, width, height)) { IsBackground = true }.Start();
             }
             catch (Exception e) { return "live video failed: " + e.Message; }
-            return $"live video on: H.264 {size} RTP to {app.Address}:{port}";
+            return $"live video on: H.264 {width}x{height} RTP to {app.Address}:{port}";
+        }
+
+        // 30 frames a second of what is in view: a grey floor, and the marker card where one was put
+        private void Film(Process encoder, int width, int height)
+        {
+            var frame = new byte[width * height];
+            var clock = Stopwatch.StartNew();
+            try
+            {
+                Stream input = encoder.StandardInput.BaseStream;
+                for (long n = 1; ; n++)
+                {
+                    Array.Fill(frame, (byte)200);
+                    int[] marker = m_Marker;
+                    bool[] cells = m_MarkerCells;
+                    if (marker != null) DrawMarker(frame, width, height, cells, marker[0], marker[1], marker[2]);
+                    input.Write(frame, 0, frame.Length);
+                    input.Flush();
+                    long wait = n * 1000 / 30 - clock.ElapsedMilliseconds;
+                    if (wait > 0) Thread.Sleep((int)wait);
+                }
+            }
+            catch (Exception) { } // the encoder's input was closed: the stream was switched off
+        }
+
+        // the card: a black square with the design's light cells inside its black border
+        private static void DrawMarker(byte[] frame, int width, int height, bool[] cells, int cx, int cy, int side)
+        {
+            int n = (int)Math.Sqrt(cells.Length), count = n + 2, left = cx - side / 2, top = cy - side / 2;
+            for (int y = Math.Max(0, top); y < Math.Min(height, top + side); y++)
+                for (int x = Math.Max(0, left); x < Math.Min(width, left + side); x++)
+                {
+                    int r = (y - top) * count / side, c = (x - left) * count / side;
+                    bool light = r > 0 && c > 0 && r <= n && c <= n && cells[(r - 1) * n + c - 1];
+                    frame[y * width + x] = light ? (byte)255 : (byte)0;
+                }
+        }
+
+        /// <summary>Typed: a marker card (its design's cells, 1 light, row by row) put in view at X, Y, SIDE pixels wide; or none.</summary>
+        public string Marker(string[] w)
+        {
+            if (w.Length == 2 && w[1] == "none")
+            {
+                m_Marker = null;
+                return "no marker in view";
+            }
+            int n = w.Length == 5 ? (int)Math.Sqrt(w[4].Length) : 0;
+            if (n == 0 || n * n != w[4].Length || w[4].Any(ch => ch != '0' && ch != '1')) throw new FormatException();
+            m_MarkerCells = w[4].Select(ch => ch == '1').ToArray();
+            m_Marker = new[] { int.Parse(w[1]), int.Parse(w[2]), int.Parse(w[3]) };
+            return $"marker {n}x{n} in view at {w[1]},{w[2]}, {w[3]} pixels wide";
         }
 
         private string StopRtp(string why)

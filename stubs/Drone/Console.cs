@@ -7,7 +7,8 @@ namespace DroneStandIn
     {
         private const string Help =
             "commands: battery N | drain SECONDS (1% per SECONDS while linked, 0 off) | temp N | sensor imu|mag|baro|flow|bottom|qr|tof ok|fail\n" +
-            "          hit ATTACKER_SN | deactivate | kick (drop the app's link) | reboot [SECONDS] | status | help | quit";
+            "          hit ATTACKER_SN | marker X Y SIDE CELLS (a marker card in the camera's view; CELLS 1 light, 0 dark) | marker none\n" +
+            "          deactivate | kick (drop the app's link) | reboot [SECONDS] | status | help | quit";
 
         public static void Run(Drone drone)
         {
@@ -61,6 +62,8 @@ namespace DroneStandIn
                     return "not activated";
                 case "hit":
                     return drone.Hit(w[1]);
+                case "marker":
+                    return drone.Marker(w);
                 case "kick":
                     drone.Unlink("link dropped by hand");
                     return "ok";
