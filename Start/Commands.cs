@@ -243,6 +243,10 @@ namespace Start
             {
                 m_Out.WriteLine("  " + path + " <" + image.overrideSprite.name + ">");
             }
+            if (root.GetComponent<RawImage>() is RawImage raw && raw.texture is Texture2D picture && string.IsNullOrEmpty(picture.name))
+            {
+                m_Out.WriteLine("  " + path + " <" + picture.width + "x" + picture.height + " picture>");
+            }
             if (root.GetComponents<MonoBehaviour>().Any(c => c is IDragHandler && !c.GetType().Namespace.StartsWith("UnityEngine")) && root.transform is RectTransform rect)
             {
                 m_Out.WriteLine("  " + path + " at " + rect.anchoredPosition);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using GameMain;
 using UnityEngine;
 using UnityGameFramework.Runtime;
@@ -216,11 +215,9 @@ namespace Tests
         }
 
         [Fact]
-        public void LiveVideoWritesTheSdpAndTheDroneStreamsH264RtpToPort9000PlusTwiceItsId()
+        public void LiveVideoWritesTheSdpAndTheAppDecodesTheDronesH264RtpFromPort9000PlusTwiceItsId()
         {
             int port = 9000 + 2 * AlbumDrone.Id;
-            using var udp = new UdpClient(new IPEndPoint(IPAddress.Any, port));
-            udp.Client.ReceiveTimeout = 8000;
             OpenDrivingScreen();
             string file = Path.Combine(Application.persistentDataPath, "1210.sdp");
             Assert.True(RunSeconds(5, () => File.Exists(file)));
@@ -228,11 +225,11 @@ namespace Tests
             Assert.Contains($"m=video {port} RTP/AVP 98", sdp);
             Assert.Contains("a=rtpmap:98 H264/90000", sdp);
             Assert.Contains("c=IN IP4 " + global::CommunicationMgr.NetCommunication.GetLocalIP_Str(), sdp);
-            IPEndPoint from = null;
-            byte[] packet = udp.Receive(ref from);
-            Assert.Equal(2, packet[0] >> 6); // RTP version 2
-            Assert.Equal(98, packet[1] & 0x7f); // the SDP's payload type
-            Assert.Matches($@"live video on: H.264 \d+x\d+ RTP to [\d.]+:{port}", m_Drone.Drone.Output);
+            Assert.Matches($@"live video on: H.264 640x360 RTP to [\d.]+:{port}", m_Drone.Drone.Output);
+            // the app's own decoder fills the screen's texture with the drone's picture: its grey floor
+            var player = UnityEngine.Object.FindObjectOfType<com.zalbevia.f09.videocode.VideoPlayer>();
+            Assert.True(RunSeconds(10, () => player.Texture2D != null && player.Texture2D.width == 640 && player.Texture2D.height == 360
+                && Math.Abs(player.Texture2D.GetPixel(320, 180).g * 255 - 200) < 12));
             BackToLogin();
         }
 
