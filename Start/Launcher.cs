@@ -75,6 +75,7 @@ namespace Start
 
             new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+            Scenes.Listen();
             framework.AddComponent<GameMain.GameEntry>();
             return framework;
         }

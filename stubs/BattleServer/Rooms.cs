@@ -41,6 +41,7 @@ namespace BattleServer
 
     public sealed class Rooms
     {
+        public const int RespawnSeconds = 15;
         public const int RoomInfoMsg = 1, Dissolve = 2, PlayerInfoList = 3, PlayerInfoMsg = 4, KickPlayer = 5, CountDown = 6,
             EndGame = 7, AttackEvent = 8, BehitEvent = 9, OutRoom = 10;
         private readonly Dictionary<string, Room> m_Rooms = new Dictionary<string, Room>();
@@ -141,6 +142,7 @@ namespace BattleServer
             pushes.Add(new Push(room.RoomId, BehitEvent, victim.ToJsonString()));
             if (hp > 0) return pushes;
             victim["deathNum"] = (int)victim["deathNum"] + 1;
+            victim["respawn"] = RespawnSeconds;
             victim["killStreak"] = 0;
             attacker["killNum"] = (int)attacker["killNum"] + 1;
             attacker["killStreak"] = (int)attacker["killStreak"] + 1;
@@ -150,11 +152,36 @@ namespace BattleServer
             return pushes;
         }
 
+        /// <summary>A second of the game: a drone shot down is back at full HP when its respawn time (as the app's respawn board counts it) is over.</summary>
+        public List<Push> Tick(Room room)
+        {
+            var pushes = new List<Push>();
+            foreach (JsonObject p in room.Players.Where(p => p["respawn"] != null))
+            {
+                int left = (int)p["respawn"] - 1;
+                if (left > 0)
+                {
+                    p["respawn"] = left;
+                    continue;
+                }
+                p.Remove("respawn");
+                p["droneHP"] = p["maxHP"]?.DeepClone();
+                pushes.Add(new Push(room.RoomId, PlayerInfoMsg, p.ToJsonString()));
+            }
+            return pushes;
+        }
+
+        /// <summary>The game's end: every player's final record, then the end.</summary>
         public List<Push> End(Room room)
         {
             room.Playing = false;
+            foreach (JsonObject p in room.Players) p.Remove("respawn");
             Server.Log($"room {room.RoomId} game over: red {room.TeamPoints(true)} blue {room.TeamPoints(false)}");
-            return new List<Push> { new Push(room.RoomId, EndGame, "") };
+            return new List<Push>
+            {
+                new Push(room.RoomId, PlayerInfoList, new JsonArray(room.Players.Select(x => x.DeepClone()).ToArray()).ToJsonString()),
+                new Push(room.RoomId, EndGame, ""),
+            };
         }
 
         public Push Remove(Room room, string uid, int msgId)

@@ -67,8 +67,10 @@ namespace BattleServer
                     foreach (Room room in Rooms.All.Where(r => r.Playing))
                     {
                         room.SecondsLeft = Math.Max(0, room.SecondsLeft - 1);
-                        pushes.Add(new Push(room.RoomId, Rooms.CountDown, $"{room.SecondsLeft / 60:D2}:{room.SecondsLeft % 60:D2}"));
+                        // the players' final records reach the app before the countdown's last second ends its game
                         if (room.SecondsLeft == 0) pushes.AddRange(Rooms.End(room));
+                        else pushes.AddRange(Rooms.Tick(room));
+                        pushes.Add(new Push(room.RoomId, Rooms.CountDown, $"{room.SecondsLeft / 60:D2}:{room.SecondsLeft % 60:D2}"));
                     }
                 }
                 Send(pushes);
@@ -194,7 +196,12 @@ namespace BattleServer
             lock (Rooms.Lock)
             {
                 if (m_Sockets.TryGetValue(roomId, out var links) && links.TryGetValue(linkId, out var mine) && mine == ws) links.Remove(linkId);
-                Room room = Rooms.Get(roomId);
+            }
+            // the app reopens a drone's room socket when it comes back to the room: only a socket not reopened within a second has left
+            await Task.Delay(1000);
+            lock (Rooms.Lock)
+            {
+                Room room = m_Sockets.TryGetValue(roomId, out var links) && links.ContainsKey(linkId) ? null : Rooms.Get(roomId);
                 JsonObject p = room?.Players.FirstOrDefault(x => (int?)x["linkId"] == linkId);
                 // a player whose room socket closes has left the room
                 if (p != null) left = Rooms.Remove(room, (string)p["uid"], Rooms.OutRoom);

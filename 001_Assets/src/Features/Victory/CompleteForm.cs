@@ -33,6 +33,7 @@ namespace GameMain
 
         private IEnumerator m_CurReturnRoomIE = null;
         private IEnumerator m_CurGuestInfoIE = null;
+        private ProcedureRoom m_ProcedureRoom = null;
 
         protected override void OnInit(object userData)
         {
@@ -46,6 +47,7 @@ namespace GameMain
         protected override void OnOpen(object userData)
         {
             base.OnOpen(userData);
+            m_ProcedureRoom = userData as ProcedureRoom;
             GameEntry.Room.CreateOrResetBattleGameDateTime(false);
             GameEntry.Room.CurrentRoomStatus = RoomManager.RoomStatus.Battle;
 
@@ -117,7 +119,7 @@ namespace GameMain
         {
             yield return null;
 
-            var openRoomInfoForm = GameEntry.Room.WebSocketClientIsAlive;
+            var openRoomInfoForm = GameEntry.Room.WebSocketClientIsAlive || m_ProcedureRoom != null;
             while (GameEntry.Procedure.CurrentProcedure != null)
             {
                 GameFramework.Procedure.ProcedureBase procedureBase = GameEntry.Procedure.CurrentProcedure;
@@ -163,7 +165,7 @@ namespace GameMain
 
         private void ShowOrHideCampResults()
         {
-            var roomInfoRoomGuestInfos = GameEntry.Room.RoomAndBattleInfo.RoomGuestInfos;
+            var roomInfoRoomGuestInfos = m_ProcedureRoom != null ? ServerRoomResults.GuestInfos(m_ProcedureRoom) : GameEntry.Room.RoomAndBattleInfo.RoomGuestInfos;
 
             var basicColor = new Color(255f / 255f, 0.4117f, 0.3333f, 1f);
             var basicColor02 = new Color(65f / 255f, 195f / 255f, 1f, 1f);

@@ -377,6 +377,7 @@ namespace Modules.RealMachine
             }
 
             battlePlayerItems[info.droneId].SetHp(info.droneHP);
+            m_ProcedureRoom.playerInfoDict[info.uid] = info;
             if (ifme)
                 hp = info.droneHP;
         }
