@@ -77,7 +77,6 @@ namespace Start
             new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
             Scenes.Listen();
             framework.AddComponent<GameMain.GameEntry>();
-            ARScene.Watch();
             return framework;
         }
 

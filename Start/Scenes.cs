@@ -1,6 +1,9 @@
 // Builds what the app's other scenes hold when the framework loads them, and removes it when the scene is
 // unloaded: the flight scene holds the virtual drone with its camera (VirtualDrone/VDroneCamera) that the
-// server room's battle screen points at its AR texture.
+// server room's battle screen points at its AR texture; the AR scene (Assets/GameMain/Scenes/ARScene.unity) the
+// ARGameManager object with its VideoPlayer (first, so the decoded texture is made before the manager reads it),
+// ARModule and VideoDecodeSample, the "ARCamera" and the marker's AR object, from the view file
+// Assets/GameMain/Scenes/ARScene/ARGameManager.json.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -38,6 +41,12 @@ namespace Start
                 var drone = new GameObject("VirtualDrone");
                 new GameObject("VDroneCamera", typeof(Camera)).transform.SetParent(drone.transform);
                 roots.Add(drone);
+            }
+            else if (sceneName == "ARScene")
+            {
+                GameObject manager = Object.Instantiate(PrefabLoader.Load("Assets/GameMain/Scenes/ARScene/ARGameManager", typeof(com.zalbevia.f09.videocode.VideoPlayer)));
+                manager.name = "ARGameManager";
+                roots.Add(manager);
             }
 
             return roots;
