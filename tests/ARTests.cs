@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -11,28 +10,17 @@ using GameMain;
 using UnityEngine;
 using UnityGameFramework.Runtime;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
     /// <summary>One activated drone stand-in for the AR tests, on 127.0.0.16.</summary>
-    public sealed class ARDrone : IDisposable
+    public sealed class ARDrone : ActivatedDrone
     {
         public const string Ip = "127.0.0.16";
-        private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "drone-tests-ar-" + Guid.NewGuid().ToString("N"));
-        public readonly DroneProcess Drone;
 
-        public ARDrone()
+        public ARDrone() : base(16, "ar")
         {
-            Directory.CreateDirectory(m_Dir);
-            File.WriteAllText(Path.Combine(m_Dir, "drone16.json"),
-                "{ \"SN\": \"250805000016\", \"Id\": 16, \"Name\": \"Hula-00016\", \"Activated\": true, \"ActivateTime\": \"2026-01-01 00:00:00\" }");
-            Drone = new DroneProcess(16, m_Dir);
-        }
-
-        public void Dispose()
-        {
-            Drone.Dispose();
-            ARTests.Until(() => GameMain.GameEntry.DroneMgr.NetDeviceDict.IsEmpty, 8);
         }
     }
 
@@ -56,43 +44,16 @@ namespace Tests
                 driving.GotoMenu();
                 Until(() => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu);
             }
-            foreach (UIForm form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !(f.Logic is LoginForm || f.Logic is MenuForm || f.Logic is TipsForm)).ToArray())
-                GameMain.GameEntry.UI.CloseUIForm(form);
-            Until(() => false, 0.5);
+            CloseForms();
             if (GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)) Logout();
             else if (GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu menu) menu.OnLogoutButtonClickEvent();
             Assert.True(Until(() => GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLogin));
         }
 
-        public static bool Until(Func<bool> done, double seconds = 10)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (clock.Elapsed.TotalSeconds > seconds) return false;
-                EngineLoop.Tick(1f / 60f);
-                System.Threading.Thread.Sleep(2);
-            }
-            return true;
-        }
+        private static bool Until(Func<bool> done, double seconds = 10) => AppDriver.Until(done, seconds, 2);
 
-        private static string Run(string line)
-        {
-            var output = new StringWriter();
-            new Start.Commands(output).Run(line);
-            for (int i = 0; i < 5; i++) EngineLoop.Tick(1f / 60f);
-            return output.ToString();
-        }
-
+        // the screen shown five frames on
         private static string Show(string path) => Run("show " + path);
-
-        private static void Logout()
-        {
-            if (!Start.Commands.Find("MenuForm/m_UserSettingsPanel").activeSelf) Run("click MenuForm/m_UserButton");
-            if (GameMain.GameEntry.UI.HasUIForm(UIFormId.DialogForm)) Run("click DialogForm/Mode2/m_ConfirmButton");
-            else Run("click MenuForm/m_UserSettingsPanel/m_LogoutButton");
-            Assert.True(Until(() => GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
-        }
 
         private static void OpenARMode()
         {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -11,6 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityGameFramework.Runtime;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
@@ -36,47 +35,7 @@ namespace Tests
             Assert.True(Until(() => GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLogin));
         }
 
-        private static bool Until(Func<bool> done, double seconds = 10)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (clock.Elapsed.TotalSeconds > seconds) return false;
-                EngineLoop.Tick(1f / 60f);
-                System.Threading.Thread.Sleep(1);
-            }
-            return true;
-        }
-
-        private static void Do(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                var output = new StringWriter();
-                new Start.Commands(output).Run(line);
-                Assert.Equal("", output.ToString());
-                for (int i = 0; i < 5; i++) EngineLoop.Tick(1f / 60f);
-            }
-        }
-
-        // a typed line whose request must come back as the response event with that id
-        private static void Step(string line, int responseEventId)
-        {
-            bool answered = false;
-            EventHandler<GameEventArgs> handler = (s, e) => answered = true;
-            GameMain.GameEntry.Event.Subscribe(responseEventId, handler);
-            try
-            {
-                Do(line);
-                Assert.True(Until(() => answered), line + " got no response " + responseEventId);
-            }
-            finally
-            {
-                GameMain.GameEntry.Event.Unsubscribe(responseEventId, handler);
-            }
-        }
-
-        private static string Text(string path) => Start.Commands.Find(path).GetComponent<Text>().text;
+        private static void Do(params string[] lines) => Typed(lines);
 
         private string Code(string purpose, string phone)
         {

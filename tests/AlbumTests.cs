@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -8,108 +7,37 @@ using GameMain;
 using UnityEngine;
 using UnityGameFramework.Runtime;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
     /// <summary>One activated drone stand-in with a camera for the album tests, on 127.0.0.19.</summary>
-    public sealed class AlbumDrone : IDisposable
+    public sealed class AlbumDrone : ActivatedDrone
     {
         public const string Ip = "127.0.0.19";
         public const int Id = 19;
-        public readonly string Dir = Path.Combine(Path.GetTempPath(), "drone-tests-album-" + Guid.NewGuid().ToString("N"));
-        public readonly DroneProcess Drone;
 
-        public AlbumDrone()
+        public AlbumDrone() : base(Id, "album")
         {
-            Directory.CreateDirectory(Dir);
-            File.WriteAllText(Path.Combine(Dir, "drone19.json"),
-                "{ \"SN\": \"250805000019\", \"Id\": 19, \"Name\": \"Hula-00019\", \"Activated\": true, \"ActivateTime\": \"2026-01-01 00:00:00\" }");
-            Drone = new DroneProcess(Id, Dir);
         }
 
         public string Media(string kind) => Path.Combine(Dir, "drone19-media", kind);
-
-        public void Dispose()
-        {
-            Drone.Dispose();
-            AlbumTests.RunSeconds(8, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.IsEmpty);
-        }
     }
 
     [Collection("app")]
     public class AlbumTests : IClassFixture<AlbumDrone>
     {
-        private static readonly StringWriter s_Out = new StringWriter();
-        private static readonly Start.Commands s_Commands = new Start.Commands(s_Out);
         private readonly AlbumDrone m_Drone;
 
         public AlbumTests(RunningApp app, AlbumDrone drone)
         {
             m_Drone = drone;
-            if (GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureDriving driving)
-            {
-                driving.GotoMenu(false);
-                RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm));
-            }
-            CloseForms();
-            if (GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)) Logout();
-            Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLogin));
-            if (!GameMain.GameEntry.UI.HasUIForm(UIFormId.TipsForm)) GameMain.GameEntry.UI.OpenUIForm(UIFormId.TipsForm);
+            LeaveDrivingToLogin();
         }
 
-        public static bool RunSeconds(float seconds, Func<bool> done = null)
-        {
-            var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds)
-            {
-                if (done != null && done()) return true;
-                EngineLoop.Tick(1f / 60f);
-                System.Threading.Thread.Sleep(5);
-            }
-            return done == null || done();
-        }
+        private static void Login() => VisitorLogin(AlbumDrone.Ip);
 
-        private static string Show(string path)
-        {
-            s_Out.GetStringBuilder().Clear();
-            s_Commands.Run("show " + path);
-            return s_Out.ToString();
-        }
-
-        private static void Do(string line)
-        {
-            s_Commands.Run(line);
-            RunSeconds(0.3f);
-        }
-
-        private static void CloseForms(bool keepDrivingScreen = false)
-        {
-            foreach (UIForm form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !(f.Logic is LoginForm || f.Logic is MenuForm || f.Logic is TipsForm || (keepDrivingScreen && f.Logic is AerialForm))).ToArray())
-                GameMain.GameEntry.UI.CloseUIForm(form);
-            RunSeconds(0.5f);
-        }
-
-        private static void Logout()
-        {
-            if (!Start.Commands.Find("MenuForm/m_UserSettingsPanel").activeSelf) Do("click MenuForm/m_UserButton");
-            if (GameMain.GameEntry.UI.HasUIForm(UIFormId.DialogForm)) Do("click DialogForm/Mode2/m_ConfirmButton");
-            else Do("click MenuForm/m_UserSettingsPanel/m_LogoutButton");
-            Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
-        }
-
-        private static void Login()
-        {
-            Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.ContainsKey(AlbumDrone.Ip)));
-            Do("click LoginForm/m_VisitorLoginButton");
-            Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.LinkedPlane != null && GameMain.GameEntry.DroneMgr.GetActivateStatus()));
-        }
-
-        private static void OpenDrivingScreen()
-        {
-            Login();
-            Do("click MenuForm/m_AerialButton");
-            Assert.True(RunSeconds(5, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureDriving && Show("AerialForm").Contains("m_FlyText: Standby")));
-        }
+        private static void OpenDrivingScreen() => AppDriver.OpenDrivingScreen(AlbumDrone.Ip);
 
         private static void BackToLogin()
         {

@@ -12,6 +12,7 @@ using Modules.Communication;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
@@ -106,12 +107,9 @@ namespace Tests
     {
         private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "drone-tests-drones-" + Guid.NewGuid().ToString("N"));
         private readonly List<DroneProcess> m_Drones = new List<DroneProcess>();
-        private readonly StringWriter m_Out = new StringWriter();
-        private readonly Start.Commands m_Commands;
 
         public DroneTests(RunningApp app)
         {
-            m_Commands = new Start.Commands(m_Out);
         }
 
         public void Dispose()
@@ -130,32 +128,6 @@ namespace Tests
 
         private static DroneManager Drones => GameMain.GameEntry.DroneMgr;
 
-        private static bool RunSeconds(float seconds, Func<bool> done = null)
-        {
-            var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds)
-            {
-                if (done != null && done()) return true;
-                EngineLoop.Tick(1f / 60f);
-                System.Threading.Thread.Sleep(5);
-            }
-            return done == null || done();
-        }
-
-        private string Show(string path = null)
-        {
-            m_Out.GetStringBuilder().Clear();
-            m_Commands.Run(path == null ? "show" : "show " + path);
-            return m_Out.ToString();
-        }
-
-        // a typed line, then a few frames (a hand is not faster than the screen)
-        private void Do(string line)
-        {
-            m_Commands.Run(line);
-            RunSeconds(0.3f);
-        }
-
         private DeviceForm OpenDeviceForm()
         {
             GameMain.GameEntry.UI.OpenUIForm(UIFormId.DeviceForm);
@@ -165,9 +137,7 @@ namespace Tests
 
         private void CloseForms()
         {
-            foreach (var form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !(f.Logic is LoginForm)).ToArray())
-                GameMain.GameEntry.UI.CloseUIForm(form);
-            RunSeconds(0.5f);
+            CloseFormsBut(f => f.Logic is LoginForm);
         }
 
         [Fact]

@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -11,106 +9,32 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityGameFramework.Runtime;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
     /// <summary>One activated drone stand-in for the flight tests, on 127.0.0.12.</summary>
-    public sealed class FlightDrone : IDisposable
+    public sealed class FlightDrone : ActivatedDrone
     {
         public const string Ip = "127.0.0.12";
-        private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "drone-tests-flight-" + Guid.NewGuid().ToString("N"));
-        public readonly DroneProcess Drone;
 
-        public FlightDrone()
+        public FlightDrone() : base(12, "flight", ", \"WiFiMode\": 2")
         {
-            // the drone keeps its activation in its state file, as a real one does across power cycles
-            Directory.CreateDirectory(m_Dir);
-            File.WriteAllText(Path.Combine(m_Dir, "drone12.json"),
-                "{ \"SN\": \"250805000012\", \"Id\": 12, \"Name\": \"Hula-00012\", \"Activated\": true, \"ActivateTime\": \"2026-01-01 00:00:00\", \"WiFiMode\": 2 }");
-            Drone = new DroneProcess(12, m_Dir);
-        }
-
-        public void Dispose()
-        {
-            Drone.Dispose();
-            // the app forgets the stopped drone (no more announcements)
-            FlightTests.RunSeconds(8, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.IsEmpty);
         }
     }
 
     [Collection("app")]
     public class FlightTests : IClassFixture<FlightDrone>
     {
-        private static readonly StringWriter s_Out = new StringWriter();
-        private static readonly Start.Commands s_Commands = new Start.Commands(s_Out);
         private readonly FlightDrone m_Drone;
 
         public FlightTests(RunningApp app, FlightDrone drone)
         {
             m_Drone = drone;
-            // a test that failed half-way leaves its screens: back to the menu, then to the login screen
-            if (GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureDriving driving)
-            {
-                driving.GotoMenu(false);
-                RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm));
-            }
-            CloseForms();
-            if (GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)) Logout();
-            Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLogin));
-            // the tips screen the app opens once at its start (a test before may have closed it)
-            if (!GameMain.GameEntry.UI.HasUIForm(UIFormId.TipsForm)) GameMain.GameEntry.UI.OpenUIForm(UIFormId.TipsForm);
+            LeaveDrivingToLogin();
         }
 
-        public static bool RunSeconds(float seconds, Func<bool> done = null)
-        {
-            var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds)
-            {
-                if (done != null && done()) return true;
-                EngineLoop.Tick(1f / 60f);
-                System.Threading.Thread.Sleep(5);
-            }
-            return done == null || done();
-        }
-
-        private static string Show(string path)
-        {
-            s_Out.GetStringBuilder().Clear();
-            s_Commands.Run("show " + path);
-            return s_Out.ToString();
-        }
-
-        private static void Do(string line)
-        {
-            s_Commands.Run(line);
-            RunSeconds(0.3f);
-        }
-
-        private static void CloseForms(bool keepDrivingScreen = false)
-        {
-            foreach (UIForm form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !(f.Logic is LoginForm || f.Logic is MenuForm || f.Logic is TipsForm || (keepDrivingScreen && f.Logic is AerialForm))).ToArray())
-                GameMain.GameEntry.UI.CloseUIForm(form);
-            RunSeconds(0.5f);
-        }
-
-        private static void Logout()
-        {
-            // a visitor confirms in a dialog, an account logs out from its panel
-            if (!Start.Commands.Find("MenuForm/m_UserSettingsPanel").activeSelf) Do("click MenuForm/m_UserButton");
-            if (GameMain.GameEntry.UI.HasUIForm(UIFormId.DialogForm)) Do("click DialogForm/Mode2/m_ConfirmButton");
-            else Do("click MenuForm/m_UserSettingsPanel/m_LogoutButton");
-            Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.LoginForm) && !GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
-        }
-
-        // the visitor logs in (the menu connects the drone), then the menu's Aerial button opens the driving screen
-        private static void OpenDrivingScreen()
-        {
-            Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.ContainsKey(FlightDrone.Ip)));
-            Do("click LoginForm/m_VisitorLoginButton");
-            Assert.True(RunSeconds(10, () => GameMain.GameEntry.DroneMgr.LinkedPlane != null && GameMain.GameEntry.DroneMgr.GetActivateStatus()));
-            Do("click MenuForm/m_AerialButton");
-            Assert.True(RunSeconds(5, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureDriving && Show("AerialForm").Contains("m_FlyText: Standby")));
-        }
+        private static void OpenDrivingScreen() => AppDriver.OpenDrivingScreen(FlightDrone.Ip);
 
         private static void TakeOff()
         {

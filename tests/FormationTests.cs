@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -10,6 +9,7 @@ using Modules.Communication;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
@@ -20,44 +20,16 @@ namespace Tests
         private readonly RunningApp m_App;
         private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "drone-tests-formation-" + Guid.NewGuid().ToString("N"));
         private readonly List<DroneProcess> m_Drones = new List<DroneProcess>();
-        private readonly StringWriter m_Out = new StringWriter();
-        private readonly Start.Commands m_Commands;
 
         public FormationTests(RunningApp app)
         {
             m_App = app;
-            m_Commands = new Start.Commands(m_Out);
         }
 
         public void Dispose()
         {
             foreach (DroneProcess drone in m_Drones) drone.Dispose();
             if (m_Drones.Count > 0) RunSeconds(8, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.IsEmpty);
-        }
-
-        private static bool RunSeconds(float seconds, Func<bool> done = null)
-        {
-            var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds)
-            {
-                if (done != null && done()) return true;
-                EngineLoop.Tick(1f / 60f);
-                System.Threading.Thread.Sleep(5);
-            }
-            return done == null || done();
-        }
-
-        private string Show(string path = null)
-        {
-            m_Out.GetStringBuilder().Clear();
-            m_Commands.Run(path == null ? "show" : "show " + path);
-            return m_Out.ToString();
-        }
-
-        private void Do(string line)
-        {
-            m_Commands.Run(line);
-            RunSeconds(0.3f);
         }
 
         private static T Form<T>(UIFormId id) where T : UGuiForm => (T)GameMain.GameEntry.UI.GetUIForm(id);
@@ -86,15 +58,11 @@ namespace Tests
         // back to the menu, then the visitor logs out: the app is left at the login screen
         private void LeaveFormation()
         {
-            foreach (var form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !(f.Logic is FormationForm) && !(f.Logic is MenuForm) && !(f.Logic is LoginForm)).ToArray())
-                GameMain.GameEntry.UI.CloseUIForm(form);
-            RunSeconds(0.5f);
+            CloseFormsBut(f => f.Logic is FormationForm || f.Logic is MenuForm || f.Logic is LoginForm);
             Do("click FormationForm/m_ReturnButton");
             Do("click DialogForm/Mode2/m_ConfirmButton");
             Assert.True(RunSeconds(5, () => !GameMain.GameEntry.UI.HasUIForm(UIFormId.FormationForm) || GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu));
-            foreach (var form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !(f.Logic is MenuForm) && !(f.Logic is LoginForm)).ToArray())
-                GameMain.GameEntry.UI.CloseUIForm(form);
-            RunSeconds(0.5f);
+            CloseFormsBut(f => f.Logic is MenuForm || f.Logic is LoginForm);
             Do("click MenuForm/m_UserButton");
             Do("click DialogForm/Mode2/m_ConfirmButton");
             Assert.True(RunSeconds(5, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLogin));

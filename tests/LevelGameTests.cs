@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -14,6 +13,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityGameFramework.Runtime;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
@@ -31,41 +31,11 @@ namespace Tests
                 GameMain.GameEntry.Procedure.CurrentProcedure + ": " + string.Join(", ", GameMain.GameEntry.UI.GetAllLoadedUIForms().Select(f => f.UIFormAssetName)));
         }
 
-        private static bool Until(Func<bool> done, double seconds = 15)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (clock.Elapsed.TotalSeconds > seconds) return false;
-                EngineLoop.Tick(1f / 60f);
-                Thread.Sleep(1);
-            }
-            return true;
-        }
+        private static bool Until(Func<bool> done, double seconds = 15) => AppDriver.Until(done, seconds);
 
-        private static void Do(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                var output = new StringWriter();
-                new Start.Commands(output).Run(line);
-                Assert.Equal("", output.ToString());
-                for (int i = 0; i < 5; i++) EngineLoop.Tick(1f / 60f);
-            }
-        }
+        private static void Do(params string[] lines) => Typed(lines);
 
-        // a typed line whose request must come back as the response event with that id
-        private static void Step(string line, int responseEventId)
-        {
-            bool answered = false;
-            EventHandler<GameFramework.Event.GameEventArgs> handler = (s, e) => answered = true;
-            GameMain.GameEntry.Event.Subscribe(responseEventId, handler);
-            Do(line);
-            Assert.True(Until(() => answered), line + " got no response " + responseEventId);
-            GameMain.GameEntry.Event.Unsubscribe(responseEventId, handler);
-        }
-
-        private static string Text(string path) => Start.Commands.Find(path).GetComponent<Text>().text;
+        private static void Step(string line, int responseEventId) => AppDriver.Step(line, responseEventId, 15);
 
         private static string Sprite(string path) => Start.Commands.Find(path).GetComponent<Image>().overrideSprite.name;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.WebSockets;
@@ -9,6 +8,7 @@ using System.Threading;
 using GameMain;
 using UnityEngine;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
@@ -16,8 +16,6 @@ namespace Tests
     public class ProgrammingTests : IDisposable
     {
         private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "drone-tests-programming-" + Guid.NewGuid().ToString("N"));
-        private readonly StringWriter m_Out = new StringWriter();
-        private readonly Start.Commands m_Commands;
         private readonly RunningApp m_App;
         private DroneProcess m_Drone;
         private readonly List<DroneProcess> m_Drones = new List<DroneProcess>();
@@ -27,7 +25,6 @@ namespace Tests
         public ProgrammingTests(RunningApp app)
         {
             m_App = app;
-            m_Commands = new Start.Commands(m_Out);
         }
 
         public void Dispose()
@@ -44,34 +41,6 @@ namespace Tests
             m_Drone?.Dispose();
             foreach (DroneProcess drone in m_Drones) drone.Dispose();
             if (m_Drone != null || m_Drones.Count > 0) RunSeconds(8, () => GameMain.GameEntry.DroneMgr.NetDeviceDict.IsEmpty);
-        }
-
-        private static bool RunSeconds(float seconds, Func<bool> done = null)
-        {
-            var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds)
-            {
-                if (done != null && done()) return true;
-                EngineLoop.Tick(1f / 60f);
-                Thread.Sleep(5);
-            }
-            return done == null || done();
-        }
-
-        private void Do(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                m_Commands.Run(line);
-                RunSeconds(0.3f);
-            }
-        }
-
-        private string Show(string path)
-        {
-            m_Out.GetStringBuilder().Clear();
-            m_Commands.Run("show " + path);
-            return m_Out.ToString();
         }
 
         // the page as the web view loads it: connects to the app's WebSocket and keeps what the app sends

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using GameFramework.Event;
@@ -8,6 +7,7 @@ using GameMain;
 using UnityEngine;
 using UnityGameFramework.Runtime;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
@@ -15,18 +15,6 @@ namespace Tests
     [Collection("app")]
     public class ScreenTests
     {
-        private static bool Until(Func<bool> done, double seconds = 10)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (clock.Elapsed.TotalSeconds > seconds) return false;
-                EngineLoop.Tick(1f / 60f);
-                System.Threading.Thread.Sleep(1);
-            }
-            return true;
-        }
-
         private static void Do(string line)
         {
             new Start.Commands(new StringWriter()).Run(line);

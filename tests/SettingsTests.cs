@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -10,6 +9,7 @@ using MAVLink;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
@@ -18,14 +18,11 @@ namespace Tests
     public class SettingsTests : IDisposable
     {
         private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "drone-tests-settings-" + Guid.NewGuid().ToString("N"));
-        private readonly StringWriter m_Out = new StringWriter();
-        private readonly Start.Commands m_Commands;
         private DroneProcess m_Drone;
         private readonly UnityGameFramework.Runtime.UIForm[] m_OpenBefore;
 
         public SettingsTests(RunningApp app)
         {
-            m_Commands = new Start.Commands(m_Out);
             // the tips show on TipsForm, which the app opens at its start
             m_OpenBefore = GameMain.GameEntry.UI.GetAllLoadedUIForms();
             if (!GameMain.GameEntry.UI.HasUIForm(UIFormId.TipsForm)) GameMain.GameEntry.UI.OpenUIForm(UIFormId.TipsForm);
@@ -44,39 +41,11 @@ namespace Tests
 
         private static DroneManager Drones => GameMain.GameEntry.DroneMgr;
 
-        private static bool RunSeconds(float seconds, Func<bool> done = null)
-        {
-            var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds)
-            {
-                if (done != null && done()) return true;
-                EngineLoop.Tick(1f / 60f);
-                System.Threading.Thread.Sleep(5);
-            }
-            return done == null || done();
-        }
-
-        private void Do(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                m_Commands.Run(line);
-                RunSeconds(0.2f);
-            }
-        }
-
-        private string Show(string path)
-        {
-            m_Out.GetStringBuilder().Clear();
-            m_Commands.Run("show " + path);
-            return m_Out.ToString();
-        }
+        private static void Do(params string[] lines) => DoThen(0.2f, lines);
 
         private void CloseForms()
         {
-            foreach (var form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !m_OpenBefore.Contains(f) && !(f.Logic is TipsForm)).ToArray())
-                GameMain.GameEntry.UI.CloseUIForm(form);
-            RunSeconds(0.5f);
+            CloseFormsBut(f => m_OpenBefore.Contains(f) || f.Logic is TipsForm);
         }
 
         // an activated drone at 127.0.0.LAST (its state file written as the drone keeps it), linked by hand in DeviceForm

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,6 +8,7 @@ using GameMain;
 using StationMessage;
 using UnityEngine;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
@@ -25,13 +25,10 @@ namespace Tests
     [Collection("app")]
     public class StationTests : IDisposable
     {
-        private readonly StringWriter m_Out = new StringWriter();
-        private readonly Start.Commands m_Commands;
         private DroneProcess.Child m_Station;
 
         public StationTests(RunningApp app)
         {
-            m_Commands = new Start.Commands(m_Out);
         }
 
         public void Dispose()
@@ -52,31 +49,6 @@ namespace Tests
 
         private void Type(string line) => m_Station.Process.StandardInput.WriteLine(line);
 
-        private static bool RunSeconds(float seconds, Func<bool> done = null)
-        {
-            var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds)
-            {
-                if (done != null && done()) return true;
-                EngineLoop.Tick(1f / 60f);
-                Thread.Sleep(5);
-            }
-            return done == null || done();
-        }
-
-        private string Show(string path = null)
-        {
-            m_Out.GetStringBuilder().Clear();
-            m_Commands.Run(path == null ? "show" : "show " + path);
-            return m_Out.ToString();
-        }
-
-        private void Do(string line)
-        {
-            m_Commands.Run(line);
-            RunSeconds(0.3f);
-        }
-
         private bool Logged(string text, float seconds = 5) => RunSeconds(seconds, () => m_Station.Output.Contains(text));
 
         // the visitor's way to the formation screen in UWB mode, and back to the login screen
@@ -95,9 +67,7 @@ namespace Tests
             Do("click FormationForm/m_ReturnButton");
             Do("click DialogForm/Mode2/m_ConfirmButton");
             Assert.True(RunSeconds(5, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu));
-            foreach (var form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !(f.Logic is MenuForm || f.Logic is LoginForm)).ToArray())
-                GameMain.GameEntry.UI.CloseUIForm(form);
-            RunSeconds(0.5f);
+            CloseFormsBut(f => f.Logic is MenuForm || f.Logic is LoginForm);
             Do("click MenuForm/m_UserButton");
             Do("click DialogForm/Mode2/m_ConfirmButton");
             Assert.True(RunSeconds(5, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLogin));

@@ -1,11 +1,11 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using GameMain;
 using UnityEngine;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
@@ -15,15 +15,12 @@ namespace Tests
     {
         private readonly RunningApp m_App;
         private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "drone-tests-update-" + Guid.NewGuid().ToString("N"));
-        private readonly StringWriter m_Out = new StringWriter();
-        private readonly Start.Commands m_Commands;
         private readonly UnityGameFramework.Runtime.UIForm[] m_OpenBefore;
         private DroneProcess m_Drone;
 
         public UpdateTests(RunningApp app)
         {
             m_App = app;
-            m_Commands = new Start.Commands(m_Out);
             m_OpenBefore = GameMain.GameEntry.UI.GetAllLoadedUIForms();
             if (!GameMain.GameEntry.UI.HasUIForm(UIFormId.TipsForm)) GameMain.GameEntry.UI.OpenUIForm(UIFormId.TipsForm);
             RunSeconds(0.3f);
@@ -31,9 +28,7 @@ namespace Tests
 
         public void Dispose()
         {
-            foreach (var form in GameMain.GameEntry.UI.GetAllLoadedUIForms().Where(f => !m_OpenBefore.Contains(f)).ToArray())
-                GameMain.GameEntry.UI.CloseUIForm(form);
-            RunSeconds(0.5f);
+            CloseFormsBut(f => m_OpenBefore.Contains(f));
             if (m_Drone == null) return;
             if (Drones.LinkedPlane != null) Drones.Disconnect(Drones.LinkedPlane.NetDevice, 1);
             m_Drone.Dispose();
@@ -41,34 +36,6 @@ namespace Tests
         }
 
         private static DroneManager Drones => GameMain.GameEntry.DroneMgr;
-
-        private static bool RunSeconds(float seconds, Func<bool> done = null)
-        {
-            var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds)
-            {
-                if (done != null && done()) return true;
-                EngineLoop.Tick(1f / 60f);
-                System.Threading.Thread.Sleep(5);
-            }
-            return done == null || done();
-        }
-
-        private void Do(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                m_Commands.Run(line);
-                RunSeconds(0.3f);
-            }
-        }
-
-        private string Show(string path)
-        {
-            m_Out.GetStringBuilder().Clear();
-            m_Commands.Run("show " + path);
-            return m_Out.ToString();
-        }
 
         // a person at the server puts out a build; the stand-in prints its size and md5
         private string Publish(string what)
