@@ -7,6 +7,7 @@ using System.Text;
 using GameMain;
 using UnityEngine;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
@@ -14,15 +15,12 @@ namespace Tests
     public class BattleTests : IDisposable
     {
         private const string OtherSn = "250805000031";
-        private readonly StringWriter m_Out = new StringWriter();
-        private readonly Start.Commands m_Commands;
         private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "drone-tests-battle-" + Guid.NewGuid().ToString("N"));
         private readonly DroneProcess m_Drone;
         private readonly DroneProcess.Child m_Server;
 
         public BattleTests(RunningApp app)
         {
-            m_Commands = new Start.Commands(m_Out);
             Directory.CreateDirectory(m_Dir);
             File.WriteAllText(Path.Combine(m_Dir, "drone21.json"),
                 "{\"SN\":\"250805000021\",\"Id\":21,\"Name\":\"Hula-00021\",\"Activated\":true,\"ActivateTime\":\"2026-01-01 00:00:00\",\"WiFiMode\":2}");
@@ -77,7 +75,7 @@ namespace Tests
             Do("click RoomForm/m_ReadyButton");
             Assert.True(RunSeconds(10, () => room.playerInfoDict.Count == 2 && room.playerInfoDict.Values.All(p => p.gameStat == 1)));
             Do("click RoomForm/m_StartButton");
-            Assert.True(RunSeconds(15, () => Show("BattleControlForm").Contains("hp_text: HP 1000")), Show(""));
+            Assert.True(RunSeconds(15, () => Show("BattleControlForm").Contains("hp_text: HP 1000")), Show());
             // the other player's laser lands: the hit drone reports it, the server lowers its HP
             m_Drone.Type("hit " + OtherSn);
             Assert.True(RunSeconds(10, () => Show("BattleControlForm").Contains("hp_text: HP 900/1000")), m_Drone.Output);
@@ -87,45 +85,20 @@ namespace Tests
                 RunSeconds(0.2f, () => false);
             }
             // shot down: blue reaches the score, the results show the kill and the death, red lost
-            Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.CompleteForm)), m_Drone.Output + m_Server.Output + Show(""));
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.CompleteForm)), m_Drone.Output + m_Server.Output + Show());
             string results = Show("CompleteForm");
             Assert.Contains("Red1/m_PlayerNameText: 玩家7001", results);
             Assert.Contains("Red1/m_DeathNumberText: 1", results);
             Assert.Contains("Blue1/m_KillNumberText: 1", results);
             Assert.Contains("m_TitleBackground <m_DefeatSprite>", results);
             Do("click CompleteForm/m_ReturnRoomButton");
-            Assert.True(RunSeconds(10, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureRoom && Show("RoomForm").Contains("Txt_RoomName: Arena")), GameMain.GameEntry.Procedure.CurrentProcedure + Show(""));
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureRoom && Show("RoomForm").Contains("Txt_RoomName: Arena")), GameMain.GameEntry.Procedure.CurrentProcedure + Show());
         }
 
         private static void Post(string path, string json)
         {
             using var http = new HttpClient();
             http.PostAsync("http://127.0.0.1:8281" + path, new StringContent(json, Encoding.UTF8, "application/json")).Wait();
-        }
-
-        private static bool RunSeconds(float seconds, Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds)
-            {
-                if (done()) return true;
-                EngineLoop.Tick(1f / 60f);
-                System.Threading.Thread.Sleep(5);
-            }
-            return done();
-        }
-
-        private string Show(string path)
-        {
-            m_Out.GetStringBuilder().Clear();
-            m_Commands.Run(("show " + path).Trim());
-            return m_Out.ToString();
-        }
-
-        private void Do(string line)
-        {
-            m_Commands.Run(line);
-            RunSeconds(0.3f, () => false);
         }
     }
 }

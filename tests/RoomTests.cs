@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.WebSockets;
@@ -14,18 +13,16 @@ using Modules.Communication;
 using Modules.RealMachine.Game;
 using UnityEngine;
 using Xunit;
+using static Tests.AppDriver;
 
 namespace Tests
 {
     [Collection("app")]
     public class RoomTests : IDisposable
     {
-        private readonly StringWriter m_Out = new StringWriter();
-        private readonly Start.Commands m_Commands;
 
         public RoomTests(RunningApp app)
         {
-            m_Commands = new Start.Commands(m_Out);
         }
 
         public void Dispose()
@@ -69,7 +66,7 @@ namespace Tests
             Assert.True(RunSeconds(10, () => server.Output.Contains("room 1001 \"Arena\" mode 2 Free for all duration 180s score 1000 speed 2 3v3")));
             // back to the race screen, then out of the server's rooms to the battle modes
             Do("click RoomForm/m_ReturnButton");
-            Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.RaceModeForm)), GameMain.GameEntry.Procedure.CurrentProcedure + Show(""));
+            Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.RaceModeForm)), GameMain.GameEntry.Procedure.CurrentProcedure + Show());
             Do("click RaceModeForm/m_ReturnButton");
             Assert.True(RunSeconds(10, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu && GameMain.GameEntry.UI.HasUIForm(UIFormId.RaceSelectForm)));
             Assert.False(GameMain.GameEntry.Setting.GetBool("OpenRaceModeForm", false));
@@ -168,31 +165,6 @@ namespace Tests
         {
             queue.Enqueue(Encoding.UTF8.GetBytes(JsonMapper.ToJson(new RoomAndBattleInfo { RoomOwner = owner, GameScore = 200, RoomGuestInfos = guests })));
             EngineLoop.Tick(1f / 60f);
-        }
-
-        private static bool RunSeconds(float seconds, Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds)
-            {
-                if (done()) return true;
-                EngineLoop.Tick(1f / 60f);
-                Thread.Sleep(5);
-            }
-            return done();
-        }
-
-        private string Show(string path)
-        {
-            m_Out.GetStringBuilder().Clear();
-            m_Commands.Run(("show " + path).Trim());
-            return m_Out.ToString();
-        }
-
-        private void Do(string line)
-        {
-            m_Commands.Run(line);
-            RunSeconds(0.3f, () => false);
         }
     }
 }
