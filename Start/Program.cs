@@ -42,7 +42,10 @@ namespace Start
                     }
                     resumeAt = now + wait;
                 }
-                Thread.Sleep(1000 / Launcher.FrameRate);
+                // a player runs at Application.targetFrameRate when it is set, else at its default
+                int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : Launcher.FrameRate;
+                double sleep = now + 1.0 / rate - clock.Elapsed.TotalSeconds;
+                Thread.Sleep(TimeSpan.FromSeconds(Math.Max(0, sleep)));
             }
         }
     }

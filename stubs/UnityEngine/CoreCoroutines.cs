@@ -95,6 +95,8 @@ namespace UnityEngine
         AsyncOperation m_WaitOp;
         internal bool m_Done;
         int m_StepFrame = -1;
+        static long s_WaitCount;
+        internal long m_WaitOrder;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -142,6 +144,7 @@ namespace UnityEngine
         internal void Step()
         {
             m_StepFrame = Time.frameCount;
+            m_WaitOrder = ++s_WaitCount;
             m_Wait = Wait.None; m_WaitCo = null; m_WaitOp = null;
             while (!m_Done)
             {

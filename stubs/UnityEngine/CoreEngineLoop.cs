@@ -111,7 +111,7 @@ namespace UnityEngine
             {
                 s_FixedAccum -= Time.fixedDeltaTime; steps++;
                 foreach (var mb in Live()) if (Lifecycle.Has(mb, "FixedUpdate")) { EnsureStarted(mb); if (Runs(mb)) Lifecycle.Send(mb, "FixedUpdate"); }
-                foreach (var mb in Live()) foreach (var co in mb.m_Coroutines.ToArray()) if (co.WaitsForFixedUpdate) co.ResumeFixed();
+                foreach (var co in Waiting()) if (co.WaitsForFixedUpdate) co.ResumeFixed();
                 PhysicsTriggers.Step();
             }
             if (Time.fixedDeltaTime > 0 && steps == 10) s_FixedAccum = 0;
@@ -130,17 +130,19 @@ namespace UnityEngine
                 }
             }
 
-            foreach (var mb in Live()) foreach (var co in mb.m_Coroutines.ToArray()) co.Update();
+            foreach (var co in Waiting()) co.Update();
 
             foreach (var mb in Live()) if (Runs(mb) && mb.m_Started) Lifecycle.Send(mb, "LateUpdate");
 
-            foreach (var mb in Live()) foreach (var co in mb.m_Coroutines.ToArray()) if (co.WaitsForEndOfFrame) co.ResumeEndOfFrame();
+            foreach (var co in Waiting()) if (co.WaitsForEndOfFrame) co.ResumeEndOfFrame();
 
             FlushDestroy();
             s_Behaviours.RemoveAll(mb => { if (mb.m_Destroyed) { s_BehaviourSet.Remove(mb); return true; } return false; });
         }
 
         static MonoBehaviour[] Live() => s_Behaviours.Where(mb => mb.IsAlive).ToArray();
+        // the live coroutines in the order their waits began: waits that end in the same frame resume in that order
+        static Coroutine[] Waiting() => Live().SelectMany(mb => mb.m_Coroutines).OrderBy(co => co.m_WaitOrder).ToArray();
         static bool Runs(MonoBehaviour mb) => mb.IsAlive && mb.m_EnableCalled && mb.enabled && mb.m_GameObject.activeInHierarchy;
         static void EnsureStarted(MonoBehaviour mb)
         {
