@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
-using com.zalbevia.f09.ai;
 using com.zalbevia.f09.ar;
 using GameFramework.Event;
 using GameMain;
@@ -172,22 +171,6 @@ namespace Tests
                 UnityEngine.Object.Destroy(drone);
                 Until(() => false, 0.1);
             }
-        }
-
-        // the AI module's queued detections reach the native library (its stand-in: no object, no pose) and report back
-        [Fact]
-        public void AIModuleDetectionsOnAFrameReportWhatTheNativeLibraryFound()
-        {
-            var module = new GameObject("AIModule", typeof(AIModule));
-            var frame = new Texture2D(64, 36, TextureFormat.RGB24, false);
-            int objects = -1;
-            PoseID? pose = null;
-            module.GetComponent<AIModule>().ObjectDectetSync(frame, (count, found) => objects = count);
-            module.GetComponent<AIModule>().PoseDectetSync(frame, (count, found) => pose = found.ID);
-            Assert.True(Until(() => objects >= 0 && pose != null, 5));
-            Assert.Equal(0, objects);
-            Assert.Equal(PoseID.OTM, pose);
-            UnityEngine.Object.Destroy(module);
         }
 
         // before uploading, the mode screen compares the local best scores with the account's: a higher local one is

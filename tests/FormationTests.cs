@@ -61,7 +61,7 @@ namespace Tests
             CloseFormsBut(f => f.Logic is FormationForm || f.Logic is MenuForm || f.Logic is LoginForm);
             Do("click FormationForm/m_ReturnButton");
             Do("click DialogForm/Mode2/m_ConfirmButton");
-            Assert.True(RunSeconds(5, () => !GameMain.GameEntry.UI.HasUIForm(UIFormId.FormationForm) || GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu));
+            Assert.True(RunSeconds(5, () => !GameMain.GameEntry.UI.HasUIForm(UIFormId.FormationForm)));
             CloseFormsBut(f => f.Logic is MenuForm || f.Logic is LoginForm);
             Do("click MenuForm/m_UserButton");
             Do("click DialogForm/Mode2/m_ConfirmButton");
@@ -226,10 +226,21 @@ namespace Tests
             Assert.True(RunSeconds(8, () => Show("FormationForm/m_FormationLargeDialog").Contains("Circle Dance (2 drones): 2 succeeded, 0 failed.")));
             Do("click FormationForm/m_FormationLargeDialog/m_ConfirmButton");
             Assert.True(RunSeconds(3, () => GameMain.GameEntry.DroneMgr.UdpPlaneDict.Values.All(p => p.DanceName == "1001")));
+            // a drone low on battery fails the hardware check; charged, the check passes
+            second.Type("battery 5");
+            Assert.True(RunSeconds(3, () => GameMain.GameEntry.DroneMgr.UdpPlaneDict.Values.Any(p => p.BatteryVolume == 5)));
+            RunSeconds(0.5f);
             Do("click FormationForm/m_TakeOffCheckButton");
             Do("click FormationForm/m_ConfirmPlacementButton");
             // each drone blinks its number in turn, then the check's result
             Assert.True(RunSeconds(5, () => Show("FormationForm/m_FormationLargeDialog").Contains("m_RetryButtonText: Check again")));
+            string failedCheck = Show("FormationForm/m_FormationLargeDialog");
+            second.Type("battery 100");
+            Assert.True(RunSeconds(3, () => GameMain.GameEntry.DroneMgr.UdpPlaneDict.Values.All(p => p.BatteryVolume == 100)));
+            RunSeconds(0.5f);
+            Do("click FormationForm/m_FormationLargeDialog/m_RetryButton", "click FormationForm/m_ConfirmPlacementButton");
+            Assert.True(RunSeconds(5, () => Show("FormationForm/m_FormationLargeDialog").Contains("m_RetryButtonText: Check again")));
+            string passedCheck = Show("FormationForm/m_FormationLargeDialog");
             Do("click FormationForm/m_FormationLargeDialog/m_ConfirmButton");
             Assert.True(RunSeconds(2, () => Show("FormationForm/m_TipsText").Contains("m_TipsText: Check passed")));
 
@@ -251,7 +262,9 @@ namespace Tests
             Do("click FormationForm/m_TakeOffButton");
             Assert.True(RunSeconds(5, () => Show("FormationForm/m_FormationLargeDialog").Contains("Time sync done: 2 succeeded, 0 failed.")));
             Do("click FormationForm/m_FormationLargeDialog/m_ConfirmButton");
+            Assert.DoesNotContain("m_TakeOffCountDownText", Show("FormationForm"));
             Do("click FormationForm/m_ConfirmModifyTakeOffDelayButton");
+            Assert.Matches("m_TakeOffCountDownText: [1-3]\n", Show("FormationForm"));
             Assert.True(RunSeconds(10, () => first.Output.Contains("flying the dance: status 4") && second.Output.Contains("flying the dance: status 4")));
             Assert.True(RunSeconds(3, () => Show("FormationForm/m_TakeOffButton").Contains("m_TakeOffButton/Text: Land")));
             Do("click FormationForm/m_TakeOffButton");
@@ -260,6 +273,10 @@ namespace Tests
             Assert.True(RunSeconds(6, () => first.Output.Contains("landed: status 2") && second.Output.Contains("landed: status 2")));
             LeaveFormation();
 
+            Assert.Contains("Result1/Text: Hardware problem found", failedCheck);
+            Assert.Contains("Result3/Text: All drones have the same dance", failedCheck);
+            Assert.Contains("Result1/Text: Hardware normal", passedCheck);
+            Assert.Contains("Result5/Text: QR positioning normal", passedCheck);
             Assert.Contains("m_MessageText: Drones 1 have low battery or are not ready. Continue?", lowBattery);
             Assert.False(syncedBeforeCharge);
             Assert.Contains("m_MessageText: Land the drone now?", land);

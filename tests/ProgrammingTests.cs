@@ -190,6 +190,28 @@ namespace Tests
             Assert.Single(Directory.GetFiles(Path.Combine(folder, "SingleProgram"), "Hopper-0@*.json"), f => File.ReadAllText(f).Contains("\"targets\""));
         }
 
+        // the AI blocks run the AI module's detection on the drone's live video (the native library finds nothing): each
+        // block comes back to the page once detected, and the result reads "not found"
+        [Fact]
+        public void SingleProgramAIBlocksDetectOnTheLiveVideoAndAnswerNotFound()
+        {
+            StartDrone(10, 10, 0);
+            Do("click LoginForm/m_VisitorLoginButton");
+            Assert.True(RunSeconds(25, () => GameMain.GameEntry.DroneMgr.LinkedPlane?.IPAddressString == "127.0.0.10" && GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm)));
+            NewProgram("Single", "Seer", UIFormId.SingleForm);
+            Do("click SingleForm/m_VideoButton");
+            Assert.True(RunSeconds(15, () => UnityEngine.Object.FindObjectOfType<com.zalbevia.f09.videocode.VideoPlayer>()?.Texture2D != null));
+            Do("down SingleForm/m_TakeOffButton");
+            RunSeconds(1.5f);
+            Do("up SingleForm/m_TakeOffButton");
+            PageSends("{\"ClassType\":105,\"FuncType\":1050004,\"TrackingTargetType\":1}");
+            Assert.True(PageGot("1050004"));
+            PageSends("{\"ClassType\":105,\"FuncType\":1050006,\"TrackingTargetType\":1}");
+            Assert.True(PageGot("1050006"));
+            PageSends("{\"ClassType\":105,\"FuncType\":1050009}");
+            Assert.True(RunSeconds(5, () => { lock (m_PageReceived) return m_PageReceived.Any(m => m.Contains("\"FuncType\":1050009") && m.Contains("\"FuncReturnValue\":\"0\"")); }));
+        }
+
         [Fact]
         public void TeamProgramDanceIsSimulatedThenChosenOnTheFormationScreenAndUploaded()
         {
@@ -197,6 +219,8 @@ namespace Tests
             StartDrone(8, 2, 2);
             Do("click LoginForm/m_VisitorLoginButton");
             Assert.True(RunSeconds(25, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.MenuForm) && GameMain.GameEntry.DroneMgr.LinkedPlane != null));
+            // a dialog opened before the formation screen (the visitor's log-out question, declined)
+            Do("click MenuForm/m_UserButton", "click DialogForm/Mode2/m_CancelButton");
             NewProgram("Team", "Duet", UIFormId.TeamForm);
 
             // generate: the app asks the page for its blocks, the page's team blocks become the dance steps
@@ -222,6 +246,10 @@ namespace Tests
             Do("click FormationForm/m_UploadButton");
             Assert.True(RunSeconds(8, () => Show("FormationForm/m_FormationLargeDialog").Contains("Duet (2 drones): 2 succeeded, 0 failed.")));
             Assert.True(RunSeconds(5, () => m_Drones.All(d => d.Output.Contains("transfer result 3"))));
+
+            // leaving the formation screen after its question: back to the team screen
+            Do("click FormationForm/m_FormationLargeDialog/m_ConfirmButton", "click FormationForm/m_ReturnButton", "click DialogForm/Mode2/m_ConfirmButton");
+            Assert.True(RunSeconds(3, () => !GameMain.GameEntry.UI.HasUIForm(UIFormId.FormationForm) && GameMain.GameEntry.UI.HasUIForm(UIFormId.TeamForm)));
         }
 
         [Fact]

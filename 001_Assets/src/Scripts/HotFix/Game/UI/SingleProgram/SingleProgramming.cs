@@ -106,7 +106,7 @@ namespace GameMain
             m_Adapter = Object.FindObjectOfType<SingleGameProgrammingAdapter>();
             if (m_Adapter == null)
             {
-                m_Adapter = new GameObject("SingleGameProgrammingAdapter").AddComponent<SingleGameProgrammingAdapter>();
+                m_Adapter = new GameObject("SingleGameProgrammingAdapter", typeof(com.zalbevia.f09.ai.SingleProgramAI)).AddComponent<SingleGameProgrammingAdapter>();
             }
             m_Adapter.Initialize();
             m_Adapter.InitProgrammingAdapter(FindOrCreateDrone());
