@@ -93,6 +93,11 @@ namespace Tests
             Assert.Contains("m_TitleBackground <m_DefeatSprite>", results);
             Do("click CompleteForm/m_ReturnRoomButton");
             Assert.True(RunSeconds(10, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureRoom && Show("RoomForm").Contains("Txt_RoomName: Arena")), GameMain.GameEntry.Procedure.CurrentProcedure + Show());
+
+            // kicked by the server, the player's own room screen drops its seat
+            Assert.True(RunSeconds(10, () => room.playerInfoDict.ContainsKey("7001")));
+            m_Server.Process.StandardInput.WriteLine($"kick {room.RoomInfo.roomId} 7001");
+            Assert.True(RunSeconds(10, () => !room.playerInfoDict.ContainsKey("7001")), m_Server.Output);
         }
 
         private static void Post(string path, string json)

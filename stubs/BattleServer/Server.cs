@@ -234,15 +234,21 @@ namespace BattleServer
         {
             Push kicked;
             WebSocket ws = null;
+            int linkId;
             lock (Rooms.Lock)
             {
                 Room room = Rooms.Get(roomId);
                 JsonObject p = room?.ByUid(uid);
                 if (p == null) return $"no player {uid} in room {roomId}";
                 kicked = Rooms.Remove(room, uid, Rooms.KickPlayer);
-                if (m_Sockets.TryGetValue(roomId, out var links) && links.Remove((int?)p["linkId"] ?? -1, out ws)) { }
+                linkId = (int?)p["linkId"] ?? -1;
             }
+            // the kicked player hears it too, then its room socket closes
             Send(new List<Push> { kicked });
+            lock (Rooms.Lock)
+            {
+                if (m_Sockets.TryGetValue(roomId, out var links) && links.Remove(linkId, out ws)) { }
+            }
             ws?.CloseAsync(WebSocketCloseStatus.NormalClosure, "kicked", CancellationToken.None);
             return $"player {uid} kicked from room {roomId}";
         }
