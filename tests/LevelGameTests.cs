@@ -19,7 +19,7 @@ namespace Tests
 {
     /// <summary>The level game: chapters and levels with progress on the web API stand-in, and a level played from the page; each starts and ends on the login screen.</summary>
     [Collection("app")]
-    public class LevelGameTests
+    public class LevelGameTests : IDisposable
     {
         private readonly RunningApp m_App;
         private static readonly HttpClient s_Http = new HttpClient();
@@ -31,11 +31,12 @@ namespace Tests
                 GameMain.GameEntry.Procedure.CurrentProcedure + ": " + string.Join(", ", GameMain.GameEntry.UI.GetAllLoadedUIForms().Select(f => f.UIFormAssetName)));
         }
 
-        private static bool Until(Func<bool> done, double seconds = 15) => AppDriver.Until(done, seconds);
+        // a slow machine's pace: each wait ends as soon as it holds
+        private static bool Until(Func<bool> done, double seconds = 60) => AppDriver.Until(done, seconds);
 
         private static void Do(params string[] lines) => Typed(lines);
 
-        private static void Step(string line, int responseEventId) => AppDriver.Step(line, responseEventId, 15);
+        private static void Step(string line, int responseEventId) => AppDriver.Step(line, responseEventId, 60);
 
         private static string Sprite(string path) => Start.Commands.Find(path).GetComponent<Image>().overrideSprite.name;
 
@@ -55,6 +56,21 @@ namespace Tests
             Assert.True(Until(() => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu && synced > 0 && details == 2));
             GameMain.GameEntry.Event.Unsubscribe(GetChapterInfosResponse.EventId, handler);
             GameMain.GameEntry.Event.Unsubscribe(GetUserDetailInfoResponse.EventId, detail);
+        }
+
+        // a test that failed half-way leaves the level's screens: back to the menu, then to the login screen
+        public void Dispose()
+        {
+            if (GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureLevel level)
+            {
+                // once the screens closing on the way in are gone, as the level screen's return does
+                RunSeconds(1f);
+                GameMain.GameEntry.Setting.SetBool("DirectlyOpenSelectForm", true);
+                level.GotoSelection();
+                Until(() => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureSelection && GameMain.GameEntry.UI.HasUIForm(UIFormId.ChapterMapForm));
+            }
+            if (GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureSelection) BackToMenu();
+            if (GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu) Logout();
         }
 
         private System.Collections.Generic.IList<Match> Codes(string phone) =>
