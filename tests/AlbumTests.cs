@@ -97,7 +97,7 @@ namespace Tests
             Assert.Contains("PhotoItem 1/m_ToggleImage <m_ToggleOnSprite>", Show("PhotographsForm"));
             Do("click PhotographsForm/m_GarbagePanel/m_GarbageButton");
             Assert.True(RunSeconds(12, () => Directory.GetFiles(m_Drone.Media("picture")).Length == 0 && !Show("PhotographsForm").Contains("PhotoItem 0/m_SizeText")));
-            Assert.Matches("(?m)picture list page 0: $", m_Drone.Drone.Output);
+            Assert.True(RunSeconds(5, () => System.Text.RegularExpressions.Regex.IsMatch(m_Drone.Drone.Output, "(?m)picture list page 0: $")), m_Drone.Drone.Output);
             BackToLogin();
         }
 

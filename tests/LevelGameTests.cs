@@ -271,6 +271,9 @@ namespace Tests
             public Page()
             {
                 m_Socket.ConnectAsync(new Uri("ws://127.0.0.1:4649/CallUnity"), CancellationToken.None).Wait();
+                // the app's server opens the session before the page's first message: websocket-sharp hands a message that
+                // arrives while it opens one to Delegate.BeginInvoke, which .NET does not support, and drops the session
+                RunSeconds(1f);
                 new Thread(() =>
                 {
                     var buffer = new byte[1 << 16];

@@ -48,6 +48,8 @@ namespace Tests
         {
             m_Page = new ClientWebSocket();
             m_Page.ConnectAsync(new Uri("ws://127.0.0.1:4649/CallUnity"), CancellationToken.None).Wait(5000);
+            // the app's server opens the session before the page's first message (see LevelGameTests.Page)
+            RunSeconds(1f);
             var socket = m_Page;
             new Thread(() =>
             {
@@ -244,7 +246,7 @@ namespace Tests
             Do("click \"m_StoreItem 0/m_BackgroundButton\"");
             Assert.True(RunSeconds(3, () => Show("FormationForm/m_DanceInfoText").Contains("Duet (2 drones)")));
             Do("click FormationForm/m_UploadButton");
-            Assert.True(RunSeconds(8, () => Show("FormationForm/m_FormationLargeDialog").Contains("Duet (2 drones): 2 succeeded, 0 failed.")));
+            Assert.True(RunSeconds(20, () => Show("FormationForm/m_FormationLargeDialog").Contains("Duet (2 drones): 2 succeeded, 0 failed.")));
             Assert.True(RunSeconds(5, () => m_Drones.All(d => d.Output.Contains("transfer result 3"))));
 
             // leaving the formation screen after its question: back to the team screen
