@@ -66,6 +66,12 @@ namespace Tests
             Do("click RoomForm/uidSureButton");
             var room = (ProcedureRoom)GameMain.GameEntry.Procedure.CurrentProcedure;
             Assert.True(RunSeconds(10, () => room.playerInfoDict.Count == 1));
+            // kicked by the server, the player's own room screen drops its seat; the player takes it again
+            Assert.True(RunSeconds(10, () => Show("RoomForm").Contains("redItem(Clone)/Name_Text: 玩家7001")));
+            m_Server.Process.StandardInput.WriteLine($"kick {room.RoomInfo.roomId} 7001");
+            Assert.True(RunSeconds(10, () => room.playerInfoDict.Count == 0), m_Server.Output);
+            Do("type RoomForm/uidInputField 7001", "click RoomForm/uidSureButton");
+            Assert.True(RunSeconds(10, () => room.playerInfoDict.Count == 1));
             // the owner lowers the score to 100: one kill ends the game
             for (int i = 0; i < 9; i++) Do("click RoomForm/RoomStatusContent/m_RoomStatusItem(Clone)[1]/SubButton");
             Do("click RoomForm/m_SaveButton");
@@ -93,11 +99,6 @@ namespace Tests
             Assert.Contains("m_TitleBackground <m_DefeatSprite>", results);
             Do("click CompleteForm/m_ReturnRoomButton");
             Assert.True(RunSeconds(10, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureRoom && Show("RoomForm").Contains("Txt_RoomName: Arena")), GameMain.GameEntry.Procedure.CurrentProcedure + Show());
-
-            // kicked by the server, the player's own room screen drops its seat
-            Assert.True(RunSeconds(10, () => room.playerInfoDict.ContainsKey("7001")));
-            m_Server.Process.StandardInput.WriteLine($"kick {room.RoomInfo.roomId} 7001");
-            Assert.True(RunSeconds(10, () => !room.playerInfoDict.ContainsKey("7001")), m_Server.Output);
         }
 
         private static void Post(string path, string json)

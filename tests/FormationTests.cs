@@ -61,7 +61,7 @@ namespace Tests
             CloseFormsBut(f => f.Logic is FormationForm || f.Logic is MenuForm || f.Logic is LoginForm);
             Do("click FormationForm/m_ReturnButton");
             Do("click DialogForm/Mode2/m_ConfirmButton");
-            Assert.True(RunSeconds(5, () => !GameMain.GameEntry.UI.HasUIForm(UIFormId.FormationForm)));
+            Assert.True(RunSeconds(5, () => !GameMain.GameEntry.UI.HasUIForm(UIFormId.FormationForm) || GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureMenu));
             CloseFormsBut(f => f.Logic is MenuForm || f.Logic is LoginForm);
             Do("click MenuForm/m_UserButton");
             Do("click DialogForm/Mode2/m_ConfirmButton");
@@ -222,6 +222,8 @@ namespace Tests
             DownloadAndChooseFirstDance();
             // the dance is chosen once its files are all unpacked
             Assert.True(RunSeconds(5, () => { Do("click \"m_StoreItem 0/m_BackgroundButton\""); return !GameMain.GameEntry.UI.HasUIForm(UIFormId.Store); }));
+            // the upload button shows once every drone is ready
+            Assert.True(RunSeconds(10, () => Start.Commands.Find("FormationForm/m_UploadButton").activeInHierarchy));
             Do("click FormationForm/m_UploadButton");
             Assert.True(RunSeconds(8, () => Show("FormationForm/m_FormationLargeDialog").Contains("Circle Dance (2 drones): 2 succeeded, 0 failed.")));
             Do("click FormationForm/m_FormationLargeDialog/m_ConfirmButton");

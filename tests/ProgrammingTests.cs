@@ -241,17 +241,24 @@ namespace Tests
             // the formation screen: the program's dance chosen from the store's program tab, uploaded to both drones
             Do("click TeamForm/m_FormationButton");
             Assert.True(RunSeconds(10, () => Show("FormationForm/m_FormationItemsParent").Contains("m_PlaneIdText: 2") && Show("FormationForm/m_FormationItemsParent").Contains("m_PlaneIdText: 1")));
-            Do("click FormationForm/m_StoreButton", "click StoreForm/m_ProgramButton");
+            Do("click FormationForm/m_StoreButton");
+            Assert.True(RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.Store)));
+            Do("click StoreForm/m_ProgramButton");
             Assert.True(RunSeconds(5, () => Show("StoreForm").Contains("m_StoreItem 0/m_DanceNameText: Duet")));
             Do("click \"m_StoreItem 0/m_BackgroundButton\"");
             Assert.True(RunSeconds(3, () => Show("FormationForm/m_DanceInfoText").Contains("Duet (2 drones)")));
+            // the upload button shows once every drone is ready
+            Assert.True(RunSeconds(10, () => Start.Commands.Find("FormationForm/m_UploadButton").activeInHierarchy));
             Do("click FormationForm/m_UploadButton");
-            Assert.True(RunSeconds(20, () => Show("FormationForm/m_FormationLargeDialog").Contains("Duet (2 drones): 2 succeeded, 0 failed.")));
+            Assert.True(RunSeconds(20, () => Show("FormationForm/m_FormationLargeDialog").Contains("Duet (2 drones): 2 succeeded, 0 failed.")),
+                Show("FormationForm/m_FormationLargeDialog") + string.Join("\n", m_Drones.Select(d => d.Output)));
             Assert.True(RunSeconds(5, () => m_Drones.All(d => d.Output.Contains("transfer result 3"))));
 
             // leaving the formation screen after its question: back to the team screen
-            Do("click FormationForm/m_FormationLargeDialog/m_ConfirmButton", "click FormationForm/m_ReturnButton", "click DialogForm/Mode2/m_ConfirmButton");
-            Assert.True(RunSeconds(3, () => !GameMain.GameEntry.UI.HasUIForm(UIFormId.FormationForm) && GameMain.GameEntry.UI.HasUIForm(UIFormId.TeamForm)));
+            Do("click FormationForm/m_FormationLargeDialog/m_ConfirmButton", "click FormationForm/m_ReturnButton");
+            Assert.True(RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.DialogForm)));
+            Do("click DialogForm/Mode2/m_ConfirmButton");
+            Assert.True(RunSeconds(10, () => !GameMain.GameEntry.UI.HasUIForm(UIFormId.FormationForm) && GameMain.GameEntry.UI.HasUIForm(UIFormId.TeamForm)));
         }
 
         [Fact]

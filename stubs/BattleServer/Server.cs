@@ -249,7 +249,8 @@ namespace BattleServer
             {
                 if (m_Sockets.TryGetValue(roomId, out var links) && links.Remove(linkId, out ws)) { }
             }
-            ws?.CloseAsync(WebSocketCloseStatus.NormalClosure, "kicked", CancellationToken.None);
+            // a moment for the kicked app to take the notice before its socket closes
+            if (ws != null) Task.Delay(1000).ContinueWith(_ => ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "kicked", CancellationToken.None));
             return $"player {uid} kicked from room {roomId}";
         }
 
