@@ -106,7 +106,8 @@ namespace GameMain
             m_Adapter = Object.FindObjectOfType<SingleGameProgrammingAdapter>();
             if (m_Adapter == null)
             {
-                m_Adapter = new GameObject("SingleGameProgrammingAdapter", typeof(com.zalbevia.f09.ai.SingleProgramAI)).AddComponent<SingleGameProgrammingAdapter>();
+                m_Adapter = new GameObject("SingleGameProgrammingAdapter").AddComponent<SingleGameProgrammingAdapter>();
+                m_Adapter.gameObject.AddComponent<com.zalbevia.f09.ai.SingleProgramAI>();
             }
             m_Adapter.Initialize();
             m_Adapter.InitProgrammingAdapter(FindOrCreateDrone());
