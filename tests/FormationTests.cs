@@ -273,6 +273,7 @@ namespace Tests
             string land = Show("DialogForm");
             DialogButton("m_ConfirmButton");
             Assert.True(RunSeconds(6, () => first.Output.Contains("landed: status 2") && second.Output.Contains("landed: status 2")));
+            Assert.True(RunSeconds(10, () => !Form<FormationForm>(UIFormId.FormationForm).PilotInFlight));
             LeaveFormation();
 
             Assert.Contains("Result1/Text: Hardware problem found", failedCheck);
