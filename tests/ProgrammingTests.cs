@@ -242,7 +242,8 @@ namespace Tests
             Do("click TeamForm/m_FormationButton");
             Assert.True(RunSeconds(10, () => Show("FormationForm/m_FormationItemsParent").Contains("m_PlaneIdText: 2") && Show("FormationForm/m_FormationItemsParent").Contains("m_PlaneIdText: 1")));
             Do("click FormationForm/m_StoreButton");
-            Assert.True(RunSeconds(5, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.Store)));
+            // the store's own listing of the universal dances comes first
+            Assert.True(RunSeconds(8, () => Show("StoreForm").Contains("m_StoreItem 0/m_DanceNameText: Circle Dance")));
             Do("click StoreForm/m_ProgramButton");
             Assert.True(RunSeconds(5, () => Show("StoreForm").Contains("m_StoreItem 0/m_DanceNameText: Duet")));
             Do("click \"m_StoreItem 0/m_BackgroundButton\"");

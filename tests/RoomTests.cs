@@ -64,6 +64,8 @@ namespace Tests
             Assert.True(RunSeconds(10, () => GameMain.GameEntry.Procedure.CurrentProcedure is ProcedureRoom && Show("RoomForm").Contains("Txt_RoomName: Arena")));
             server.Process.StandardInput.WriteLine("rooms");
             Assert.True(RunSeconds(10, () => server.Output.Contains("room 1001 \"Arena\" mode 2 Free for all duration 180s score 1000 speed 2 3v3")));
+            // the race screen left for the room has faded out (a screen still open is not opened again)
+            Assert.True(RunSeconds(5, () => !GameMain.GameEntry.UI.HasUIForm(UIFormId.RaceModeForm)));
             // back to the race screen, then out of the server's rooms to the battle modes
             Do("click RoomForm/m_ReturnButton");
             Assert.True(RunSeconds(10, () => GameMain.GameEntry.UI.HasUIForm(UIFormId.RaceModeForm)), GameMain.GameEntry.Procedure.CurrentProcedure + Show());
