@@ -58,7 +58,7 @@ namespace GameMain
             Vector3 direction = dronePosition - cameraPosition;
             float angle = m_CameraTransform.eulerAngles.x;
             float dntickness = direction.magnitude / Mathf.Cos(angle * Mathf.Deg2Rad);
-            var localPosition = Quaternion.Euler(-angle, 0f, 0f) * direction.normalized * dntickness;
+            var localPosition = Quaternion.AngleAxis(angle, Vector3.Cross(Vector3.up, direction)) * direction.normalized * dntickness;
             return localPosition + m_CameraTransform.position;
         }
 
