@@ -154,7 +154,15 @@ namespace GameMain
                 byte[] bytes = new byte[content.Length];
                 for (int i = 0; i < content.Length; i++)
                 {
-                    bytes[i] = Convert.ToByte(content[i], 16);
+                    try
+                    {
+                        bytes[i] = Convert.ToByte(content[i], 16);
+                    }
+                    catch (Exception)
+                    {
+                        GameEntry.ShowMessageMgr.ShowBlackTip("控制台命令格式错误!", 2.5f);
+                        return;
+                    }
                 }
                 GameEntry.StationModule.SendBytes(bytes);
             }
