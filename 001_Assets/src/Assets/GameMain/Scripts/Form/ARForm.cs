@@ -399,7 +399,7 @@ namespace GameMain
         }
         protected override void UpdateLeftStick(Vector2 stick)
         {
-            base.UpdateRightStick(stick);
+            base.UpdateLeftStick(stick);
 
             if (GameEntry.Setting.GetInt("m_ARGameMode") == 2 && m_Flying)
             {
