@@ -155,17 +155,17 @@ namespace GameMain
             }
 
             if (wDown) //前
-                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * m_RoamingDirection);
+                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * m_RoamingDirection, Space.World);
             if (sDown) //后
-                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * -m_RoamingDirection);
+                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * -m_RoamingDirection, Space.World);
             if (aDown) //左
-                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * -m_CameraTransform.right);
+                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * -m_CameraTransform.right, Space.World);
             if (dDown) //右
-                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * m_CameraTransform.right);
+                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * m_CameraTransform.right, Space.World);
             if (qDown) //上升
-                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * Vector3.up);
+                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * Vector3.up, Space.World);
             if (eDown) //下降
-                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * Vector3.down);
+                m_CameraTransform.Translate(m_CameraRoamingSpeed * Time.deltaTime * Vector3.down, Space.World);
 
             if (m_ViewMode == ViewMode.Roaming)
             {
