@@ -177,7 +177,7 @@ namespace com.zalbevia.f09.ai
                 //唯一Task处理数据
                 if (isTaskObjDetecting) return;
                 //初始化内存
-                if (obj_texture_buffer == null)
+                if (obj_texture_buffer == null || obj_texture_buffer.Length != detectObjTargetTexture.GetRawTextureData().Length)
                     obj_texture_buffer = new byte[detectObjTargetTexture.GetRawTextureData().Length];
                 Buffer.BlockCopy(detectObjTargetTexture.GetRawTextureData(), 0, obj_texture_buffer, 0,
                     obj_texture_buffer.Length);
@@ -271,7 +271,7 @@ namespace com.zalbevia.f09.ai
                 }
 
                 //初始化内存
-                if (pose_texture_buffer == null)
+                if (pose_texture_buffer == null || pose_texture_buffer.Length != detectPoseTargetTexture.GetRawTextureData().Length)
                     pose_texture_buffer = new byte[detectPoseTargetTexture.GetRawTextureData().Length];
                 Buffer.BlockCopy(detectPoseTargetTexture.GetRawTextureData(), 0, pose_texture_buffer, 0,
                     pose_texture_buffer.Length);
@@ -340,8 +340,10 @@ namespace com.zalbevia.f09.ai
                 native_target_rect);
             _detectTargetMainLoop = () =>
             {
+                //唯一Task处理数据
+                if (isTaskTargetDetecting) return;
                 //初始化内存
-                if (target_texture_buffer == null)
+                if (target_texture_buffer == null || target_texture_buffer.Length != detectTargetTargetTexture.GetRawTextureData().Length)
                     target_texture_buffer = new byte[detectTargetTargetTexture.GetRawTextureData().Length];
                 Buffer.BlockCopy(detectTargetTargetTexture.GetRawTextureData(), 0, target_texture_buffer, 0,
                     target_texture_buffer.Length);
@@ -379,6 +381,7 @@ namespace com.zalbevia.f09.ai
             track_target_pos = target_pos;
             targetDectetCallback = resultCallback;
             native_target_rect = new float[4];
+            native_target_result_rect = new float[4];
             natice_target_rect_img = img_Data;
             native_target_rect[0] = target_pos.x;
             native_target_rect[1] = target_pos.y;
