@@ -309,7 +309,7 @@ namespace GameMain
             float minDistance = m_MinSpace / 100f;
 
             DanceStep danceStep = m_DanceStep;
-            for (int i = 0; i < droneCount; i++)
+            for (int i = 0; i < Mathf.Min(droneCount, DroneList.Count); i++)
             {
                 Drone drone = DroneList[i];
 
