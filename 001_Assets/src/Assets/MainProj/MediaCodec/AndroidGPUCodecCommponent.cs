@@ -41,6 +41,7 @@ namespace com.zalbevia.f09.videocode
                 yLength = current_height * current_width;
                 yuv_datas = new YUVData[current_width * current_height];
                 rgb_buffers = new Color[width * height];
+                releaseBuffers();
                 gpuDebugCBuffer = new ComputeBuffer(gpuDebugb.Length, sizeof(uint));
                 yuvCBuffer = new ComputeBuffer(yuv_datas.Length, Marshal.SizeOf(typeof(YUVData)));
                 whCBuffer = new ComputeBuffer(wh_buffer.Length, sizeof(uint));
@@ -93,6 +94,20 @@ namespace com.zalbevia.f09.videocode
         {
             if (!has_inited) return null;
             return rgb_buffers;
+        }
+
+        private void releaseBuffers()
+        {
+            gpuDebugCBuffer?.Release();
+            yuvCBuffer?.Release();
+            whCBuffer?.Release();
+            rgbCBuffer?.Release();
+        }
+
+        void OnDestroy()
+        {
+            has_inited = false;
+            releaseBuffers();
         }
     }
 }
