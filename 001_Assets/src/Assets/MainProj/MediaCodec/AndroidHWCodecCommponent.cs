@@ -40,6 +40,7 @@ namespace com.zalbevia.f09.videocode
         {
             if (current_width != width || current_height != height)
             {
+                releaseTextures();
                 current_width = width;
                 current_height = height;
                 yLength = current_height * current_width;
@@ -61,6 +62,24 @@ namespace com.zalbevia.f09.videocode
                 MYuvMat.SetTexture("_MainTex", mainTexture);
                 is_inited = true;
             }
+        }
+
+        private void releaseTextures()
+        {
+            if (yTexture == null) return;
+            Destroy(yTexture);
+            Destroy(uTexture);
+            Destroy(vTexture);
+            Destroy(mainTexture);
+            Destroy(render_main_texture2d);
+            if (RenderTexture.active == render_texture) RenderTexture.active = null;
+            render_texture.Release();
+            Destroy(render_texture);
+        }
+
+        void OnDestroy()
+        {
+            releaseTextures();
         }
 
         private void splitArray(byte[] buffer)
@@ -112,7 +131,7 @@ namespace com.zalbevia.f09.videocode
 
         public byte[] GetRGBDatas()
         {
-            return yuv_buffers;
+            return render_main_texture2d == null ? yuv_buffers : render_main_texture2d.GetRawTextureData();
         }
 
         public bool HasInited { get { return is_inited; } }
