@@ -118,7 +118,7 @@ namespace DroneProgramming
             float angles = clockWise? loops * 360 : loops * -360;
             duration = loops * 0.0083f * 360; //1度C# 运行需 0.0083s
             var endValue = Vector3.up * angles;
-            drone.DORotate(endValue, duration, space == Space.World ? RotateMode.FastBeyond360 : RotateMode.LocalAxisAdd)
+            drone.DORotate(endValue, duration, space == Space.World ? RotateMode.WorldAxisAdd : RotateMode.LocalAxisAdd)
                 .SetEase(Ease.Linear)
                 .OnComplete(()=> OnCompleteCallback?.Invoke());
         }
@@ -152,7 +152,7 @@ namespace DroneProgramming
             duration = angles * 0.0083f; //1度C# 运行需 0.0083s
             float angle = clockWise ? angles : -angles;
             var endValue = Vector3.up * angle;
-            drone.DORotate(endValue, duration, space == Space.World ? RotateMode.FastBeyond360 : RotateMode.LocalAxisAdd)
+            drone.DORotate(endValue, duration, space == Space.World ? RotateMode.WorldAxisAdd : RotateMode.LocalAxisAdd)
                 .SetEase(Ease.Linear)
                 .OnComplete(()=> OnCompleteCallback?.Invoke());
         }
@@ -344,7 +344,7 @@ namespace DroneProgramming
                 case LightEffectMode.LightOn:
                     seq.Append(emission.EmissionTween(endValue, duration));
                     seq.Play().OnComplete(()=> {
-                        emission.ShowOrHideEmission(false, Color.black); 
+                        emission.ShowOrHideEmission(true, endValue); 
                         OnCompleteCallback?.Invoke();
                     });
                     break;
