@@ -89,7 +89,7 @@ namespace NetMsgg.Sever
                 }
             }
 
-            if (realIndex >= data.Length - 1) return null;
+            if (realIndex >= data.Length) return null;
 
             var items = new byte[data.Length - realIndex];
             Array.Copy(data, realIndex, items, 0, items.Length);
