@@ -22,6 +22,7 @@ namespace GameMain
     public class ExternalDataComponent : GameFrameworkComponent
     {
         private OssRelatedInfo m_OssRelatedInfo;
+        private bool m_PutObjectSucceeded;
         private bool m_InitAIModule;
         private bool m_Online;
         private Coroutine m_GetDeviceLocationCoroutine;
@@ -110,7 +111,10 @@ namespace GameMain
                             fs.Read(bytes, 0, bytes.Length);
                         }
                         PutObjectToAliyun(myUserDetailInfo.photoName, bytes);
-                        AddGetGetPersonalAvatarCallbackWebRequest(myUserDetailInfo, bytes);
+                        if (m_PutObjectSucceeded)
+                        {
+                            AddGetGetPersonalAvatarCallbackWebRequest(myUserDetailInfo, bytes);
+                        }
                     }
                 }
             }
@@ -154,6 +158,7 @@ namespace GameMain
 
         private void PutObjectToAliyun(string photoName, byte[] photoBytes)
         {
+            m_PutObjectSucceeded = false;
             if (string.IsNullOrEmpty(m_OssRelatedInfo.epoint) || string.IsNullOrEmpty(m_OssRelatedInfo.kid) || string.IsNullOrEmpty(m_OssRelatedInfo.ksecret))
             {
                 Debug.LogWarning($"用户信息: 用于上传到OSS的相关数据不存在! {DateTime.Now:HH:mm:ss}");
@@ -169,6 +174,7 @@ namespace GameMain
                 {
                     result =  client.PutObject(m_OssRelatedInfo.bname, objectName, requestContent);
                 }
+                m_PutObjectSucceeded = true;
                 Debug.Log($"User Info: Put object {objectName} succeeded.");
             }
             catch (Exception ex)
