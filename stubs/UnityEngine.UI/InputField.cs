@@ -27,6 +27,7 @@ namespace UnityEngine.UI
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public OnValidateInput onValidateInput { get => m_OnValidateInput; set => m_OnValidateInput = value; }
         public ContentType contentType { get => m_ContentType; set { m_ContentType = value; EnforceContentType(); } }
+        public bool isFocused => m_AllowInput;
 
         // A text set from code goes through the same validation and limit as typed characters.
         public string text

@@ -61,9 +61,9 @@ namespace GameMain
         {
             base.OnUpdate(elapseSeconds, realElapseSeconds);
 
-            if (!m_EditCourseInputField)
+            if (!m_EditCourseInputField && !m_CourseInputField.isFocused)
             {
-                m_Yaw = (short)(Input.compass.trueHeading + 270f);
+                m_Yaw = (short)((Input.compass.trueHeading + 270f) % 360f);
                 m_CourseInputField.text = $"{m_Yaw}";
             }
         }
