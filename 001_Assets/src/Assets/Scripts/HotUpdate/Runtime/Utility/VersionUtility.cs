@@ -9,6 +9,27 @@ namespace GameMain
 {
     public static class VersionUtility
     {
+        /// <summary>
+        /// 按点分隔的各段比较两个版本字符串（数字段按数值比较）
+        /// </summary>
+        public static int CompareVersion(string a, string b)
+        {
+            string[] partsA = a.Split('.');
+            string[] partsB = b.Split('.');
+            int count = Math.Max(partsA.Length, partsB.Length);
+            for (int i = 0; i < count; i++)
+            {
+                string partA = i < partsA.Length ? partsA[i] : "0";
+                string partB = i < partsB.Length ? partsB[i] : "0";
+                int result = int.TryParse(partA, out int numA) && int.TryParse(partB, out int numB) ? numA.CompareTo(numB) : string.CompareOrdinal(partA, partB);
+                if (result != 0)
+                {
+                    return result;
+                }
+            }
+            return 0;
+        }
+
         public static LocalVersionInfo LoadLocalVersionInfo()
         {
             LocalVersionInfo localVersionInfo = new LocalVersionInfo();

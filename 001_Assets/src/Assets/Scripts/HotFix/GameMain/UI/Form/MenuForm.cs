@@ -384,7 +384,7 @@ namespace GameMain
             var versionStr = string.IsNullOrEmpty(installPackageData.version) ? Application.version : installPackageData.version;
             versionStr = versionStr.Replace(" ", null);
 
-            var compare = UnityEngine.Application.version.CompareTo(versionStr);
+            var compare = VersionUtility.CompareVersion(UnityEngine.Application.version, versionStr);
             var ignore = GameEntry.DroneMgr.DeveloperMode ? compare == 0 : compare >= 0;
 
             GameEntry.Http.IgnoreUpgradeSoftware = ignore;
@@ -580,6 +580,7 @@ namespace GameMain
                     if (!ret)
                     {
                         Debug.LogError("从路径" + userIconDownloadPath + "加载头像资源失败!");
+                        m_UserIconSprite = m_DefaultUserIconSprite;
                     }
                     else
                     {
