@@ -176,8 +176,10 @@ namespace Modules.RealMachine
             var result = root["snaplist"];
             if (result.Count() == 0)
             {
+                content.gameObject.SetActive(false);
+                m_EmptyPanel.gameObject.SetActive(true);
                 var st = DateTime.Now;
-                GameMain.GameEntry.ShowMessageMgr.ShowTip(result.Value<string>(), () => { return (DateTime.Now - st).TotalSeconds >= 2.5d; }, GameMain.TipItem.TipsLevel.Normal);
+                GameMain.GameEntry.ShowMessageMgr.ShowTip("暂无文件", () => { return (DateTime.Now - st).TotalSeconds >= 2.5d; }, GameMain.TipItem.TipsLevel.Normal);
                 return;
             }
             Init(result);
