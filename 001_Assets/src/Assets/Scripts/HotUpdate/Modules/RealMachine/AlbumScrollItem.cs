@@ -31,6 +31,7 @@ namespace Modules.RealMachine
 
         private int m_downloadThumbIndex;
         private int m_downloadFileIndex;
+        private Texture2D m_LoadedTexture;
 
         DateTime m_ClickTime;
         bool m_IsExit;
@@ -54,6 +55,7 @@ namespace Modules.RealMachine
         {
             m_Icon = gameObject.GetComponent<RawImage>();
             GameMain.GameEntry.Event.Subscribe(UnityGameFramework.Runtime.DownloadSuccessEventArgs.EventId, OnDownLoadSuccessed);
+            GameMain.GameEntry.Event.Subscribe(UnityGameFramework.Runtime.DownloadFailureEventArgs.EventId, OnDownLoadFailed);
             m_Btn_Download.onClick.AddListener(DownLoadingFile);
 
             var btn = this.GetComponent<Button>();
@@ -142,13 +144,29 @@ namespace Modules.RealMachine
             
             if (de.SerialId == m_downloadFileIndex)
             {
-                if (DownloadDict.ContainsKey(Snap.httpPath))
-                    DownloadDict.Remove(Snap.httpPath);
+                if (DownloadDict.ContainsKey(de.DownloadUri))
+                    DownloadDict.Remove(de.DownloadUri);
                 else
                     Debug.LogError("字典数据出错");
 
-                m_isDownloaded = true;
-                UpdateDownLoadState();
+                if (de.DownloadUri == Snap.httpPath)
+                {
+                    m_isDownloaded = true;
+                    UpdateDownLoadState();
+                }
+            }
+        }
+
+        private void OnDownLoadFailed(object sender, GameFramework.Event.GameEventArgs e) {
+            var de = e as UnityGameFramework.Runtime.DownloadFailureEventArgs;
+            if (de.SerialId == m_downloadFileIndex)
+            {
+                DownloadDict.Remove(de.DownloadUri);
+                if (de.DownloadUri == Snap.httpPath)
+                {
+                    m_isDownloading = false;
+                    UpdateDownLoadState();
+                }
             }
         }
 
@@ -184,7 +202,10 @@ namespace Modules.RealMachine
             yield return unityWebRequest.SendWebRequest();
             if (unityWebRequest.result == UnityWebRequest.Result.Success)
             {
-                m_Icon.texture = DownloadHandlerTexture.GetContent(unityWebRequest);
+                if (m_LoadedTexture != null)
+                    Destroy(m_LoadedTexture);
+                m_LoadedTexture = DownloadHandlerTexture.GetContent(unityWebRequest);
+                m_Icon.texture = m_LoadedTexture;
             }
             else
             {
