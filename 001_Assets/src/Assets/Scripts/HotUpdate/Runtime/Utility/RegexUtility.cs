@@ -14,8 +14,8 @@ namespace GameMain
         {
             string patternMainland = @"^[1][3-9][0-9]{9}$";//中国大陆手机号的正则表达式
             string patternMacao = @"^(6|8|9)\d{7}$"; //澳门移动电话 8位号码
-            string patternTaiwan = @"^(5|6|9)\d{7}$";
-            string patternJapan = @"^09\d{8}$";//日本移动电话8位号码
+            string patternTaiwan = @"^((5|6|9)\d{7}|09\d{8})$";
+            string patternJapan = @"^0[789]0\d{8}$";//日本移动电话8位号码
             string patternInternational = @"^\+\d{1,3}\d{7,14}$";// 国际移动电话7-14位号码
             bool mainlan = Regex.IsMatch(value ??= string.Empty, patternMainland);
             bool macao = Regex.IsMatch(value, patternMacao);
@@ -62,7 +62,7 @@ namespace GameMain
         public static bool ValidUrl(string value)
         {
             // 编写一个正则表达式来验证URL的规则
-            string pattern = @"^(http|https)://[a-zA-Z0-9./?%&=]+$";
+            string pattern = @"^(http|https)://[a-zA-Z0-9./?%&=:_-]+$";
             return Regex.IsMatch(value, pattern);
         }
 
