@@ -69,17 +69,18 @@ namespace GameMain
             int xxx = 100;
             int.TryParse(versionParts[2], out xxx);
             xxx++;
+            versionParts[2] = $"{xxx}";
 
             // #更新localVersion对象
             if (localVersionInfo.UseBetaVersion)
             {
                 // 3.1 当前为内测版本，覆盖此版本
-                localVersionInfo.BetaVersion = localVersionInfo.BetaVersion.Replace(oldSubVersion, $"{xxx}");
+                localVersionInfo.BetaVersion = string.Join(".", versionParts);
             }
             else
             {
                 // 3.2 当前为正式版本，覆盖此版本
-                localVersionInfo.OfficialVersion = localVersionInfo.OfficialVersion.Replace(oldSubVersion, $"{xxx}");
+                localVersionInfo.OfficialVersion = string.Join(".", versionParts);
             }
 
             // #重写本地版本文件
