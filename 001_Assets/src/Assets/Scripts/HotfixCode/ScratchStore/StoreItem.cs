@@ -68,6 +68,11 @@ namespace GameMain
         private bool m_Downloading;
 
         /// <summary>
+        /// 正在下载的ZIP文件路径
+        /// </summary>
+        private string m_DownloadingZipFilePath;
+
+        /// <summary>
         /// 背景按钮
         /// </summary>
         [SerializeField]
@@ -258,6 +263,7 @@ namespace GameMain
             }
             m_Downloaded = false;
             m_Downloading = true;
+            m_DownloadingZipFilePath = m_ZipFilePath;
             DownloadUtility.WebClientDownloadFileAsync(m_DanceStepInfo.fileUrl, m_ZipFilePath, OnZipFileDownloadCompleted);
         }
 
@@ -317,8 +323,27 @@ namespace GameMain
         /// <param name="e"></param>
         private async void OnZipFileDownloadCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (m_ZipFilePath != m_DownloadingZipFilePath)
+            {
+                return;
+            }
+            if (e != null && (e.Error != null || e.Cancelled))
+            {
+                Debug.LogError($"舞步库界面,ZIP文件下载失败,文件路径:{m_ZipFilePath}!");
+                m_Downloading = false;
+                return;
+            }
             Debug.Log($"舞步库界面,ZIP文件下载完成的回调,文件路径:{m_ZipFilePath}!");
-            await FileUtility.DecompressedAsync(m_ZipFilePath, m_DanceStepFolderPath, new string[1]{".jpg"});
+            try
+            {
+                await FileUtility.DecompressedAsync(m_ZipFilePath, m_DanceStepFolderPath, new string[1]{".jpg"});
+            }
+            catch (Exception)
+            {
+                if (Directory.Exists(m_DanceStepFolderPath)) Directory.Delete(m_DanceStepFolderPath, true);
+                m_Downloading = false;
+                return;
+            }
             m_Downloaded = true;
             m_Downloading = false;
         }
