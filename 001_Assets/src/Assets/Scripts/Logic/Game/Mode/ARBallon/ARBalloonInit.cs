@@ -25,7 +25,7 @@ public class ARBalloonInit : MonoBehaviour
     private Color m_color;
     void Awake()
     {
-        rd = new System.Random();
+        rd = new System.Random(Guid.NewGuid().GetHashCode());
     }
     // Start is called before the first frame update
     void Start()
