@@ -2308,7 +2308,7 @@ namespace Modules.Communication
                 double z_min;
                 if (calZ.Count > 180)
                 {
-                    z_min = Collections.min(calZ.GetRange(90, calZ.Count - 90));
+                    z_min = Collections.min(calZ.GetRange(90, calZ.Count - 180));
                 }
                 else
                 {
