@@ -302,7 +302,12 @@ namespace Modules.Communication {
             var   s           = 0;
             var   field       = temp_object.optJObject("fields");
             var   direction   = int.Parse(getValue(field, "DIRECTION", 0));
-            var   step1       = int.Parse(getValueNew(temp_inputs, "STEP", m)) / 100f;
+            var   step1       = 0f;
+            try {
+                step1 = int.Parse(getValueNew(temp_inputs, "STEP", m)) / 100f;
+            } catch (Exception e) {
+                Debug.LogError(e.Message);
+            }
             switch (direction) {
                 case 0:
                     s = step.all_moveup(step1);
@@ -336,7 +341,12 @@ namespace Modules.Communication {
             var   s           = 0;
             var   field       = temp_object.optJObject("fields");
             var   direction   = int.Parse(getValue(field, "DIRECTION", 0));
-            var   step        = int.Parse(getValueNew(temp_inputs, "STEP", m)) / 100f;
+            var   step        = 0f;
+            try {
+                step = int.Parse(getValueNew(temp_inputs, "STEP", m)) / 100f;
+            } catch (Exception e) {
+                Debug.LogError(e.Message);
+            }
             s = (int) (step * 30);
             switch (direction) {
                 case 0:
@@ -529,7 +539,7 @@ namespace Modules.Communication {
                             s = step.all_shuriken2landing();
                             break;
                         case ARROW:
-                            s = step.all_arrow2shuriken();
+                            s = step.all_arrow2landing();
                             break;
                     }
                 } else if (shape == ARROW) {
@@ -1784,11 +1794,11 @@ namespace Modules.Communication {
                         break;
                     //坐标飞行
                     case "droneNormal_gotoCoord":
-                        totalFrame += dealCoordFrame(temp_object, m);
+                        totalFrame += dealCoordXFrame(temp_object, m);
                         positionOpcode.Add(3);
                         break;
                     case "droneNormal_gotoCoordX":
-                        totalFrame += dealCoordXFrame(temp_object, m);
+                        totalFrame += dealCoordFrame(temp_object, m);
                         positionOpcode.Add(3);
                         break;
                 }
