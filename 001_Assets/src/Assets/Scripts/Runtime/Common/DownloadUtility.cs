@@ -29,8 +29,13 @@ namespace GameMain
                 {
                     using (var response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead))
                     using (var responseStream = await response.Content.ReadAsStreamAsync())
-                    using (var fileStream = new System.IO.FileStream(filePath, System.IO.FileMode.Append))
+                    using (var fileStream = new System.IO.FileStream(filePath, response.StatusCode == HttpStatusCode.OK ? System.IO.FileMode.Create : System.IO.FileMode.Append))
                     {
+                        if (!response.IsSuccessStatusCode)
+                        {
+                            Debug.Log(string.Format("服务器未返回断点续传内容,StatusCode:{0},filePath={1}", response.StatusCode, filePath));
+                            return;
+                        }
                         byte[] buffer = new byte[256 * 1024]; // 256KB
                         int bytesRead;
 
@@ -51,6 +56,11 @@ namespace GameMain
                     {
                         Debug.Log(string.Format("发生其他网络错误,Status:{0},Message:{1}", ex.Status, ex.Message));
                     }
+                }
+                catch (HttpRequestException)
+                {
+                    Debug.Log("网络连接中断,等待网络恢复…");
+                    WaitForNetworkRestore(GetHttpClientResponse, url, filePath, fullSize);
                 }
                 catch (Exception ex)
                 {
