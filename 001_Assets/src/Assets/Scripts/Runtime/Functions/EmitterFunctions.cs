@@ -88,6 +88,14 @@ namespace DroneProgramming
         /// </summary>
         public static void Clear()
         {
+            foreach (var sequence in LaserDict.Values)
+            {
+                if (sequence != null)
+                {
+                    sequence.Kill();
+                }
+            }
+
             LaserDict.Clear();
             
             FrequencyDict.Clear();
