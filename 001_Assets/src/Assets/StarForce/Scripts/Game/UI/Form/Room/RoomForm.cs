@@ -146,7 +146,7 @@ public class RoomForm:CCommon.CUGuiForm
         m_ProcedureRoom.MyPlayerInfo.uid = userInfo.uid;
         m_ProcedureRoom.MyPlayerInfo.photopath = userInfo.photoFullName;
         m_ProcedureRoom.MyPlayerInfo.nickname = userInfo.nname;
-        m_ProcedureRoom.MyPlayerInfo.attackHP = 1000;
+        m_ProcedureRoom.MyPlayerInfo.droneHP = 1000;
         m_ProcedureRoom.MyPlayerInfo.droneLV = 100;
         m_ProcedureRoom.MyPlayerInfo.attackPower = 100;
         m_ProcedureRoom.MyPlayerInfo.isHomeowner = m_ProcedureRoom.isRoomOwner;
