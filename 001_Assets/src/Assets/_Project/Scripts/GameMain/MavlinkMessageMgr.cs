@@ -49,14 +49,18 @@ namespace GameMain
                 int totalOffset = 0;
                 while (totalOffset < bytes.Length)
                 {
+                    int startOffset = totalOffset;
                     var msg = MyProcessBuffer(bytes, ref totalOffset); //如果buffer中解析出消息数据包，那么进行消息回调函数
-                    if (msg == null && totalOffset < bytes.Length - 1)//没有解析出消息又有剩余长度数据，表示有数据包未接收完整
+                    if (msg == null && totalOffset == startOffset)//没有解析出消息又有剩余长度数据，表示有数据包未接收完整
                     {
                         byte[] temp = new byte[bytes.Length - totalOffset];
                         Array.Copy(bytes, totalOffset, temp, 0, temp.Length);
                         return temp;
                     }
-                    ReceveMavlinkMsg(msg, endPoint);
+                    if (msg != null)
+                    {
+                        ReceveMavlinkMsg(msg, endPoint);
+                    }
                 }
             }
             catch (Exception ex)
@@ -111,6 +115,7 @@ namespace GameMain
             }
             else
             {
+                totalOffset++;
                 return null;
             }
 
