@@ -1407,6 +1407,7 @@ namespace GameMain
                     {
                         DateTime dateTime = DateTime.Now;
                         GameEntry.ShowMessageMgr.ShowTip(GameEntry.Localization.GetString("50113"), () => (DateTime.Now - dateTime).TotalSeconds >= 2.5d, TipItem.TipsLevel.Warning);
+                        OnCompleteCallback(functionData)();
                     }
                     else
                     {
@@ -1418,6 +1419,7 @@ namespace GameMain
                     {
                         DateTime dateTime = DateTime.Now;
                         GameEntry.ShowMessageMgr.ShowTip(GameEntry.Localization.GetString("50113"), () => (DateTime.Now - dateTime).TotalSeconds >= 2.5d, TipItem.TipsLevel.Warning);
+                        OnCompleteCallback(functionData)();
                     }
                     else
                     {
