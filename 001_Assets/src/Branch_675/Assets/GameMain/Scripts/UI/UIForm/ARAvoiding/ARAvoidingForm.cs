@@ -1515,6 +1515,7 @@ namespace GameMain
                     BombNumber(bombNumber);
                     Obstacle(obstacle);
                     b_Invincible = true;
+                    currentInvincible = Time.time;
                 }
                 
             }
