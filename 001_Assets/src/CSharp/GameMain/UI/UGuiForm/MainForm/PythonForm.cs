@@ -400,6 +400,7 @@ namespace GameMain
             {
                 message = GameEntry.Localization.GetString("90020");
                 GameEntry.ShowMessageMgr.ShowBlackTip(message, 2.5f);
+                return;
             }
 
             // 离线状态下运行MicroPython
