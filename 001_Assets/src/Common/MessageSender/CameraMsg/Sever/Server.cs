@@ -163,9 +163,11 @@ namespace NetMsgg.Sever
                     TcpClient client = listener.EndAcceptTcpClient(ar);
                     if (m_RemoteEndPoint != null)
                     {
-                        if (client.Client.RemoteEndPoint.ToString() != m_RemoteEndPoint.ToString())
+                        if (!((IPEndPoint)client.Client.RemoteEndPoint).Address.Equals(m_RemoteEndPoint.Address))
                         {
                             this.errorLogger?.Invoke("多设备连接" + client.Client.RemoteEndPoint);
+                            client.Close();
+                            listener.BeginAcceptTcpClient(HandleTcpClientAsync, listener);
                             return;
                         }
                     }
@@ -183,7 +185,8 @@ namespace NetMsgg.Sever
                 catch (Exception e)
                 {
                     this.errorLogger?.Invoke("Tcp接收数据异常重启" + e);
-                    CloseTcpListening();
+                    if (ar.AsyncState == m_TcpListener)
+                        CloseTcpListening();
                 }
             }
             else
@@ -245,7 +248,13 @@ namespace NetMsgg.Sever
 
         private void SendTcpData(NetworkStream networkStream)
         {
-            foreach (var bytes in waitingMsgList)
+            byte[][] pending;
+            lock (waitingMsgList)
+            {
+                pending = waitingMsgList.ToArray();
+                waitingMsgList.Clear();
+            }
+            foreach (var bytes in pending)
             {
                 try
                 {
@@ -278,7 +287,6 @@ namespace NetMsgg.Sever
                     break;
                 }
             }
-            waitingMsgList.Clear();
         }
 
         private void StopTcp()
@@ -315,7 +323,7 @@ namespace NetMsgg.Sever
                     RawDatas[RawDatas.Length - 1] = crc;
                 }
             }
-            waitingMsgList.Add(RawDatas);
+            lock (waitingMsgList) waitingMsgList.Add(RawDatas);
         }
 
         internal async UniTask<T> SendAndWait<T, U>(U sendMsg, CancellationToken token, TimeSpan timeSpan)
@@ -340,12 +348,15 @@ namespace NetMsgg.Sever
             where T : struct
 
         {
+            lock (waitingMsgList)
+            {
             if (waitingMsgList.Contains(bytes))//第一步
             {
                 waitingMsgList.Remove(bytes);
                 errorLogger.Invoke("(SendAndWait)数据异常");
             }
             waitingMsgList.Add(bytes);
+            }
             T result;
             try
             {
@@ -357,6 +368,7 @@ namespace NetMsgg.Sever
             }
             finally
             {
+                lock (waitingMsgList)
                 if (waitingMsgList.Contains(bytes))//最后一步
                 {
                     waitingMsgList.Remove(bytes);
