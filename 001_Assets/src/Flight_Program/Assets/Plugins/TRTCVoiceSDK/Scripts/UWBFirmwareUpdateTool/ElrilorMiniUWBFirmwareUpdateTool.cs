@@ -101,6 +101,8 @@ namespace UWBFirmwareUpdate
             catch (Exception event_args)
             {
                 Debug.LogError($"ReadInfo error: {event_args.Message}");
+                appVersion = null;
+                bootloaderVersion = null;
             }
         }
         public bool IsNeedUpdate()
@@ -210,6 +212,10 @@ namespace UWBFirmwareUpdate
         public void UpdateAllNew(bool isUpdateStationApp, bool isUpdateTagApp, bool isUpdateStationSelfApp, bool isUpdateStationBoot, bool isUpdateTagBoot, bool isUpdateStationSelfBoot)
         {
             ReadInfo();
+            if (appVersion == null || bootloaderVersion == null)
+            {
+                return;
+            }
             int tagUpdateType = GetType(isUpdateTagBoot, isUpdateTagApp);
             if (tagUpdateType > 0)
             {
