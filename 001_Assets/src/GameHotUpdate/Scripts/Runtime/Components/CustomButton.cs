@@ -86,7 +86,7 @@ namespace GameMain
             }
             m_PressDown = false;
             m_PressDownTime = 0F;
-            if (Pressing)
+            if (Pressing || !IsActive() || !IsInteractable())
             {
                 return;
             }
