@@ -28,12 +28,20 @@ namespace GameMain
                 m_Materials = new Material[m_MeshRenderer.Length];
             }
         }
+        private void EnsureMaterials()
+        {
+            if (m_Materials == null)
+            {
+                m_Materials = new Material[m_MeshRenderer.Length];
+            }
+        }
         public void ShowOrHideEmission(bool active, Color color)
         {
             if (m_MeshRenderer == null || m_MeshRenderer.Length == 0)
             {
                 return;
             }
+            EnsureMaterials();
             var length = m_MeshRenderer.Length;
             if (active)
             {
@@ -82,6 +90,7 @@ namespace GameMain
             {
                 return null;
             }
+            EnsureMaterials();
             var length = m_MeshRenderer.Length;
 
             float intensity = Mathf.Pow(2, m_Intensity);
@@ -119,6 +128,7 @@ namespace GameMain
             {
                 return;
             }
+            EnsureMaterials();
             var length = m_MeshRenderer.Length;
             for (int i = 0; i < length; i++)
             {
