@@ -74,6 +74,11 @@ namespace GameMain
 
         public override void ModifyMesh(VertexHelper vertexHelper)
         {
+            if (!IsActive())
+            {
+                return;
+            }
+
             if (m_Text == null || string.IsNullOrEmpty(m_Text.text))
             {
                 Debug.LogError("当Text为空时或text内是空字符串则不处理");
