@@ -21,6 +21,7 @@ namespace GameMain
         private GameObject m_Level = null;
         private BlockManager m_BlockManager = null;
         private Transform m_Drone = null;
+        private int m_LoadSerial = 0;
 
         public override bool UseNativeDialog
         {
@@ -121,7 +122,7 @@ namespace GameMain
             int chapterId = GameEntry.Setting.GetInt(Constant.Setting.CurrentChapterId);
             int levelId = GameEntry.Setting.GetInt(Constant.Setting.CurrentLevelId);
             GameEntry.ChapterInfo.GetLevelStar(chapterId, levelId, out LevelInfo levelInfo);
-            GameEntry.Resource.LoadAsset(AssetUtility.GetLevelAsset(levelInfo.LevelAssetName), new LoadAssetCallbacks(OnLoadLevelSuccess, OnLoadAssetFailure));
+            GameEntry.Resource.LoadAsset(AssetUtility.GetLevelAsset(levelInfo.LevelAssetName), new LoadAssetCallbacks(OnLoadLevelSuccess, OnLoadAssetFailure), m_LoadSerial);
         }
 
         private void UnloadLevel()
@@ -142,17 +143,27 @@ namespace GameMain
             m_BlockManager = null;
             m_Level = null;
             m_Drone = null;
+            m_LoadSerial++;
         }
 
         private void OnLoadLevelSuccess(string assetName, object asset, float duration, object userData)
         {
+            if (!(userData is int serial) || serial != m_LoadSerial)
+            {
+                return;
+            }
+
             m_Level = Object.Instantiate((GameObject)asset);
             m_BlockManager = m_Level.GetComponent<BlockManager>();
-            GameEntry.Resource.LoadAsset(AssetUtility.GetLevelAsset("LevelDrone"), new LoadAssetCallbacks(OnLoadDroneSuccess, OnLoadAssetFailure));
+            GameEntry.Resource.LoadAsset(AssetUtility.GetLevelAsset("LevelDrone"), new LoadAssetCallbacks(OnLoadDroneSuccess, OnLoadAssetFailure), m_LoadSerial);
         }
 
         private void OnLoadDroneSuccess(string assetName, object asset, float duration, object userData)
         {
+            if (!(userData is int serial) || serial != m_LoadSerial)
+            {
+                return;
+            }
             m_Drone = Object.Instantiate((GameObject)asset).transform;
             m_BlockManager.Initialize(m_Drone);
             m_Adapter.InitProgrammingAdapter(m_Drone);
