@@ -286,6 +286,7 @@ namespace GameMain
         private void OnVerificationCodeInputFieldEndEdit(string value)
         {
             m_VerifyCode = value;
+            m_VerifyCodeTips = GameEntry.Localization.GetString("10020"); // 您输入的验证码不正确!
 
             // 尚未输入或输入手机号不规范
             if (!RegexUtility.ValidPhoneNumber(m_AccountNumber) && !RegexUtility.ValidEmail(m_AccountNumber))
