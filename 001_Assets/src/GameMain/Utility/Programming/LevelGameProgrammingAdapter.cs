@@ -659,7 +659,7 @@ namespace GameMain
                         Vector3 dronForward = m_Drone.transform.forward; // 无人机的前方方向
                         Vector3 TagForward = cardHit.transform.forward; // 碰撞对象的前方方向
                         var isFront = Vector3.Dot(dronForward, TagForward);
-                        if (cardHit.transform.CompareTag("TagCard") && isFront <= -1)//如果扫到标签卡和标签卡方向相对
+                        if (cardHit.transform.CompareTag("TagCard") && (isFront <= -1 || Mathf.Approximately(isFront, -1f)))//如果扫到标签卡和标签卡方向相对
                         {
                             cardHit.transform.GetComponent<TagCardBlock>().CodeTagcard = true;
 
