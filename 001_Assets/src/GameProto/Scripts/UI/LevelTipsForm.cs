@@ -509,15 +509,17 @@ namespace GameMain
 
         private void OnLeftPageButtonClickEvent()
         {
-            m_TipsItemsIndex = Mathf.Clamp(--m_TipsItemsIndex, 0, m_LevelTipItems.Length - 1);
-            this.UpdateLeftAndRightButtonInteractable(m_LevelTipItems.Length);
+            int spritesLength = m_TipsInfo.PictureNames?.Length ?? 0;
+            m_TipsItemsIndex = Mathf.Clamp(--m_TipsItemsIndex, 0, spritesLength - 1);
+            this.UpdateLeftAndRightButtonInteractable(spritesLength);
             this.UpdateTipsItemParentPosition();
         }
 
         private void OnRightPageButtonClickEvent()
         {
-            m_TipsItemsIndex = Mathf.Clamp(++m_TipsItemsIndex, 0, m_LevelTipItems.Length - 1);
-            this.UpdateLeftAndRightButtonInteractable(m_LevelTipItems.Length);
+            int spritesLength = m_TipsInfo.PictureNames?.Length ?? 0;
+            m_TipsItemsIndex = Mathf.Clamp(++m_TipsItemsIndex, 0, spritesLength - 1);
+            this.UpdateLeftAndRightButtonInteractable(spritesLength);
             this.UpdateTipsItemParentPosition();
         }
 
