@@ -11,7 +11,14 @@ namespace GameMain
         /// </summary>
         public static void OpenWiFiSettings()
         {
-            OpenWiFiSettingsOnWindows();
+            if (Application.platform == RuntimePlatform.Android)
+                OpenWiFiSettingsOnAndroid();
+            else if (Application.platform == RuntimePlatform.IPhonePlayer)
+                OpenWiFiSettingsOniOS();
+            else if (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor)
+                OpenWiFiSettingsOnOSX();
+            else
+                OpenWiFiSettingsOnWindows();
         }
 
         private static void OpenWiFiSettingsOnWindows()
@@ -42,7 +49,13 @@ namespace GameMain
         /// <returns>The wifi name.</returns>
         public static string GetWiFiName()
         {
-            return GetWiFiNameOnWindows();
+            if (Application.platform == RuntimePlatform.Android)
+                return GetWiFiNameOnAndroid();
+            if (Application.platform == RuntimePlatform.IPhonePlayer)
+                return GetWiFiNameOnIOS();
+            if (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor)
+                return GetWiFiNameOnWindows();
+            return "";
         }
 
         // WINDOWS下使用netsh命令获取SSID
