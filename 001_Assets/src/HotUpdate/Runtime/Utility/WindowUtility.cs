@@ -19,6 +19,7 @@ namespace GameMain
             {
                 case RuntimePlatform.WindowsPlayer:
                 case RuntimePlatform.WindowsEditor:
+                    MinimizeWindowOnWindows();
                     break;
                 case RuntimePlatform.OSXPlayer:
                 case RuntimePlatform.OSXEditor:
