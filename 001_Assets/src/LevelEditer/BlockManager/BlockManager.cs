@@ -157,6 +157,7 @@ namespace LevelProgramming
         {
             OnEditorUpdateBlocks();
 
+            m_BlockGroupDict.Clear();
             InitBlockGroupDict();
         }
 
