@@ -49,6 +49,7 @@ namespace LevelProgramming
         {
             m_Sequence?.Kill();
             m_Sequence = null;
+            m_CachedTransform.DOKill();
             LevelGameUtility.CurrentManureNumbers = 0;
             base.ResetBlockProperties();
             gameObject.SetActive(true);
