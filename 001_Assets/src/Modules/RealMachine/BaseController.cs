@@ -56,7 +56,8 @@ namespace Modules.RealMachine
 
         protected Vector2 m_LStick; // 遥控左杆的值
 
-        private bool m_isStop;
+        private volatile bool m_isStop;
+        private System.Threading.Tasks.Task m_UpdateTask;
         private IPAddress m_SendIp;
 
         protected mavlink_manual_control_t m_ManualControlMsg; // 发给对应无人机的右双轴控制信息
@@ -126,6 +127,11 @@ namespace Modules.RealMachine
             ReFreshUI();
             SubscribeGameEvent();
             InitMavlinkListeners();
+            m_isStop = false;
+            if (m_UpdateTask == null || m_UpdateTask.IsCompleted)
+            {
+                StartControllerUpdateThread();
+            }
         }
 
         protected override void OnUpdate(float elapseSeconds, float realElapseSeconds)
@@ -311,12 +317,12 @@ namespace Modules.RealMachine
 
         private void StartControllerUpdateThread()
         {
-            System.Threading.Tasks.Task.Run(() =>
+            m_UpdateTask = System.Threading.Tasks.Task.Run(() =>
             {
                 {
                     m_SendIp = null;
                     byte count = 0;
-                    while (true)
+                    while (!m_isStop)
                     {
                         if (isGetPlane)
                         {
