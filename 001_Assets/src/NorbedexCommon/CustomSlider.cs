@@ -43,7 +43,8 @@ namespace UnityEngine.UI
 
         public void OnEndDrag(PointerEventData eventData)
         {
-            OnPointerUpEvent.Invoke(eventData);
+            if (isOnPointerDown)
+                OnPointerUpEvent.Invoke(eventData);
         }
     }
 }
