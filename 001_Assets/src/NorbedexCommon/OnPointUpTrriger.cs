@@ -8,6 +8,7 @@ namespace UnityEngine.UI
 
         public override void OnPointerUp(PointerEventData eventData)
         {
+            base.OnPointerUp(eventData);
             this.OnPointerUpEvent.Invoke(eventData);
         }
         public void AddListener(UnityAction<PointerEventData> call)
