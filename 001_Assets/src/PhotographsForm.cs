@@ -375,6 +375,11 @@ namespace GameMain
                     var deleteBattleUrl = "http://" + ip + ":12346/http.cgi?del_type=0&filename=" + snapInfo.name;
                     var url = m_CurrentMode == PhotoMode.Aerial ? (deleteAerialUrl)
                         : m_CurrentMode == PhotoMode.Battle ? null : (deleteBattleUrl);
+                    if (url == null)
+                    {
+                        m_DeleteResponseCount++;
+                        continue;
+                    }
                     StartCoroutine(SendVideoPhotoWebRequest(url, null, (value) =>
                     {
                         m_DeleteResponseCount++;
@@ -659,6 +664,14 @@ namespace GameMain
             : m_CurrentMode == PhotoMode.Battle ? null : battleUrl;
             if (m_Coroutine != null)
                 StopCoroutine(m_Coroutine);
+            if (url == null)
+            {
+                m_Coroutine = null;
+                ShowOrHideRefreshingPanel(false);
+                if (SnapInfos == null)
+                    LoadLocalDownloadedFiles(m_CurrentMode);
+                return;
+            }
             m_Coroutine = StartCoroutine(SendVideoPhotoWebRequest(url, ShowOrHideRefreshingPanel, AnalyzeDownloadHandlerText));
         }
 
