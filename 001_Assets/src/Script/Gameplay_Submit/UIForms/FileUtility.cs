@@ -113,7 +113,9 @@ namespace GameMain
                                 continue;
                             if (ignoreExtensions != null && Array.IndexOf(ignoreExtensions, Path.GetExtension(entry.Name).ToLowerInvariant()) >= 0)
                                 continue;
-                            string path = Path.Combine(folderPath, entry.FullName);
+                            string path = Path.GetFullPath(Path.Combine(folderPath, entry.FullName));
+                            if (!path.StartsWith(Path.GetFullPath(folderPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                                continue;
                             Directory.CreateDirectory(Path.GetDirectoryName(path));
                             entry.ExtractToFile(path, true);
                         }
@@ -122,6 +124,7 @@ namespace GameMain
                 catch (Exception e)
                 {
                     Debug.LogError($"解压文件失败,ZipFilePath:{zipFilePath},{e.Message}");
+                    throw;
                 }
             });
         }
