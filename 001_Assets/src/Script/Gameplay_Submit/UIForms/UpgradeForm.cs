@@ -417,7 +417,7 @@ namespace GameMain
             #region 2 完成批量升级
             int rebootCount = m_RebootDict.Count;
             int upgradeFailureCount = m_UpgradeFailurePlaneIDDict.Count;
-            int disconnectCount = m_DisconnectDict.Count;
+            int disconnectCount = m_DisconnectDict.Keys.Count(id => !m_UpgradeFailurePlaneIDDict.ContainsKey(id));
             int completeCount = rebootCount + upgradeFailureCount + disconnectCount;
 
             bool developerMode = GameEntry.DroneMgr.DeveloperMode;
