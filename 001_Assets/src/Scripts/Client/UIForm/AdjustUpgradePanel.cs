@@ -146,7 +146,7 @@ namespace GameMain
                 }
                 if (upgradeButtonMode == FirmwareButtonMode.LatestVersion)
                 {
-                    string version = string.Format("{0}{1}", linkedPlanes[i].SystemVersion, linkedPlanes[i].FirmwareVersion);
+                    string version = string.Format("{0:D4}{1:D4}", linkedPlanes[i].SystemVersion, linkedPlanes[i].FirmwareVersion);
                     upgradeButtonMode = (developerMode ? version.CompareTo(compareVersion) == 0 : version.CompareTo(compareVersion) >= 0) 
                         ? FirmwareButtonMode.LatestVersion : FirmwareButtonMode.DownloadOrUpgrade;
                 }
@@ -212,7 +212,7 @@ namespace GameMain
                     softwareVersions[3]);
                 m_DeviceUWBFirmwareVersionText.text = localUWBVersion;
                 System.Collections.Generic.List<int> compares = RegexUtility.GetMultiIntValue(m_UWBFirmwareInfo.filename);
-                string compareVersion = compares.Count == 4 ? string.Format("{0}.{1}.{2}.{3}", compares[0], compares[1], compares[2], compares[3]) : localUWBVersion;
+                string compareVersion = compares.Count == 4 ? string.Format("V{0}.{1}.{2}.{3}", compares[0], compares[1], compares[2], compares[3]) : localUWBVersion;
                 result = localUWBVersion.CompareTo(compareVersion);
             }
             else
