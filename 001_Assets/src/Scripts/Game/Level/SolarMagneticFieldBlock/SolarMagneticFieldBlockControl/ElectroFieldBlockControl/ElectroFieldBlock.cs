@@ -89,7 +89,7 @@ namespace LevelProgramming
         /// </summary>
         private void ElectroFieldInteractionAnimation()
         {
-            if (!m_ElectroCommand || !Interactive) return;
+            if (m_ElectroCommand || !Interactive) return;
             m_ElectroCommand = !m_ElectroCommand;
             if (!m_CenterBlock || !m_EndBlock)
             {
@@ -103,7 +103,7 @@ namespace LevelProgramming
             Vector3 endPoint = m_EndBlock.Position;
             startPoint.y = centerPoint.y = endPoint.y = DroneHeight;
             Vector3[] paths = HalfCirclePath(startPoint, centerPoint, endPoint, out float perimeter,
-                ClockWise);
+                m_CenterBlock.ClockWise);
             float speed = 0.5f;
             float duration = perimeter / speed;
 
