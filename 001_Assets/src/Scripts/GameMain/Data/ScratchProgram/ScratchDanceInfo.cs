@@ -1872,6 +1872,7 @@ namespace GameMain
                 catch (Exception e)
                 {
                     Debug.LogError(e.Message);
+                    return null;
                 }
             }
 
