@@ -1707,7 +1707,7 @@ namespace GameMain
                     m_CancelTokenSourceList[i].Cancel();
                     m_CancelTokenSourceList.RemoveAt(i);
                 }
-                int successCount = m_UploadSuccessDict.Count;
+                int successCount = m_UploadSuccessDict.Count + m_ExistFilePlaneIDDict.Count;
                 int failureCount = droneNumber - successCount;
 
                 Debug.Log($"当上传舞步超时后，打开上传舞步结束的对话框！droneNumber:{droneNumber},successCount:{successCount},failureCount:{failureCount}");
@@ -1730,7 +1730,7 @@ namespace GameMain
             }
             else if (m_DanceStatus == DanceStatus.UploadDanceFile)
             {
-                int successCount = m_UploadSuccessDict.Count;
+                int successCount = m_UploadSuccessDict.Count + m_ExistFilePlaneIDDict.Count;
                 int failureCount = droneNumber - successCount;
                 if (m_UploadPlaneIDDict.Count == m_DanceStepIdList.Count)
                 {
