@@ -522,7 +522,7 @@ namespace GameMain
                 
                 // 比较软件版本的新与旧
                 string installPackageVersion = (string.IsNullOrEmpty(m_SoftwareInfo.version) ? Application.version : m_SoftwareInfo.version).Replace(" ", null);
-                int resultCompareVersion = Application.version.CompareTo(installPackageVersion);
+                int resultCompareVersion = VersionUtility.CompareVersion(Application.version, installPackageVersion);
                 // 本地版本小于安装包版本，下载最新版本
                 // 本地版本等于安装包版本，不执行任何操作
                 // 本地版本大于安装包版本，开启开发者模式时可选择下载旧版本
