@@ -137,7 +137,7 @@ namespace GameMain
 
                         case 1:
                             m_ChannelStrength = new byte[receiveChannelLength];
-                            int startIndex1 = m_ChannelDict[0].Length + m_ChannelDict[1].Length;
+                            int startIndex1 = m_ChannelDict[0].Length + m_ChannelDict[10].Length;
                             Array.Copy(extendTuple.extend, startIndex1, m_ChannelStrength, 0, receiveChannelLength);
                             break;
 
