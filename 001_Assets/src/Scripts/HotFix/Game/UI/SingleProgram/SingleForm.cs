@@ -395,6 +395,8 @@ namespace GameMain
             while(t207.firmware_version == 0 && t207.battery_volumn == 0 && t207.temperature == 0)
             {
                 yield return waitForEndOfFrame;
+                if(LinkedPlane == null || LinkedPlane.NetDevice == null) yield break;
+                t207 = LinkedPlane.NetDevice.t207;
             }
 
             //检查飞机是否处于（待机/锁定）或（起飞模式）
