@@ -830,7 +830,7 @@ namespace GameMain
                     break;
                 case MavlinkCommandType.TrackingTarget:
                     //直接发送指令
-                    LinkedManager.ColorTrackTarget(0, 0, 0, null, 0, 0, 0, 0);
+                    LinkedManager.ColorTrackTarget(3, 0, 0, null, 0, 0, 0, 0);
                     GameEntry.UI.OpenDialog(new DialogParams
                     {
                         Mode = 1,
