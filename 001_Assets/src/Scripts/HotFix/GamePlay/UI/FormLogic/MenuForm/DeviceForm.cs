@@ -468,7 +468,8 @@ namespace GameMain
 
                 DeviceInfo deviceInfo = GetDeviceInfoBySNCode(LinkedPlane.SN, out deviceInfoIndex);
                 m_DroneNameInputField.interactable = true;
-                m_DroneNameInputField.text = UpdateDeviceName(selectedNetDevice, deviceInfo);
+                if (!m_DroneNameInputField.isFocused)
+                    m_DroneNameInputField.text = UpdateDeviceName(selectedNetDevice, deviceInfo);
 
                 UpdateFightOrUnfightButtonIconAndText(false, true);
             }
