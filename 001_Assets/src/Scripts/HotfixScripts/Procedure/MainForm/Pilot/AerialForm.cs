@@ -577,6 +577,7 @@ namespace GameMain
             if (DroneManager.LowMemory && m_VideoRecording)
             {
                 UpdatePhotoOrVideoButtonSprite(false);
+                m_VideoRecording = false;
                 LinkedManager.PlaneStopRecording(m_PlaneAckListener, m_PlaneAckExtendListener, (mavlink_plane_ack_extend_t extend) =>
                 {
                     Debug.Log($"低存储空间时自动停止录像的结果: {extend.result}");
