@@ -477,7 +477,7 @@ namespace GameMain
                 {
                     stationCheck = -1;
                 }
-                if (!firstStation.SequenceEqual(info) && stationCheck != -1)
+                if (stationCheck != -1 && !firstStation.SequenceEqual(info))
                 {
                     stationCheck = 1;
                 }
