@@ -20,8 +20,8 @@ namespace Norbedex.Utils {
 			bytes[5] = lengthbytes[1];
 			bytes[6] = lengthbytes[0];
 			byte[] pagebytes = BitConverter.GetBytes(dataCount);
-			bytes[7] = pagebytes[3];
-			bytes[8] = pagebytes[2];
+			bytes[7] = pagebytes[1];
+			bytes[8] = pagebytes[0];
 			string[] strs = version.Split('.');
 			bytes[9] = byte.Parse(strs[0]);
 			bytes[10] = byte.Parse(strs[1]);
