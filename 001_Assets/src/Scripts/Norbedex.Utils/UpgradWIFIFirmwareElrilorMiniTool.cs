@@ -122,8 +122,8 @@ namespace Norbedex.Utils
             bytes[1] = 0xFF;
             bytes[2] = 0x07;
             byte[] transfertypebytes = BitConverter.GetBytes(number);
-            bytes[3] = transfertypebytes[3];
-            bytes[4] = transfertypebytes[2];
+            bytes[3] = transfertypebytes[1];
+            bytes[4] = transfertypebytes[0];
             Array.Copy(wifiData, 0, bytes, 5, wifiData.Length);
             int sum = 0;
             for (int i = 2; i < 253; i++)
@@ -141,8 +141,8 @@ namespace Norbedex.Utils
             bytes[1] = 0xFF;
             bytes[2] = 0x08;
             byte[] transfertypebytes = BitConverter.GetBytes(number);
-            bytes[3] = transfertypebytes[3];
-            bytes[4] = transfertypebytes[2];
+            bytes[3] = transfertypebytes[1];
+            bytes[4] = transfertypebytes[0];
             Array.Copy(wifiData, 0, bytes, 5, wifiData.Length);
             int sum = 0;
             for (int i = 2; i < 253; i++)
@@ -209,8 +209,8 @@ namespace Norbedex.Utils
             bytes[5] = lengthbytes[1];
             bytes[6] = lengthbytes[0];
             byte[] pagebytes = BitConverter.GetBytes(dataCount);
-            bytes[7] = pagebytes[3];
-            bytes[8] = pagebytes[2];
+            bytes[7] = pagebytes[1];
+            bytes[8] = pagebytes[0];
             string[] strs = version.Split('.');
             bytes[9] = byte.Parse(strs[0]);
             bytes[10] = byte.Parse(strs[1]);
