@@ -204,9 +204,8 @@ namespace GameMain
         /// <returns>相等／不相等</returns>
         private bool ExistIpAddress(byte[] sourceIpAddress, byte[] destinationIpAddress)
         {
-            string source_ip = sourceIpAddress == null ? null : Encoding.UTF8.GetString(sourceIpAddress);
-            string destination_ip = destinationIpAddress == null ? null : Encoding.UTF8.GetString(destinationIpAddress);
-            return source_ip == destination_ip && source_ip != null;
+            return sourceIpAddress != null && destinationIpAddress != null
+                && System.Linq.Enumerable.SequenceEqual(sourceIpAddress, destinationIpAddress);
         }
         
         /// <summary>
