@@ -17,6 +17,7 @@ namespace GameMain
         private string m_VideoThumbDownloadedPath, m_BattleThumbDownloadedPath, m_PhotoThumbDownloadedPath;
         private bool m_ThumbDownloaded;
         private Coroutine m_LoadThumbTextureCoroutine;
+        private Sprite m_ThumbSprite;
 
         private string m_VideoDownloadedPath, m_BattleDownloadedPath, m_PhotoDownloadedPath;
         private bool m_FileDownloaded;
@@ -53,6 +54,15 @@ namespace GameMain
             m_ThumbButton.onClick.AddListener(OnThumbButtonClickEvent);
             m_DownloadButton.onClick.RemoveAllListeners();
             m_DownloadButton.onClick.AddListener(OnDownloadButtonClickEvent);
+        }
+
+        private void OnDestroy()
+        {
+            if (m_ThumbSprite != null)
+            {
+                Destroy(m_ThumbSprite.texture);
+                Destroy(m_ThumbSprite);
+            }
         }
 
         #region Event
@@ -331,7 +341,13 @@ namespace GameMain
 
                 case UnityWebRequest.Result.Success:
                     Texture2D texture = DownloadHandlerTexture.GetContent(request);
+                    if (m_ThumbSprite != null)
+                    {
+                        Destroy(m_ThumbSprite.texture);
+                        Destroy(m_ThumbSprite);
+                    }
                     Sprite thumbSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.one * 0.5f);
+                    m_ThumbSprite = thumbSprite;
                     m_ThumbButton.image.overrideSprite = thumbSprite;
                     break;
             }
