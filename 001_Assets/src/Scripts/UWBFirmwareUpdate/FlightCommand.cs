@@ -23,8 +23,8 @@ namespace UWBFirmwareUpdate
 			bytes[1] = 0xFF;
 			bytes[2] = 0x07;
 			byte[] transfertypebytes = BitConverter.GetBytes(number);
-			bytes[3] = transfertypebytes[3];
-			bytes[4] = transfertypebytes[2];
+			bytes[3] = transfertypebytes[1];
+			bytes[4] = transfertypebytes[0];
 			Array.Copy(wifiData, 0, bytes, 5, wifiData.Length);
 			int sum = 0;
 			for (int i = 2; i < 253; i++)
@@ -42,8 +42,8 @@ namespace UWBFirmwareUpdate
             bytes[1] = 0xFF;
             bytes[2] = 0x08;
             byte[] transfertypebytes = BitConverter.GetBytes(number);
-            bytes[3] = transfertypebytes[3];
-            bytes[4] = transfertypebytes[2];
+            bytes[3] = transfertypebytes[1];
+            bytes[4] = transfertypebytes[0];
             Array.Copy(wifiData, 0, bytes, 5, wifiData.Length);
             int sum = 0;
             for (int i = 2; i < 253; i++)
