@@ -1534,11 +1534,13 @@ namespace GameMain
                 var cross02 = IsCross(m_LeftStickValue, true, out Vector2 leftDirection);
                 if (cross)
                 {
+                    UpdateLeftStick(cross02 ? leftDirection : m_LeftStickValue);
                     UpdateRightStick(rightDirection);
                 }
                 else if (cross02)
                 {
                     UpdateLeftStick(leftDirection);
+                    UpdateRightStick(m_RightStickValue);
                 }
                 else
                 {
