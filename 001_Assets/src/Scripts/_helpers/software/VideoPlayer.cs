@@ -423,14 +423,14 @@ namespace com.zalbevia.f09.videocode
         {
             if (rawImage == null) return;
             if (_rect_targets == null) return;
-            _actionQueue.Enqueue(() => {_RectUpdatePerform(rect_params);});
+            lock (_actionQueue) _actionQueue.Enqueue(() => {_RectUpdatePerform(rect_params);});
         }
 
         public void UpdateRectTarget(RectParams[] rect_params, bool is_auto_clear)
         {
             if (rawImage == null) return;
             if (_rect_targets == null) return;
-            _actionQueue.Enqueue(() =>
+            lock (_actionQueue) _actionQueue.Enqueue(() =>
             {
                 _RectUpdatePerform(rect_params);
                 if (is_auto_clear)
@@ -444,7 +444,7 @@ namespace com.zalbevia.f09.videocode
         {
             if (rawImage == null) return;
             if (_rect_targets == null) return;
-            _actionQueue.Enqueue(() => {
+            lock (_actionQueue) _actionQueue.Enqueue(() => {
                 _ClearRectTargets();
             });
         }
@@ -453,7 +453,7 @@ namespace com.zalbevia.f09.videocode
         {
             if (rawImage == null) return;
             if (_point_targets == null) return;
-            _actionQueue.Enqueue(() => {
+            lock (_actionQueue) _actionQueue.Enqueue(() => {
                 _PointUpdatePerform(poss);
                 Invoke("_ClearPointTargets", .5f);
             });
@@ -587,7 +587,7 @@ namespace com.zalbevia.f09.videocode
         {
             texture_width = width;
             texture_height = height;
-            _actionQueue.Enqueue(resetTexture); // 安排到主线程执行
+            lock (_actionQueue) _actionQueue.Enqueue(resetTexture); // 安排到主线程执行
         }
 
         private void _OnFrameRendered(byte[] imageBlob)
@@ -638,7 +638,7 @@ namespace com.zalbevia.f09.videocode
 
         private void _InitRectTargets()
         {
-            _actionQueue.Enqueue(() =>
+            lock (_actionQueue) _actionQueue.Enqueue(() =>
             {
                 if (rawImage == null) return;
 
@@ -657,7 +657,7 @@ namespace com.zalbevia.f09.videocode
 
         private void _DeinitTargets()
         {
-            _actionQueue.Enqueue(() =>
+            lock (_actionQueue) _actionQueue.Enqueue(() =>
             {
                 if (_rect_targets == null) return;
                 for (int i = 0; i < 10; i++)
@@ -707,7 +707,7 @@ namespace com.zalbevia.f09.videocode
 
         private void _InitPointTargets()
         {
-            _actionQueue.Enqueue(() =>
+            lock (_actionQueue) _actionQueue.Enqueue(() =>
             {
                 if (rawImage == null) return;
 
@@ -726,7 +726,7 @@ namespace com.zalbevia.f09.videocode
 
         private void _DeinitPointTargets()
         {
-            _actionQueue.Enqueue(() =>
+            lock (_actionQueue) _actionQueue.Enqueue(() =>
             {
                 if (_point_targets == null) return;
                 for (int i = 0; i < 17; i++)
@@ -777,11 +777,13 @@ namespace com.zalbevia.f09.videocode
        
         void Update()
         {
-            if (_actionQueue.Count > 0)
+            Action action = null;
+            lock (_actionQueue)
             {
-                Action action = _actionQueue.Dequeue();
-                action.Invoke();
+                if (_actionQueue.Count > 0)
+                    action = _actionQueue.Dequeue();
             }
+            action?.Invoke();
 
             // update image
             textureImgUpdate();
