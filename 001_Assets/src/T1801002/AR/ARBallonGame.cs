@@ -35,6 +35,7 @@ namespace com.zalbevia.f09.ar
         };
 
         private GameState current_state;
+        private bool stop_finished;
 
         // ball
         private float ballon_ins_time_delta = 0.0f;
@@ -133,7 +134,7 @@ namespace com.zalbevia.f09.ar
             {
                 foreach (var ballon in destoryed_ballon)
                 {
-                    if (ballon.gameObject)
+                    if (ballon)
                     {
                         Destroy(ballon.gameObject);
                     }
@@ -320,6 +321,11 @@ namespace com.zalbevia.f09.ar
 
         private void calcFinalScore()
         {
+            if (target_score == null || getted_score == null)
+            {
+                getARBallonGameUIEnd().UpdateFinalScore(false, 0);
+                return;
+            }
             int total_target = target_score[0] + target_score[1] + target_score[2];
             int total_getted = getted_score[0] + getted_score[1] + getted_score[2];
             if (total_target <= total_getted)
@@ -381,15 +387,22 @@ namespace com.zalbevia.f09.ar
 
         private void stopGame()
         {
+            if (stop_finished)
+            {
+                return;
+            }
+            stop_finished = true;
             clearAllBallon();
             clearAllBullet();
             Destroy(getARBallonGameUIRunning().gameObject);
 
             calcFinalScore();
             getARBallonGameUIEnd().SetBtnListener(()=>{
+                stop_finished = false;
                 current_state = GameState.IDLE;
             },
             ()=>{
+                stop_finished = false;
                 current_state = GameState.IDLE;
             });
         }
