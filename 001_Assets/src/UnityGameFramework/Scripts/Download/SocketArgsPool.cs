@@ -56,6 +56,7 @@ namespace GameMain
             args.UserToken = null;
             args.AcceptSocket = null;
             args.RemoteEndPoint = null;
+            args.SocketFlags = SocketFlags.None;
             args.Completed -= IO_Completed;
             if (m_ArgsPool.Count < m_MaxSize)
             {
@@ -109,6 +110,7 @@ namespace GameMain
             try
             {
                 args.SetBuffer(new byte[4096], 0, 4096);
+                args.SocketFlags = SocketFlags.Peek;
                 if (!args.AcceptSocket.ReceiveAsync(args))
                 {
                     ProcessReceive(args);
