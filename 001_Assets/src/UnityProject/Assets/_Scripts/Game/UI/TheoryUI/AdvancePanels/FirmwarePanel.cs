@@ -256,7 +256,7 @@ namespace GameMain
                 m_DeviceUWBFirmwareVersionText.text = uwbSoftwareVersionText;
 
                 List<int> nameVersions = RegexUtility.GetMultiIntValue(m_UWBFirmwareInfo.filename);
-                string firmwareVersion = nameVersions.Count == 4 ? string.Format("{0}.{1}.{2}.{3}", nameVersions[0], nameVersions[1], nameVersions[2], nameVersions[3]) : uwbSoftwareVersionText;
+                string firmwareVersion = nameVersions.Count == 4 ? string.Format("V{0}.{1}.{2}.{3}", nameVersions[0], nameVersions[1], nameVersions[2], nameVersions[3]) : uwbSoftwareVersionText;
                 result = uwbSoftwareVersionText.CompareTo(firmwareVersion);
             }
             else
