@@ -439,7 +439,7 @@ namespace GameMain
             string seaverVersion = versionInfo.Replace(" ", null);
 
             //开发者模式升级软件的限定条件设置为最新版本大于等于当前版本 = 到了最新版本或者比最新版本更新!
-            int value = Application.version.CompareTo(seaverVersion);
+            int value = VersionUtility.CompareVersion(Application.version, seaverVersion);
             bool ignoreUpgradeSoftware = GameEntry.DroneMgr.DeveloperMode ? (value == 0) : (value >= 0);
             GameEntry.Http.IgnoreUpgradeSoftware = ignoreUpgradeSoftware;
             if (!ignoreUpgradeSoftware)
