@@ -127,7 +127,7 @@ namespace GameMain
         {
             if (!m_Unlocked) //先判断关卡是否解锁
             {
-                m_ProcedureSelection.OpenLevelTipsForm(100008);
+                m_ProcedureSelection?.OpenLevelTipsForm(100008);
                 return;
             }
             GameEntry.Setting.SetInt("CurrentLevelId", m_LevelId);
