@@ -514,7 +514,7 @@ namespace GameMain
 
             m_FirstRowSecondColumnPlacementItemsIndex = m_SecondRowFirstColumnPlacementItemsIndex = 0;
 
-            Vector3 rowTargetPosition = m_Positions[0], columnTargetPosition = m_Positions[0];
+            Vector3 rowTargetPosition = new Vector3(m_DanceStep.x[0, 0], m_DanceStep.y[0, 0], m_DanceStep.z[0, 0]), columnTargetPosition = rowTargetPosition;
             m_PlaneToPlaneDistanceInX = m_PlaneToPlaneDistanceInY = 0f;
 
             float maxPositionInX = 0, maxPositionInY = 0;
@@ -551,8 +551,8 @@ namespace GameMain
 
             // 刷新队形节点
             int initialSpace = 10;
-            float gridSpacingX = m_StationPlacementColumn <= 1 ? m_Space.x : (initialSpace / m_StationPlacementColumn) * m_Space.x;
-            float gridSpacingY = m_StationPlacementRow <= 1 ? m_Space.y : (initialSpace / m_StationPlacementRow) * m_Space.y;
+            float gridSpacingX = m_StationPlacementColumn <= 1 ? m_Space.x : ((float)initialSpace / m_StationPlacementColumn) * m_Space.x;
+            float gridSpacingY = m_StationPlacementRow <= 1 ? m_Space.y : ((float)initialSpace / m_StationPlacementRow) * m_Space.y;
             m_Space = new Vector2(gridSpacingX, gridSpacingY);
 
 
@@ -1291,7 +1291,6 @@ namespace GameMain
             PlacementImageRectTransform.sizeDelta = Vector2.one * PlacementImageDefaultSizeDelta;
             PlacementImageRectTransform.localScale = Vector2.one;
 
-            m_StationImages = null;
             m_StationIDTexts = null;
             m_StationDistanceImages = null;
             m_StationDistanceTexts = null;
