@@ -1368,12 +1368,12 @@ namespace GameMain
                     break;
                 case "droneNormal_gotoCoord":
                 case "flightOperation_gotoCoord":
-                    m_TotalFrame += DealCoordFrame(itemObject, dict);
+                    m_TotalFrame += DealCoordXFrame(itemObject, dict);
                     positionOpcode.Add(3);
                     break;
                 case "droneNormal_gotoCoordX":
                 case "flightOperation_gotoCoordX":
-                    m_TotalFrame += DealCoordXFrame(itemObject, dict);
+                    m_TotalFrame += DealCoordFrame(itemObject, dict);
                     positionOpcode.Add(3);
                     break;
                 default:
