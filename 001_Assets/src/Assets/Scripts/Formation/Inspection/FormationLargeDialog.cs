@@ -71,8 +71,9 @@ namespace GameMain
         private void OnRetryButtonClickEvent()
         {
             gameObject.SetActive(false);
-            m_OnClickRetry?.Invoke();
+            Action onClickRetry = m_OnClickRetry;
             m_OnClickCancel = m_OnClickConfirm = m_OnClickRetry = null;
+            onClickRetry?.Invoke();
         }
         private void OnConfirmButtonClickEvent()
         {
