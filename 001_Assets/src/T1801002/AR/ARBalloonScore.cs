@@ -30,7 +30,7 @@ namespace com.zalbevia.f09.ar
 
         private void Awake()
         {       
-            rd = new System.Random();
+            rd = new System.Random(System.Guid.NewGuid().GetHashCode());
         }
 
         private void Start()

@@ -13,7 +13,7 @@ public class Obstacle_TunnelColor : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        rd = new System.Random();
+        rd = new System.Random(System.Guid.NewGuid().GetHashCode());
         number = rd.Next(0,4);
         switch (number)
         {
