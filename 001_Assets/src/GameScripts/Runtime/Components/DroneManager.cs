@@ -1263,7 +1263,7 @@ namespace GameMain
                     continue;
                 if (netDevice.SystemVersion == 0 && netDevice.FirmwareVersion == 0)
                     continue;
-                string version = $"{netDevice.SystemVersion}{netDevice.FirmwareVersion}";
+                string version = $"{netDevice.SystemVersion:D4}{netDevice.FirmwareVersion:D4}";
                 //强制重刷 或 静默升级-版本号低于最低版本号
                 if ((!string.IsNullOrEmpty(version) && version.CompareTo(defaultVersion) < 0)
                     || (!string.IsNullOrEmpty(forceVersion) && version.CompareTo(forceVersion) < 0))

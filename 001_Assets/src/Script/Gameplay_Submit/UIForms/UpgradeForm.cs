@@ -506,7 +506,7 @@ namespace GameMain
             {
                 LinkedPlane linkedPlane = linkedPlaneArray[index];
 
-                string softwareVersion = $"{linkedPlane.SystemVersion}{linkedPlane.FirmwareVersion}";
+                string softwareVersion = $"{linkedPlane.SystemVersion:D4}{linkedPlane.FirmwareVersion:D4}";
                 bool available = GameEntry.DroneMgr.DeveloperMode ? softwareVersion.CompareTo(softVer) == 0 : softwareVersion.CompareTo(softVer) >= 0;
                 if (available)
                 {

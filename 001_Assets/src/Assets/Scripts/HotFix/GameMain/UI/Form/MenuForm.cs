@@ -644,7 +644,7 @@ namespace GameMain
                 return;
             }
 
-            var firmwareVersion = string.Format("{0}{1}", currentDrone.SystemVersion, currentDrone.FirmwareVersion);
+            var firmwareVersion = string.Format("{0:D4}{1:D4}", currentDrone.SystemVersion, currentDrone.FirmwareVersion);
             var localFirmwareVersion = localFirmwareInfo.FirmwareVersion.Replace(".", null);
 
             var compare = firmwareVersion.CompareTo(localFirmwareVersion);
