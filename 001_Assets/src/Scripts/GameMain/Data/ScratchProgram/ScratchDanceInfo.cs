@@ -2019,7 +2019,7 @@ namespace GameMain
                 double maxY = stepInfo.m_YList.Count == 0 ? 0 : stepInfo.m_YList.Max();
                 double minY = stepInfo.m_YList.Count == 0 ? 0 : stepInfo.m_YList.Min();
                 List<double> effectiveZ = GetEffectiveZ(stepInfo.m_ZList);
-                double minZ = effectiveZ.Count > 180 ? effectiveZ.GetRange(90, effectiveZ.Count - 90).Min() : 1;
+                double minZ = effectiveZ.Count > 180 ? effectiveZ.GetRange(90, effectiveZ.Count - 180).Min() : 1;
                 if (headInfo.MinZ == -1)
                 {
                     headInfo.MinZ = minZ;
