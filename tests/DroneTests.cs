@@ -352,6 +352,9 @@ namespace Tests
             List<byte> modes = Listen(new MAVLinkMessage(frame).msgid);
             MavlinkMessageMgr.Instance.ReceveMavlinkMsgBytes(unknown.Concat(frame).ToArray(), s_From);
             Assert.Equal(new byte[] { 9 }, modes);
+            // a stray byte before a frame is skipped, not kept as the start of an unfinished frame
+            Assert.Null(MavlinkMessageMgr.Instance.ReceveMavlinkMsgBytes(new byte[] { 0 }.Concat(Frame(10)).ToArray(), s_From));
+            Assert.Equal(new byte[] { 9, 10 }, modes);
         }
 
         [Fact]

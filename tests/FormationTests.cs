@@ -276,6 +276,18 @@ namespace Tests
             Assert.True(RunSeconds(10, () => !Form<FormationForm>(UIFormId.FormationForm).PilotInFlight));
             LeaveFormation();
 
+            // entered again, the dance is already on both drones: the upload counts them as done
+            OpenFormation();
+            Assert.True(RunSeconds(12, () => GameMain.GameEntry.DroneMgr.UdpPlaneDict.Count == 2));
+            Do("click FormationForm/m_StoreButton");
+            Assert.True(RunSeconds(8, () => Show("StoreForm").Contains("m_StoreItem 0/m_DanceNameText: Circle Dance")));
+            Assert.True(RunSeconds(5, () => { Do("click \"m_StoreItem 0/m_BackgroundButton\""); return !GameMain.GameEntry.UI.HasUIForm(UIFormId.Store); }));
+            Assert.True(RunSeconds(10, () => Start.Commands.Find("FormationForm/m_UploadButton").activeInHierarchy));
+            Do("click FormationForm/m_UploadButton");
+            Assert.True(RunSeconds(8, () => Show("FormationForm/m_FormationLargeDialog").Contains("Circle Dance (2 drones): 2 succeeded, 0 failed.")));
+            Do("click FormationForm/m_FormationLargeDialog/m_ConfirmButton");
+            LeaveFormation();
+
             Assert.Contains("Result1/Text: Hardware problem found", failedCheck);
             Assert.Contains("Result3/Text: All drones have the same dance", failedCheck);
             Assert.Contains("Result1/Text: Hardware normal", passedCheck);

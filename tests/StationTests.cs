@@ -198,6 +198,15 @@ namespace Tests
             // nothing is left over for the next connection
             AsStation(SystemInfo(2, 61));
             Assert.Equal(2, Stations.CurrentBand);
+            // a connection from another device is closed, and the station's next one is still read
+            using (var other = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
+            {
+                other.Connect(IPAddress.Loopback, 8887);
+                other.GetStream().Write(SystemInfo(6, 61));
+                RunSeconds(0.5f);
+            }
+            AsStation(SystemInfo(3, 61));
+            Assert.Equal(3, Stations.CurrentBand);
         }
 
         [Fact]

@@ -106,6 +106,14 @@ namespace Tests
             Assert.True(RunSeconds(5, () => Show("m_SystemPanel/m_UpgradeButton").Contains("<m_LastestSprite>")));
             CloseSettings();
 
+            // the parts compare as numbers: 1.10 is newer than 1.9
+            Application.version = "1.9";
+            Publish("app 0 1.10");
+            OpenSettings("m_SystemButton");
+            Assert.True(RunSeconds(5, () => Show("m_SystemPanel/m_UpgradeButton").Contains("<m_OldVersionSprite>")));
+            CloseSettings();
+            Application.version = "1.0";
+
             string md5 = Publish("app 0 1.1");
             OpenSettings("m_SystemButton");
             Assert.True(RunSeconds(5, () => Show("m_SystemPanel/m_UpgradeButton").Contains("<m_OldVersionSprite>")));
