@@ -2,7 +2,7 @@ using System.IO;
 using GameFramework;
 using UnityEngine;
 using UnityEngine.UI;
-using JalsaRex.Protobuf;
+using Google.Protobuf;
 
 namespace GameMain
 {
