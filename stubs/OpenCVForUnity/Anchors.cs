@@ -1,4 +1,4 @@
-// Stand-in for the OpenCV for Unity namespaces that the first commit names in using directives but calls
+// Stand-in for the OpenCV for Unity namespaces that the app names in using directives but calls
 // nothing from (OpenCVForUnity.ImgprocModule, .RectangleTrack, .UnityUtils.Helper, and the ARSample2020 sample
 // shipped with it, EnoxSoftware.ARSample2020); this keeps them present.
 namespace OpenCVForUnity.ImgprocModule { internal static class NamespaceAnchor { } }

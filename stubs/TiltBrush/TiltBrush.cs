@@ -1,4 +1,4 @@
-// Stand-in for the TiltBrush namespace. The first commit only names the namespace in a using directive and
+// Stand-in for the TiltBrush namespace. The app only names the namespace in a using directive and
 // calls nothing in it; this keeps the namespace present.
 namespace TiltBrush
 {

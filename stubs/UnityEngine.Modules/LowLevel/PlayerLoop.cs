@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.LowLevel namespace: the first commit only imports it; the player loop itself is EngineLoop.
+// Stand-in for Unity's UnityEngine.LowLevel namespace: the app only imports it; the player loop itself is EngineLoop.
 namespace UnityEngine.LowLevel
 {
     public static class PlayerLoop { }
