@@ -69,9 +69,9 @@ namespace GameMain
         /// <returns>创建的获取用户关卡通过信息请求</returns>
         public static GetChapterInfosRequest Create(string userId)
         {
-            GetChapterInfosRequest VerifyCodeLoginRequest = ReferencePool.Acquire<GetChapterInfosRequest>();
-            VerifyCodeLoginRequest.UserId = userId;
-            return VerifyCodeLoginRequest;
+            GetChapterInfosRequest request = ReferencePool.Acquire<GetChapterInfosRequest>();
+            request.UserId = userId;
+            return request;
         }
 
         /// <summary>

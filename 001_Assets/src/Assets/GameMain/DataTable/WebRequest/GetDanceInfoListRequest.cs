@@ -67,10 +67,10 @@ namespace GameMain
         /// <returns>创建的获取舞步列表请求</returns>
         public static GetDanceInfoListRequest Create(byte bookType)
         {
-            GetDanceInfoListRequest VerifyCodeLoginRequest = ReferencePool.Acquire<GetDanceInfoListRequest>();
+            GetDanceInfoListRequest request = ReferencePool.Acquire<GetDanceInfoListRequest>();
 
-            VerifyCodeLoginRequest.BookType = bookType;
-            return VerifyCodeLoginRequest;
+            request.BookType = bookType;
+            return request;
         }
 
         /// <summary>

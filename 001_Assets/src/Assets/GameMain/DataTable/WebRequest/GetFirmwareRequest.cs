@@ -66,11 +66,11 @@ namespace GameMain
         /// <returns>创建的获得固件请求</returns>
         public static GetFirmwareRequest Create(object userData)
         {
-            GetFirmwareRequest VerifyCodeLoginRequest = ReferencePool.Acquire<GetFirmwareRequest>();
+            GetFirmwareRequest request = ReferencePool.Acquire<GetFirmwareRequest>();
 
-            VerifyCodeLoginRequest.UpObject = 2;
-            VerifyCodeLoginRequest.UserData = userData;
-            return VerifyCodeLoginRequest;
+            request.UpObject = 2;
+            request.UserData = userData;
+            return request;
         }
 
         /// <summary>

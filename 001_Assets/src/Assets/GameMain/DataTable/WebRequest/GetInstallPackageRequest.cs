@@ -66,10 +66,10 @@ namespace GameMain
         /// <returns>创建的用户获取最新安装包信息请求请求</returns>
         public static GetInstallPackageRequest Create(object userData)
         {
-            GetInstallPackageRequest VerifyCodeLoginRequest = ReferencePool.Acquire<GetInstallPackageRequest>();
-            VerifyCodeLoginRequest.UpObject = Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.IPhonePlayer ? 1 : 0;
-            VerifyCodeLoginRequest.UserData = userData;
-            return VerifyCodeLoginRequest;
+            GetInstallPackageRequest request = ReferencePool.Acquire<GetInstallPackageRequest>();
+            request.UpObject = Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.IPhonePlayer ? 1 : 0;
+            request.UserData = userData;
+            return request;
         }
 
         /// <summary>

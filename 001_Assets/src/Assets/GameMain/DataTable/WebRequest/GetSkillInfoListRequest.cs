@@ -56,8 +56,8 @@ namespace GameMain
         /// <returns>创建的获取技能列表请求</returns>
         public static GetSkillInfoListRequest Create()
         {
-            GetSkillInfoListRequest VerifyCodeLoginRequest = ReferencePool.Acquire<GetSkillInfoListRequest>();
-            return VerifyCodeLoginRequest;
+            GetSkillInfoListRequest request = ReferencePool.Acquire<GetSkillInfoListRequest>();
+            return request;
         }
 
         /// <summary>

@@ -66,11 +66,11 @@ namespace GameMain
         /// <returns>创建的获得UWB固件请求</returns>
         public static GetUWBFirmwareRequest Create(object userData)
         {
-            GetUWBFirmwareRequest VerifyCodeLoginRequest = ReferencePool.Acquire<GetUWBFirmwareRequest>();
+            GetUWBFirmwareRequest request = ReferencePool.Acquire<GetUWBFirmwareRequest>();
 
-            VerifyCodeLoginRequest.UpObject = 7;
-            VerifyCodeLoginRequest.UserData = userData;
-            return VerifyCodeLoginRequest;
+            request.UpObject = 7;
+            request.UserData = userData;
+            return request;
         }
 
         /// <summary>

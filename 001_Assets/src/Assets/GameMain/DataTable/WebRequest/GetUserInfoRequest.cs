@@ -66,9 +66,9 @@ namespace GameMain
         /// <returns>创建的获取用户信息请求</returns>
         public static GetUserInfoRequest Create(string phoneNumber)
         {
-            GetUserInfoRequest VerifyCodeLoginRequest = ReferencePool.Acquire<GetUserInfoRequest>();
-            VerifyCodeLoginRequest.PhoneNumber = phoneNumber;
-            return VerifyCodeLoginRequest;
+            GetUserInfoRequest request = ReferencePool.Acquire<GetUserInfoRequest>();
+            request.PhoneNumber = phoneNumber;
+            return request;
         }
 
         /// <summary>

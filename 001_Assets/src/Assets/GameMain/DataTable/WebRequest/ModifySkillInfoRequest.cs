@@ -56,8 +56,8 @@ namespace GameMain
         /// <returns>创建的修改技能信息请求</returns>
         public static ModifySkillInfoRequest Create()
         {
-            ModifySkillInfoRequest VerifyCodeLoginRequest = ReferencePool.Acquire<ModifySkillInfoRequest>();
-            return VerifyCodeLoginRequest;
+            ModifySkillInfoRequest request = ReferencePool.Acquire<ModifySkillInfoRequest>();
+            return request;
         }
 
         /// <summary>

@@ -65,11 +65,10 @@ namespace GameMain
                 return;
             }
 
-            string oldSubVersion = versionParts[2];
-            int xxx = 100;
-            int.TryParse(versionParts[2], out xxx);
-            xxx++;
-            versionParts[2] = $"{xxx}";
+            int subVersion = 100;
+            int.TryParse(versionParts[2], out subVersion);
+            subVersion++;
+            versionParts[2] = $"{subVersion}";
 
             // #更新localVersion对象
             if (localVersionInfo.UseBetaVersion)

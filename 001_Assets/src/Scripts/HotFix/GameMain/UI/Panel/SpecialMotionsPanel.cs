@@ -1174,15 +1174,15 @@ namespace GameMain
 
             arrowImage.color = new Color(1, 1, 1, 0.3f);
             var alpha = 0.3f; //透明度0.3
-            var alpah = 0.3f; //动画时长
+            var duration = 0.3f; //动画时长
             var loops = 2;
 
             m_Sequence?.Kill();
             m_Sequence = DOTween.Sequence();
-            m_Sequence.Append(arrowImage.DOFade(alpha, alpah));
-            m_Sequence.Append(arrowImage.DOFade(1f, alpah));
-            m_Sequence.Join(arrowImage.rectTransform.DOScale(Vector3.one * 1.2f, alpah));
-            m_Sequence.Append(arrowImage.rectTransform.DOScale(Vector3.one, alpah));
+            m_Sequence.Append(arrowImage.DOFade(alpha, duration));
+            m_Sequence.Append(arrowImage.DOFade(1f, duration));
+            m_Sequence.Join(arrowImage.rectTransform.DOScale(Vector3.one * 1.2f, duration));
+            m_Sequence.Append(arrowImage.rectTransform.DOScale(Vector3.one, duration));
             m_Sequence.SetLoops(loops);
             m_Sequence.Play();
             m_Sequence.OnComplete(() =>
