@@ -306,7 +306,7 @@ namespace GameMain
                     ARBalloonForm.BulletInsClick();
                 }
             }
-            GameEntry.Sound.PlaySound(10002);
+            GameEntry.Sound.PlaySound((int)AudioId.Gunshots);
         }
         protected override void UpdateRightStick(Vector2 stick)
         {

@@ -299,7 +299,7 @@ namespace GameMain
             if (formationCmd.result == 242)
             {
                 DateTime startTime = DateTime.Now;
-                byte minHight = formationCmd.cmd == 33 || formationCmd.cmd == 37 ? (byte)30 : (byte)1;
+                byte minHight = formationCmd.cmd == (byte)MAV_FORM_CMD.CMD_FLIP || formationCmd.cmd == (byte)MAV_FORM_CMD.CMD_BOUNCE ? (byte)30 : (byte)1;
                 string warn = string.Format(GameEntry.Localization.GetString("90038"), minHight); ;// 只有飞到{0}以上，才能飞此动作
                 GameEntry.ShowMessageMgr.ShowTip(warn, () =>
                 {
@@ -666,7 +666,7 @@ namespace GameMain
             {
                 if (GameEntry.Setting.GetBool("ShutterSetting"))
                 {
-                    GameEntry.Sound.PlaySound(10003, null, null);// 镜头快门音播放
+                    GameEntry.Sound.PlaySound((int)AudioId.Shutter, null, null);// 镜头快门音播放
                 }
 
                 if (m_VideoRecording)

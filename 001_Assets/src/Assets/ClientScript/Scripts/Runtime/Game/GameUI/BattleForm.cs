@@ -301,7 +301,7 @@ namespace GameMain
             if (m_HpSliderValue <= 0)
                 return;
 
-            GameEntry.Sound.PlaySound(10002);
+            GameEntry.Sound.PlaySound((int)AudioId.Gunshots);
             LinkedManager.SingleLaser();
         }
 

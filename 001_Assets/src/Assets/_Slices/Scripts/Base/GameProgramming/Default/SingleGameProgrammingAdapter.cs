@@ -1813,7 +1813,7 @@ namespace GameMain
                 else if (t.result == 242)
                 {
                     DateTime dateTime = DateTime.Now;
-                    byte angle = t.cmd == 33 || t.cmd == 37 ? (byte)30 : (byte)1;
+                    byte angle = t.cmd == (byte)MAV_FORM_CMD.CMD_FLIP || t.cmd == (byte)MAV_FORM_CMD.CMD_BOUNCE ? (byte)30 : (byte)1;
                     string text = string.Format(GameEntry.Localization.GetString("90038"), angle);
                     GameEntry.ShowMessageMgr.ShowTip(text, () => (DateTime.Now - dateTime).TotalSeconds >= 2.5d, TipItem.TipsLevel.Warning);
                 }

@@ -125,7 +125,7 @@ namespace GameMain
 
             if (t.result == 1) return;
 
-            if (t.cmd == 63)
+            if (t.cmd == (byte)MAV_FORM_CMD.CMD_ENTER_CALLEVEL)
             {
                 string text = t.result == 0xff ? GameEntry.Localization.GetString("90048") : GameEntry.Localization.GetString("90047");
                 DateTime dt01 = DateTime.Now;
