@@ -299,8 +299,8 @@ namespace GameMain
             if (formationCmd.result == 242)
             {
                 DateTime startTime = DateTime.Now;
-                byte minHight = formationCmd.cmd == (byte)MAV_FORM_CMD.CMD_FLIP || formationCmd.cmd == (byte)MAV_FORM_CMD.CMD_BOUNCE ? (byte)30 : (byte)1;
-                string warn = string.Format(GameEntry.Localization.GetString("90038"), minHight); ;// 只有飞到{0}以上，才能飞此动作
+                byte minHeight = formationCmd.cmd == (byte)MAV_FORM_CMD.CMD_FLIP || formationCmd.cmd == (byte)MAV_FORM_CMD.CMD_BOUNCE ? (byte)30 : (byte)1;
+                string warn = string.Format(GameEntry.Localization.GetString("90038"), minHeight); ;// 只有飞到{0}以上，才能飞此动作
                 GameEntry.ShowMessageMgr.ShowTip(warn, () =>
                 {
                     return (DateTime.Now - startTime).TotalSeconds >= 2.5;

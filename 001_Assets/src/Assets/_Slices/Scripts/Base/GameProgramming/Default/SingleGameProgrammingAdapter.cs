@@ -1813,8 +1813,8 @@ namespace GameMain
                 else if (t.result == 242)
                 {
                     DateTime dateTime = DateTime.Now;
-                    byte angle = t.cmd == (byte)MAV_FORM_CMD.CMD_FLIP || t.cmd == (byte)MAV_FORM_CMD.CMD_BOUNCE ? (byte)30 : (byte)1;
-                    string text = string.Format(GameEntry.Localization.GetString("90038"), angle);
+                    byte minHeight = t.cmd == (byte)MAV_FORM_CMD.CMD_FLIP || t.cmd == (byte)MAV_FORM_CMD.CMD_BOUNCE ? (byte)30 : (byte)1;
+                    string text = string.Format(GameEntry.Localization.GetString("90038"), minHeight);
                     GameEntry.ShowMessageMgr.ShowTip(text, () => (DateTime.Now - dateTime).TotalSeconds >= 2.5d, TipItem.TipsLevel.Warning);
                 }
 
