@@ -47,7 +47,7 @@ namespace GameMain
         /// </summary>
         public override string DataFormat()
         {
-            return "/user/game/getuser";
+            return "/user/game/getuser?phone=" + PhoneNumber;
         }
 
         public override byte[] PostData()
