@@ -143,6 +143,9 @@ namespace GameMain
 
         private async void ClearWebViewDataAtRuntime()
         {
+            GameObject parent = m_Parent;
+            m_Parent = null;
+            m_CanvasWebViewPrefab = null;
             // 释放WebView资源
             foreach (var webViewPreb in FindObjectsOfType<BaseWebViewPrefab>())
             {
@@ -154,12 +157,10 @@ namespace GameMain
                 Web.ClearAllData();
             }
 
-            if (m_Parent)
+            if (parent)
             {
-                Destroy(m_Parent);
+                Destroy(parent);
             }
-            m_Parent = null;
-            m_CanvasWebViewPrefab = null;
         }
 
         /// <summary>
