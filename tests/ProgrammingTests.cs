@@ -177,6 +177,16 @@ namespace Tests
             Assert.True(RunSeconds(5, () => drone.Output.Contains("program block CMD_HOLD")));
             Assert.True(PageGot("1010003"));
 
+            // the link lost in flight and back: the app asks for standby until the drone has landed
+            PageSends("{\"ClassType\":101,\"FuncType\":1010001,\"Height\":1.2,\"Speed\":1}");
+            Assert.True(RunSeconds(5, () => Show("SingleForm/m_FlyText").Contains("Hovering")));
+            drone.Type("kick");
+            Assert.True(RunSeconds(15, () => Show("TipsForm").Contains("Put the drone in standby")));
+            Do("down SingleForm/m_TakeOffButton");
+            RunSeconds(1.5f);
+            Do("up SingleForm/m_TakeOffButton");
+            Assert.True(RunSeconds(8, () => drone.Output.Contains("landed, motors locked") && !Show("TipsForm").Contains("Put the drone in standby")));
+
             // leaving with changes: the page sends its blocks, the app asks, and saves them before the menu
             Do("click SingleForm/m_ReturnButton");
             Assert.True(PageGot("1005"));

@@ -260,6 +260,7 @@ namespace GameMain
             //进入单机编程路径刷新机器人状态
             GameEntry.DroneMgr.RefreshCurrentAppMode(AppMode.Program);
 
+            GameEntry.Event.Subscribe(ConnectedDeviceEventArgs.EventId, OnConnectedDevice);
             GameEntry.Event.Subscribe(DisConnectedDeviceEventArgs.EventId, OnDisConnectedDevice);
 
             GameEntry.Event.Subscribe(OpenUIFormSuccessEventArgs.EventId, OpenUIFormSuccess);
@@ -334,6 +335,7 @@ namespace GameMain
         {
             base.OnClose(isShutdown, userData);
 
+            GameEntry.Event.Unsubscribe(ConnectedDeviceEventArgs.EventId, OnConnectedDevice);
             GameEntry.Event.Unsubscribe(DisConnectedDeviceEventArgs.EventId, OnDisConnectedDevice);
 
             GameEntry.Event.Unsubscribe(OpenUIFormSuccessEventArgs.EventId, OpenUIFormSuccess);
@@ -383,7 +385,7 @@ namespace GameMain
                 StopCoroutine(m_WaitPilotReportStatusCoroutine);
             }
 
-            StartCoroutine(WaitPilotReportStatus());
+            m_WaitPilotReportStatusCoroutine = StartCoroutine(WaitPilotReportStatus());
         }
 
         private IEnumerator WaitPilotReportStatus()
