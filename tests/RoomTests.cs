@@ -109,6 +109,9 @@ namespace Tests
                 Assert.False(room.FullScoreForKillNumber(infos, infos[0]));
                 infos[2].GuestScore = 100;
                 Assert.True(room.FullScoreForKillNumber(infos, infos[0]));
+                // B shot down again by A once the red camp is full: the kill is not credited
+                Receive(queue, 0, b);
+                Assert.Equal(1, room.RoomAndBattleInfo.RoomGuestInfos[0].KillNumber);
             }
             finally
             {

@@ -648,7 +648,7 @@ namespace GameMain
                                                          && serverRoomGuestInfos[j].HpVolume <= 0)
                     {
                         //判断玩家得分是否满分
-                        bool fullScore = FullScoreForKillNumber(serverRoomGuestInfos, serverRoomGuestInfos[j]);
+                        bool fullScore = FullScoreForKillNumber(serverRoomGuestInfos, serverRoomGuestInfos[attackerSNCodeIndex]);
                         if (!fullScore)
                         {
                             //对方击落数和得分更新
